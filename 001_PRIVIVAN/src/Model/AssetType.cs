@@ -1,0 +1,9 @@
+namespace PRIVIVAN.Model {
+    public enum AssetType { //2019-04-23 Erweiterung für Strukturmods
+        /// <summary>
+        /// Scene is 0, so an unset AssetType means Scene.
+        /// </summary>
+        Scene,
+        Asset
+    }
+}
