@@ -167,6 +167,15 @@ namespace PRIVIVAN
 			return Mathf.RoundToInt(retval * multiplier);
 		}
 
+		/** Rolls the die and, if log is set, writes the result to the dice log. */
+		public int roll(bool log)
+		{
+			int retval = roll();
+			if(log)
+				MCPIF.LogDiceroll("Roll " + ToString() + " = " + retval);
+			return retval;
+		}
+
 		public int rangeL
 		{
 			// The bounds assume every die shows 1 (lower) or its top face (upper). They are
@@ -206,7 +215,9 @@ namespace PRIVIVAN
 		}
 
 		/**Result of a single skilltest. */
-		public enum RollResult {criticalsuccess, autosuccess, success, failure, autofailure, criticalfailure}
+		public enum RollResult {criticalsuccess, autosuccess, success, failure, autofailure, criticalfailure,
+			CriticalSuccess = criticalsuccess, crit = criticalsuccess, critsuccess = criticalsuccess, autocrit = autosuccess, Success = success,
+			CriticalFailure = criticalfailure, critfail = criticalfailure, KRITFAIL = criticalfailure}
 		/// <summary>
 		/// Three d20 results checked against three attributes. restskill is the skill left over
 		/// after covering the misses.

@@ -13,7 +13,8 @@ public enum BattleGeneralAudio
     attackOk,
     rangedAttack,
     victory,
-    defeat
+    defeat,
+    ATTACK = attackOk, PARRY = attackParry, MAGICFAIL = spellFail, RANGEDFLY = rangedAttack
 }
 
 /// <summary>

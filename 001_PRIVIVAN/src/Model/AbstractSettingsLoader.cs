@@ -195,7 +195,7 @@ namespace PRIVIVAN.Model {
 					XmlNode root = GetSettingsRootNode(path, contentType);
 					if (root != null)
 	          		{
-                        int loadVersion = PRIVIVAN.Controller.XmlTools.tryGetAttributeInt(root.Attributes["loadversion"], 0, true);
+                        int loadVersion = XmlTools.tryGetAttributeInt(root.Attributes["loadversion"], 0, true);
 	          			if(contentType == ContentType.DLC || contentType == ContentType.Usermod)
 						{
 							// A combined file holds many loaders' sections; only this loader's
@@ -258,7 +258,7 @@ namespace PRIVIVAN.Model {
           XmlNode outputNode = null;
           foreach (XmlNode node in nodes)
           {
-            string attributeValue = PRIVIVAN.Controller.XmlTools.tryGetAttribute(node.Attributes[attributeName], "");
+            string attributeValue = XmlTools.tryGetAttribute(node.Attributes[attributeName], "");
             if (attributeValue == requiredAttributeValue)
             {
               outputNode = node;

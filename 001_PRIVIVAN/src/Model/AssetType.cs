@@ -4,6 +4,7 @@ namespace PRIVIVAN.Model {
         /// Scene is 0, so an unset AssetType means Scene.
         /// </summary>
         Scene,
-        Asset
+        Asset,
+        level = Scene, Battle = Scene, Other = Asset
     }
 }

@@ -49,7 +49,7 @@ namespace PRIVIVAN.Model
 
         protected void logDice(string txt)
         {
-            UI.MCPIF.LogDiceroll(txt, ConsoleLogType.magic);
+            MCPIF.LogDiceroll(txt, ConsoleLogType.magic);
         }
     }
 }

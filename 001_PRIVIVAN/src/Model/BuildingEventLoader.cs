@@ -21,7 +21,7 @@ namespace PRIVIVAN.Model {
       XmlNodeList xmlTowns = root.SelectNodes("town");
       foreach (XmlNode town in xmlTowns)
       {
-        string cid = PRIVIVAN.Controller.XmlTools.tryGetAttribute(town.Attributes["id"], "");
+        string cid = XmlTools.tryGetAttribute(town.Attributes["id"], "");
         // Towns without an id are ignored.
         if (cid == "")
             continue;

@@ -8,6 +8,7 @@ namespace PRIVIVAN.Model
 {
 	public abstract class Character : ISaveLoad
 	{
+		public const string LE = "LE", AE = "AE", AU = "AU", KO = "KO", cLE = "cLE", cAE = "cAE", cAU = "cAU";
 		public SerializableStringDictionary<Attribute> attribs;
 		[XmlIgnore]
 		public List<PRIVIVAN.Model.Effect> effect;
@@ -69,8 +70,8 @@ namespace PRIVIVAN.Model
 			}
 		}
 
-		public abstract Dice.SkillRoll checkSpell(string which, int mod, int adddata, int forcecost);
-		public abstract Dice.SingleRoll checkWeapon(string which, int mod, bool checkat);
+		public abstract Dice.SkillRoll checkSpell(string which, int mod = 0, int adddata = 0, int forcecost = 0);
+		public abstract Dice.SingleRoll checkWeapon(string which, int mod = 0, bool checkat = true);
 
 		public virtual bool isDead {
 			get {
@@ -434,7 +435,7 @@ namespace PRIVIVAN.Model
 		public virtual void sanitycheck() {
 		}
 
-		public virtual DurableEffect addDurableEffect(string intname, bool isunique) {
+		public virtual DurableEffect addDurableEffect(string intname, bool isunique = false) {
 			// Only the "dead" effect can be added to a dead character.
 			if (isDead && intname != "dead") {
 				MCPIF.LogDiceroll ("Trying to add Effect " + intname + " to dead character " + shortname, ConsoleLogType.general);

@@ -131,7 +131,7 @@ namespace PRIVIVAN.Model
 				if(eff == null) {
 					return true;
 				}
-				if(eff.type != DurableEffectBase.Type.sick) {
+				if(eff.type != DurableEffectBase.Type.sickness) {
 					return true;
 				}
 				return _known;
@@ -148,12 +148,18 @@ namespace PRIVIVAN.Model
 			}
 		}
 
+		[Xml.Serialization.XmlIgnore]
+		public SerializableStringDictionary<int> mods { get { return effects; } }
+
 		public override bool TryGetEffect (string name, out int value)
 		{
 			return eff.mods.TryGetValue(name, out value);
 		}
 
 		public DurableEffect() {
+		}
+
+		public DurableEffect(string name) : this(name, null) {
 		}
 
 		public DurableEffect(string name, Character owner){
@@ -453,17 +459,17 @@ namespace PRIVIVAN.Model
 		 * - resrem (remaining skill points, skill checks only)
 		 */
 		public Dings rollCheck(ObjectInstance param) {
-			if(param["which"] == null ) {
+			if(param["which"] == Undefined.Value ) {
 				MCPIF.LogError("rollCheck: Missing Parameter which");
 				return null;
 			}
 			string which = param["which"].ToString();
 			string type = "skill";
 			int mod = 0;
-			if(param["type"] != null) {
+			if(param["type"] != Undefined.Value) {
 				type = param["type"].ToString();
 			}
-			if(param["mod"] != null) {
+			if(param["mod"] != Undefined.Value) {
 				// A mod that does not parse leaves mod at 0.
 				Int32.TryParse(param["mod"].ToString(),out mod);
 			}
@@ -509,17 +515,17 @@ namespace PRIVIVAN.Model
 		public virtual void dealDamage(ObjectInstance param) {
 			// Overwritten by parse; the amount code must be given, there is no default roll.
 			Dice d = new Dice(6,0,1);
-			if(param["amount"] == null) {
+			if(param["amount"] == Undefined.Value) {
 				MCPIF.LogError("dealDamage: Amount-code (amount) must be given");
 				return;
 			}
 			d.parse(param["amount"].ToString());
 			string reason = "DurableEffect "+intname;
-			if(param["reason"] != null) {
+			if(param["reason"] != Undefined.Value) {
 				reason = param["reason"].ToString();
 			}
 			Damagetype typ = Damagetype.sickness;
-			if(param["type"] != null) {
+			if(param["type"] != Undefined.Value) {
 				try {
 					// An unknown type name keeps sickness; a bad mandatory value keeps true.
 					typ = (Damagetype)Enum.Parse(typeof(Damagetype),param["type"].ToString());
@@ -527,7 +533,7 @@ namespace PRIVIVAN.Model
 				catch(Exception){}
 			}
 			bool mandatory = true;
-			if(param["mandatory"] != null) {
+			if(param["mandatory"] != Undefined.Value) {
 				try {
 					mandatory = Convert.ToBoolean(param["mandatory"]);
 				}
@@ -568,13 +574,13 @@ namespace PRIVIVAN.Model
 		 */
 		public virtual void healDamage(ObjectInstance param) {
 			Dice d = new Dice(6,0,1);
-			if(param["amount"] == null) {
+			if(param["amount"] == Undefined.Value) {
 				MCPIF.LogError("healDamage: Amount-code (amount) must be given");
 				return;
 			}
 			d.parse(param["amount"].ToString());
 			// healae takes priority over healattempt when both are given.
-			if(param["healae"] != null) {
+			if(param["healae"] != Undefined.Value) {
 				if(pc.canDoMagic) {
 					int cae = pc.attr("cAE");
 					int ae = pc.attr("AE");
@@ -591,7 +597,7 @@ namespace PRIVIVAN.Model
 					MCPIF.LogError("healDamage: "+pc.shortname+" is not a magical character, so no healae possible");
 				}
 			}
-			else if(param["healattempt"] != null) {
+			else if(param["healattempt"] != Undefined.Value) {
 				// Only the exact string "true" counts as a heal attempt.
 				pc.healDamage(d.roll(),param["healattempt"].ToString() == "true");
 			}
@@ -610,14 +616,14 @@ namespace PRIVIVAN.Model
 		 * - duration {else whatever the effect from repo says}
 		 */
 		public virtual void addEffect(ObjectInstance param) {
-			if(param["which"] == null) {
+			if(param["which"] == Undefined.Value) {
 				MCPIF.LogError("addEffect: 'which' must be given");
 				return;
 			}
 			// -1 marks no duration given; a value that does not parse becomes 0, which is then
 			// applied as the duration.
 			float duration = -1;
-			if(param["duration"] != null) {
+			if(param["duration"] != Undefined.Value) {
 				Single.TryParse(param["duration"].ToString(),out duration);
 			}
 			string which = param["which"].ToString();
@@ -643,7 +649,7 @@ namespace PRIVIVAN.Model
 		 * + which (durableeffect intname or type)
 		 */
 		public virtual void removeEffect(ObjectInstance param) {
-			if(param["which"] == null) {
+			if(param["which"] == Undefined.Value) {
 				MCPIF.LogError("removeEffect: 'which' must be given");
 				return;
 			}
@@ -656,12 +662,12 @@ namespace PRIVIVAN.Model
 		 * + which (durableeffect intname or DurableEffectBase.Type)
 		 */
 		public virtual int hasEffect(ObjectInstance param) {
-			if(param["which"] == null) {
+			if(param["which"] == Undefined.Value) {
 				return -1;
 			}
 			string which = param["which"].ToString();
 			bool result = false;
-			if(param["type"] != null) {
+			if(param["type"] != Undefined.Value) {
 				try {
 					DurableEffectBase.Type type = (DurableEffectBase.Type)Enum.Parse(typeof(DurableEffectBase.Type),which);
 					result = pc.hasDurableEffectOfType(type);
@@ -761,7 +767,7 @@ namespace PRIVIVAN.Model
 			int i = 0;
 			// Reads array-style items from index 0 until the first missing one, so a gap ends the
 			// list early.
-			while(param[i] != null) {
+			while(param[i] != Undefined.Value) {
 				pl.Add(param[i++].ToString());
 			}
 			return LanveLio.instance.Get(which,pl.ToArray());

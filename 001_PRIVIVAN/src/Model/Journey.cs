@@ -97,7 +97,7 @@ namespace PRIVIVAN.Model
         
         
 
-        public string breakReason { get; private set; }
+        public string breakReason { get; set; }
 
         [XmlIgnore] // used by the Map System
         public string breakDetail { get; private set; }

@@ -23,6 +23,8 @@ namespace PRIVIVAN.Model
         /// <summary>
         /// aufgebrochen und geplündert - trägt mit leerem Inventar keinerlei Beitrag zur Geschichte bei
         /// </summary>
-         brokenclosed
+         brokenclosed,
+        Magic,
+        Unlocked = open, Locked = locked, Crossable = closed, Destroyed = brokenopen, broken = brokenopen, lockbroken = brokenclosed
     }
 }

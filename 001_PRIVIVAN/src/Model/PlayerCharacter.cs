@@ -106,7 +106,7 @@ namespace PRIVIVAN.Model
     }
     #endregion
     #region new properties
-    public string uniqueid{ get; private set; }
+    public string uniqueid{ get; set; }
     [XmlIgnoreAttribute]
     public GodChoice god
     {

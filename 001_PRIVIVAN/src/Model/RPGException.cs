@@ -17,7 +17,7 @@ namespace PRIVIVAN.Model
 			: base(message)
 		{}
 		
-		public RPGException (string message, object[] _data) 
+		public RPGException (string message, params object[] _data) 
 			: base(message)
 		{
 			data = _data;   

@@ -349,7 +349,7 @@ namespace PRIVIVAN.Model
 				{
 					foreach(DurableEffect de in pc.durableEffect)
 					{
-						if(de.type == DurableEffect.Type.curse)
+						if(de.type == DurableEffectBase.Type.curse)
 						{
 							return true;
 						}
@@ -516,7 +516,7 @@ namespace PRIVIVAN.Model
 					foreach(DurableEffect dee in pcc.durableEffect)
 					{
 						// Finds the first curse in party order and removes only that one.
-						if (dee.type == DurableEffect.Type.curse)
+						if (dee.type == DurableEffectBase.Type.curse)
 						{
 							pc = pcc;
 							de = dee;
@@ -544,7 +544,7 @@ namespace PRIVIVAN.Model
 						}
 						
 						DurableEffect de = pcc.effect[i] as DurableEffect;
-						if (de.type == DurableEffect.Type.curse)
+						if (de.type == DurableEffectBase.Type.curse)
 						{
                             pcc.effect.RemoveAt(i);
 						}
@@ -758,8 +758,8 @@ namespace PRIVIVAN.Model
 				{
 					// Heals by the full maximum LE, then also clears sickness and poison.
 					pc.healDamage(pc.attribs["LE"].val, false, false);
-					pc.removeDurableEffectByType(DurableEffect.Type.sickness);
-					pc.removeDurableEffectByType(DurableEffect.Type.poison);
+					pc.removeDurableEffectByType(DurableEffectBase.Type.sickness);
+					pc.removeDurableEffectByType(DurableEffectBase.Type.poison);
 					if(unique)//add to the already used wonders
 						pc.addUniqueWonder(id);
 				}
@@ -777,7 +777,7 @@ namespace PRIVIVAN.Model
 				{
 					foreach(DurableEffect de in pc.durableEffect)
 					{
-						if(de.type == DurableEffect.Type.sickness)
+						if(de.type == DurableEffectBase.Type.sickness)
 						{
 							if(!unique || !pc.hadUniqueWonder(id))
 							{
@@ -792,8 +792,8 @@ namespace PRIVIVAN.Model
 
 				// Clears poison as well as sickness for the first eligible sick member in party
 				// order.
-				pcc.removeDurableEffectByType(DurableEffect.Type.sickness);
-				pcc.removeDurableEffectByType(DurableEffect.Type.poison);
+				pcc.removeDurableEffectByType(DurableEffectBase.Type.sickness);
+				pcc.removeDurableEffectByType(DurableEffectBase.Type.poison);
 				if(unique)//add to the already used wonders
 					pcc.addUniqueWonder(id);
 				return LanveLio.Loca(loctext,pcc.shortname);
@@ -804,8 +804,8 @@ namespace PRIVIVAN.Model
 				{
 					if(!unique || !pc.hadUniqueWonder(id))
 					{
-						pc.removeDurableEffectByType(DurableEffect.Type.sickness);
-						pc.removeDurableEffectByType(DurableEffect.Type.poison);
+						pc.removeDurableEffectByType(DurableEffectBase.Type.sickness);
+						pc.removeDurableEffectByType(DurableEffectBase.Type.poison);
 						if(unique)//add to the already used wonders
 							pc.addUniqueWonder(id);
 					}
@@ -921,7 +921,7 @@ namespace PRIVIVAN.Model
 				}
 				if(!anyonePossible) 	//all characters have already gotten this wonder - exit
 				{
-					PRIVIVAN.MCPIF.LogError("Everybody in the party already had this wonder, bailing out");
+					MCPIF.LogError("Everybody in the party already had this wonder, bailing out");
 					// When everyone has already had the wonder, the first member's name is still
 					// returned in the text although nothing changed.
 					return LanveLio.Loca(loctext,p.character[0].shortname);

@@ -93,7 +93,7 @@ namespace PRIVIVAN.Model.MagicEffect
 
                 }
             }
-            UI.MCPIF.LogDiceroll(logtext, ConsoleLogType.general);
+            MCPIF.LogDiceroll(logtext, ConsoleLogType.general);
 
             chara.healDamage(delta, true);
             targetDamage = -delta;

@@ -1,0 +1,102 @@
+using System;
+using System.Xml.Serialization;
+
+namespace PRIVIVAN.Model {
+	/// <summary>
+	/// One item (or stack) in an inventory or item set. Only its own state is saved; everything
+	/// else comes from its definition in ItemDefinition.repo.
+	/// </summary>
+	[Serializable]
+	public class Item {
+		public enum EquipType { none, arm, belly, chest, coat, head, leg, neck, ring, shield, shoe, underleg, upperarm, weapon }
+
+		public int itemid;
+		public int count;
+		public int level;
+		public int uses;
+		public int BF;
+		public bool isBroken;
+		public bool isMagical;
+		public bool recognized;
+		public string varusestype;
+		public DSATime expires;
+		[XmlIgnore]
+		public string hlpslot;
+
+		public Item() {
+			varusestype = "";
+		}
+
+		public Item(int itemid) : this() {
+			this.itemid = itemid;
+			count = 1;
+			executeOnSpawn();
+		}
+
+		public Item(Item copy) {
+			itemid = copy.itemid;
+			count = copy.count;
+			level = copy.level;
+			uses = copy.uses;
+			BF = copy.BF;
+			isBroken = copy.isBroken;
+			isMagical = copy.isMagical;
+			recognized = copy.recognized;
+			varusestype = copy.varusestype;
+			expires = copy.expires;
+		}
+
+		public ItemDefinition baseitem { get { return ItemDefinition.repo[itemid]; } }
+		public string name { get { return LanveLio.Loca("item_" + itemid + "_sin"); } }
+		public string desc { get { return LanveLio.Loca("item_" + itemid + "_desc"); } }
+		/// <summary>
+		/// The weight of the whole stack.
+		/// </summary>
+		public int weight { get { return baseitem.weight * count; } }
+		public int baseBF { get { IItemBreakable b = baseitem as IItemBreakable; return b != null ? b.baseBF : 0; } }
+		public EquipType slot { get { return baseitem.slot; } }
+		public bool isStackable { get { return baseitem.itemsPerStack > 1; } }
+		public bool isPersonal { get { return baseitem.hasEffect("personal"); } }
+		public bool isQuest { get { return baseitem.hasEffect("questitem"); } }
+		public bool isUnbreakable { get { return baseitem.hasEffect("unbreakable"); } }
+
+		/// <summary>
+		/// Backpack slots take anything; the puppet slots only items made for them.
+		/// </summary>
+		public bool canEquipOn(string pos) {
+			EquipType et;
+			return pos.Contains(PlayerCharacter.inventoryLeftSlotsPrefix) || GlobalSettings.charset.puppet.TryGetValue(pos, out et) && et == slot;
+		}
+
+		/// <summary>
+		/// Break check: 2W6 at or below BF breaks the item. Unbreakable items never break and roll nothing.
+		/// </summary>
+		public bool checkBF(ref int dmg) {
+			if (isUnbreakable) {
+				return false;
+			}
+			dmg = Dice.roll(6, 0, 2);
+			return dmg <= BF;
+		}
+
+		public bool checkBF() {
+			int dmg = 0;
+			return checkBF(ref dmg);
+		}
+
+		/// <summary>
+		/// Sets up a new item, or one whose id was changed, from its definition and its spawn effects.
+		/// </summary>
+		public void executeOnSpawn() {
+			BF = baseBF;
+			recognized = !baseitem.idable;
+			foreach (ItemEffect ie in baseitem.getByCondition("spawn")) {
+				if (ie.type == "uses") {
+					uses = ie.mod;
+				} else if (ie.type == "expire") {
+					expires = new DSATime(MCPIF.currentTimeL + ie.duration * DSATime.oneHourLong);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using PRIVIVAN.Model;
+using Xunit;
+
+// The rules keep their data and host callbacks in statics, so tests must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests.PRIVIVAN
+{
+	/// The host's part for the rules: game data from Data/ (loaded once) and MCPIF's time.
+	public static class GameData
+	{
+		public static long now;
+		static bool loaded;
+
+		public static void Load()
+		{
+			MCPIF.getCurrentTimeL = () => now;
+			MCPIF.getCurrentTime = () => now / 86400f;
+			MCPIF.diff = new DifficultySetting();
+			if (loaded)
+				return;
+			loaded = true;
+			new LanveLioLoader { LanguageToLoad = "de" }.Load();
+			new GlobalSettingsLoader().Load();
+			new SkillDefinitionLoader().Load();
+			new CharacterClassLoader().Load();
+			new NPCDefinitionLoader().Load();
+			new QuestDefinitionLoader().Load();
+		}
+
+		/// A character in the host's current party, as the rules expect.
+		public static PlayerCharacter Hero()
+		{
+			Load();
+			PlayerCharacter pc = new PlayerCharacter("Alrik", "Alrik");
+			Party party = new Party();
+			party.partypart.Add(new PartyPart());
+			party.ap.character.Add(pc);
+			MCPIF.getCurrentParty = () => party;
+			foreach (string a in new[] { "MU", "KL", "IN", "CH", "GE", "KK" })
+				pc.attribs[a].val = 12;
+			pc.calculateAU();
+			return pc;
+		}
+	}
+}

@@ -1,0 +1,60 @@
+using PRIVIVAN.Model;
+using Xunit;
+
+namespace Tests.PRIVIVAN
+{
+	public class LoaderTests
+	{
+		[Fact]
+		public void DataFilesAreRead()
+		{
+			GameData.Load();
+			Assert.Equal("W", LanveLio.Loca("text_singledieabbrevation"));
+			Assert.Equal(2f, GlobalSettings.travel.landspeed["road"].speed[2]);
+			Assert.Equal(0.5f, GlobalSettings.travel.getWeatherSpeed(5));
+			Assert.Equal("IN", SkillDefinition.skills["orientierung"].attrib3);
+			Assert.Equal("6", SkillDefinition.magicskills["ruhekoerper"].cost);
+			CharacterClass mage = CharacterClass.repo["magier"];
+			Assert.True(mage.candomagic);
+			Assert.Equal(7, mage.startspell["ruhekoerper"]);
+			NPCDefinition orc = NPCDefinition.repo[1];
+			Assert.Equal(11, orc.fixedAttribs["AT"]);
+			Assert.Equal("2W6+10", orc.rolledAttribs["LE"].ToString());
+			Assert.Equal(2, QuestDefinition.quest["q_rats"].steps.Count);
+		}
+
+		[Fact]
+		public void MonsterRollsItsAttributes()
+		{
+			GameData.Load();
+			NonPlayerCharacter npc = new NonPlayerCharacter();
+			npc.monsterid = 1;
+			npc.initMonster();
+			Assert.InRange(npc.attr("LE"), 12, 22);
+			Assert.Equal(npc.attr("LE"), npc.attr("cLE"));
+			Assert.Equal(2, npc.attr("RS"));
+		}
+
+		[Fact]
+		public void TextsFormatArgumentsAndPrices()
+		{
+			GameData.Load();
+			Assert.Equal("Alrik ist vergiftet (3)", LanveLio.Loca("effect_poison", "Alrik", 3));
+			Assert.Equal("no_such_key", LanveLio.Loca("no_such_key"));
+			Assert.Equal("12 D, 4 H", LanveLio.LocaPrice(1204, false));
+			Assert.Equal("0 D, 0 S, 5 H", LanveLio.LocaPrice(5, true));
+		}
+
+		[Fact]
+		public void LevelTableFollowsExperience()
+		{
+			Assert.Equal(1, BaseSettings.getLevel(99));
+			Assert.Equal(2, BaseSettings.getLevel(100));
+			Assert.Equal(4, BaseSettings.getLevel(999));
+			PlayerCharacter pc = GameData.Hero();
+			pc.attribs["XP"].val = 300;
+			Assert.True(pc.levelupAvailable);
+			Assert.Equal(3, pc.EffectiveLevel);
+		}
+	}
+}
