@@ -48,6 +48,7 @@ public class AttributeView : MonoBehaviour {
 	}
 
 	int currentValueData;
+	public void SetValue(int cval) { SetValue(cval, cval); }
 	public void SetValue(int cval, int baseval) {
 		currentValueData = cval;
 		currentValue.text = cval.ToString();

@@ -884,7 +884,7 @@ public class BattleCharBehaviour : MonoBehaviour {
 
         if (IsFastVisualSpeed == false) {
             // Voice-over gender is taken only from player characters; NPCs always use false.
-            VoiceoverSoundControl.i.HandleVOSpell(castingSpell.langid, !data.isnpc ? ((PlayerCharacter)(data.chara)).geschlecht == Gender.WEIBLICH : false);
+            VoiceoverSoundControl.i.HandleVOSpell(castingSpell.langid, !data.isnpc ? ((PlayerCharacter)(data.chara)).geschlecht == Gender.w : false);
         }
         
         attackSuccess = result != "miss";
@@ -1031,7 +1031,7 @@ public class BattleCharBehaviour : MonoBehaviour {
     /// A gethit value of 1 or 3 means a wound and produces blood. Any other value means a parry and
     /// produces sparks delayed by 0.3 s.
     /// </summary>
-    public void playGetHit(int gethit, bool grounded, bool useparticle = true) {
+    public void playGetHit(int gethit, bool grounded = false, bool useparticle = true) {
         anim.SetInteger("GetHit", gethit);
         anim.SetInteger("grounded", grounded ? 1 : 0);
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using PRIVIVAN;
 using PRIVIVAN.Model;
-using Logger = DSA.Logger;
+using Logger = PRIVIVAN.Model.Logger;
 using System.Collections.Generic;
 
 public class BattleController : MonoBehaviour, IBattleController {
@@ -1210,9 +1210,9 @@ public class BattleController : MonoBehaviour, IBattleController {
 				forceresult = Random.Range(0,2);
 			}
 			if (forceresult == 1) {
-				bs.result = BattleResult.Win;
+				bs.result = BattleResult.victory;
 			} else {
-				bs.result = BattleResult.Lose;
+				bs.result = BattleResult.fleeordie;
 			}
 			StartCoroutine(EndBattleDelayed(2.5f));
 		}
@@ -1255,19 +1255,19 @@ public class BattleController : MonoBehaviour, IBattleController {
         RepeatLastAttackEnabled = false;
 
 		DDCharacters.updateCharacterView (false);
-		if (bs.result == BattleResult.Win) {
+		if (bs.result == BattleResult.victory) {
 			Messagebox.show("fighttxt_victory",false);
 		} else {
 			Messagebox.show("fighttxt_defeat",false);
 		}
-        if (bs.result == BattleResult.Win){
+        if (bs.result == BattleResult.victory){
         if(audioset.victory != null)
         {
          Debug.Log("Playing Victory Jingle");
          PlayJingle(audioset.victory);
         }
         }
-        if (bs.result == BattleResult.Lose){
+        if (bs.result == BattleResult.fleeordie){
         if(audioset.defeat != null)
         {
          Debug.Log("Playing Defeat Jingle");
@@ -1308,7 +1308,7 @@ public class BattleController : MonoBehaviour, IBattleController {
 			handleBattleFinalize(true);
 			return;
 		}
-		if (MCP.cp.bs.result == BattleResult.Win) { 
+		if (MCP.cp.bs.result == BattleResult.victory) { 
             if (gotZeroArmor == true) { // check if someone still has armor, if no just skip
                 foreach (PlayerCharacter pc in MCP.cp.ap.character) {
                     if (pc.attr("RS") > 0) {

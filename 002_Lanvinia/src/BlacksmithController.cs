@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using PRIVIVAN;
-using DSA.Dice;
+using static PRIVIVAN.Dice;
 using PRIVIVAN.Model;
 using UnityEngine;
 

@@ -139,7 +139,7 @@ public class CharChoiceBox : WindowControl {
         }
     }
 
-    public static void setFlyoverInfo(string[] data) {
+    public static void setFlyoverInfo(params string[] data) {
         foData = data;
     }
 

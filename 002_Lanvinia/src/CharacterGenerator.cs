@@ -41,14 +41,14 @@ public class CharacterGenerator : WindowControl
 	private int cClassIndex;
 	private bool userChangedName = false;
 	
-	private Gender _cGen = Gender.female;
+	private Gender _cGen = Gender.w;
 	/// <summary>
 	/// Setting the gender refills the class list, may renew the name and rebuilds the portrait and
 	/// avatar. So assigning it has side effects beyond the label.
 	/// </summary>
 	private Gender cGen {
 		get { return _cGen; }
-		set { _cGen = value; btGender.targetLabel.text = LanveLio.Loca("chartext_"+((_cGen==Gender.female) ? "fe" : string.Empty)+"male"); OnGenderChange(); }
+		set { _cGen = value; btGender.targetLabel.text = LanveLio.Loca("chartext_"+((_cGen==Gender.w) ? "fe" : string.Empty)+"male"); OnGenderChange(); }
 	}
 	private int imageIndex = 0;
 	public static CharacterGenerator mInst;
@@ -110,14 +110,14 @@ public class CharacterGenerator : WindowControl
 	}
 	
 	public void OnToggleGender() {
-		if (cGen == Gender.male)
-			cGen = Gender.female;
+		if (cGen == Gender.m)
+			cGen = Gender.w;
 		else
-			cGen = Gender.male;
+			cGen = Gender.m;
 	}
 	private void newCharacter() {
 		cClassIndex = UnityEngine.Random.Range(0, idToClass.Count);
-		cGen = UnityEngine.Random.Range(0, 2) == 0 ? Gender.male : Gender.female;
+		cGen = UnityEngine.Random.Range(0, 2) == 0 ? Gender.m : Gender.w;
 		
 		for (int i=0; i<positiveVals.Length; i++) {
 			positiveVals[i].cVal = 0;
@@ -136,7 +136,7 @@ public class CharacterGenerator : WindowControl
 	}
 	
 	public void regenName() {
-		string fullname = RandomName.generateCharName(cGen == Gender.male, cClass.nameset);
+		string fullname = RandomName.generateCharName(cGen == Gender.m, cClass.nameset);
 		
 		// The short name is the text before the first comma or space. The generated name must
 		// contain one of them, or IndexOfAny gives -1 and Substring throws.
@@ -223,7 +223,7 @@ public class CharacterGenerator : WindowControl
 		// display the right picture - either dummy or whatever the current one is
 		if (pc != null) {
 			if (imageIndex == -1) {
-				pc.charpicTex = GlobalImgRepo.Get("images/dummy_" + ((cGen == Gender.female) ? "fe" : string.Empty) + "male", false);
+				pc.charpicTex = GlobalImgRepo.Get("images/dummy_" + ((cGen == Gender.w) ? "fe" : string.Empty) + "male", false);
 				pc.charpic = "dummy";
 			} else {
 				pc.charpic = availCharPic[imageIndex];

@@ -323,7 +323,7 @@ public class CharacterScreen : WindowControl
         if (e.Message == "maxcarryweight")
         {
             Messagebox.show(LanveLio.Loca("chartext_maxcarryweight", tgt.shortname,
-                LanveLio.Loca("text_pp4_" + (tgt.geschlecht == Gender.Female ? "female" : "male")),
+                LanveLio.Loca("text_pp4_" + (tgt.geschlecht == Gender.w ? "female" : "male")),
                 (tgt.maxCarryWeight)));
         }
     }

@@ -52,7 +52,7 @@ public class DropCharView : MonoBehaviour
     {
         LanveLio loc = LanveLio.instance;
         // Picks the "text_pp4_female" or "text_pp4_male" key to match the character's gender.
-        string female = pc.geschlecht == Gender.Female ? "fe" : string.Empty;
+        string female = pc.geschlecht == Gender.w ? "fe" : string.Empty;
 
         Messagebox.showWarn(loc.Get("chartext_maxcarryweight", pc.shortname, loc.Get("text_pp4_" + female + "male"), pc.maxCarryWeight), false);
     }

@@ -1287,7 +1287,7 @@ public class DungeonView : LocationView {
         if (MCP.debugging) modifier += 100;
 
 		VoiceoverSoundControl.i.HandleVOSpell(pc.magicskills["foramen"].type.langid,
-                                              (pc.geschlecht==Gender.male));
+                                              (pc.geschlecht==Gender.m));
         Dice.SkillRoll r = pc.checkSpell("foramen", -difficulty + modifier, 0, aecost);
         DDCharacters.updateCharacterView();
         if (r.isSuccess)

@@ -20,7 +20,7 @@ public class Entrance : MonoBehaviour {
 	/// </summary>
 	public void OnTooltip(bool enter){
 		if(enter)
-			UICraftyTooltip.ShowText(PRIVIVAN.General.LanveLio.Loca("text_entrance"),string.Empty);
+			UICraftyTooltip.ShowText(LanveLio.Loca("text_entrance"),string.Empty);
 		else
 			UICraftyTooltip.ShowText(null, string.Empty);
 	}

@@ -91,7 +91,7 @@ public class ItemTradeView : MonoBehaviour {
 	{
         if (show)
         {
-			PRIVIVAN.LanveLio cl = PRIVIVAN.LanveLio.instance;
+			LanveLio cl = LanveLio.instance;
             string tooltip = string.Empty;
             string itemquality = string.Empty;
             string name = this.item.name;

@@ -53,7 +53,7 @@ public class LoadPlayerChar {
 			// Any unknown gender text falls back to male instead of failing the load.
 			g = (Gender) Enum.Parse(typeof(Gender), sgen);
 		} catch(Exception){
-			g=Gender.male;
+			g=Gender.m;
 		}
 		
 		//Klasse 

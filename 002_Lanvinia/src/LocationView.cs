@@ -7,7 +7,8 @@ using Jurassic; // http://jurassic.codeplex.com/ Thank you!
 using Jurassic.Library; // http://jurassic.codeplex.com/ Thank you!
 using PRIVIVAN;
 using PRIVIVAN.Model;
-using DSA.Dice;
+using static PRIVIVAN.Dice;
+using MagicEffect = PRIVIVAN.Model.MagicEffect;
 
 /// <summary>
 ///  Base class for all Locations Views
@@ -369,7 +370,7 @@ public abstract partial class LocationView : MonoBehaviour {
       // The modifier comes from the spell and depends on the target, so the target must be set
       // before this call.
       SkillRoll sr = execspell.caster.checkSpell(execspell.ms.skillname, execspell.ms.getModifier(execspell.target), settingmod, 0);
-      VoiceoverSoundControl.i.HandleVOSpell(execspell.ms.type.langid, execspell.caster.geschlecht == Gender.Female);
+      VoiceoverSoundControl.i.HandleVOSpell(execspell.ms.type.langid, execspell.caster.geschlecht == Gender.w);
       if (sr.isSuccess) {
         // The setting is applied again right before execution, so the chosen value is the one in
         // effect when the spell runs.
@@ -1140,7 +1141,7 @@ public abstract partial class LocationView : MonoBehaviour {
 
   /// get the gender of a party character
   public virtual string getGender(int i) {
-    return cp.ap.character[i % cp.ap.character.Count].geschlecht == Gender.Male ? "male" : "female";
+    return cp.ap.character[i % cp.ap.character.Count].geschlecht == Gender.m ? "male" : "female";
   }
   /// gets a localized string With {0},{1}..use only when you dont' know the count of xmlparams
   public virtual string getLangString(string which, ObjectInstance param) {

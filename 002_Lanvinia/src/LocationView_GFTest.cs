@@ -3,7 +3,7 @@ using Jurassic; // http://jurassic.codeplex.com/ Thank you!
 using Jurassic.Library; // http://jurassic.codeplex.com/ Thank you!
 using PRIVIVAN;
 using PRIVIVAN.Model;
-using DSA.Dice;
+using static PRIVIVAN.Dice;
 
 public partial class LocationView {
   #region stuff from GFTest

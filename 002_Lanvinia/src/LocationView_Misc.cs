@@ -4,9 +4,11 @@ using System.Reflection;
 using Jurassic; // http://jurassic.codeplex.com/ Thank you!
 using Jurassic.Library; // http://jurassic.codeplex.com/ Thank you!
 using PRIVIVAN;
+using PRIVIVAN.Model;
 
 public partial class LocationView {
   public virtual void loadComplete() {}
+  public virtual void reevaluateScript() {}
 
 
   /// Applies the graphic quality settings

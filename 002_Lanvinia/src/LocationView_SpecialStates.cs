@@ -4,7 +4,7 @@ using Jurassic; // http://jurassic.codeplex.com/ Thank you!
 using Jurassic.Library; // http://jurassic.codeplex.com/ Thank you!
 using PRIVIVAN;
 using PRIVIVAN.Model;
-using DSA.Dice;
+using static PRIVIVAN.Dice;
 
 public partial class LocationView {
   /// getting per map based special state, but supports the syntax mapname.valname

@@ -2365,7 +2365,7 @@ public class MCP : MonoBehaviour {
     /// <param name="which">Insidescene Type</param>
     /// <param name="house">Buildingobject</param>
     /// <param name="cb">Callback</param>
-    public static void ActivateInsideSceneNoco(string which, GameObject house, loadDone cb = null, string forcecontroller = "") {
+    public static void ActivateInsideSceneNoco(string which, GameObject house = null, loadDone cb = null, string forcecontroller = "") {
         mInst.StartCoroutine(mInst.ActivateInsideScene(which, house, cb, forcecontroller));
     }
     
@@ -2860,7 +2860,7 @@ public class MCP : MonoBehaviour {
         }
 
         if(namlist.Count == 1) {
-            string lockey = (whom.geschlecht == Gender.male) ? "text_partycantmove_single_male" : "text_partycantmove_single_female";
+            string lockey = (whom.geschlecht == Gender.m) ? "text_partycantmove_single_male" : "text_partycantmove_single_female";
             Messagebox.showWarn(LanveLio.Loca(lockey, whom.shortname));
         } else if(namlist.Count > 1) {
             string namestr = KGFUtility.JoinToString<string>(namlist, ", ");

@@ -226,7 +226,7 @@ public class RadialMenu : MonoBehaviour
 		public string Action; // alphanumerical representation of the action that the user can choose, passed back to the callback
 		public string Helptext; // shown as tooltip of the icon
 
-		public Entry (string icon, string action, string help)
+		public Entry (string icon, string action, string help, bool disabled = false)
 		{
 			Icon = icon;
 			Action = action;

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.IO;
 using PRIVIVAN;
 using PRIVIVAN.Model;
-using Steamworks;
 
 using UnityEngine;
 

@@ -17,7 +17,7 @@ public class SettingsScreen : MonoBehaviour {
     public const string prefsMapzoom = "graphics_mapzoom";
     public const string prefsScalingui = "graphics_scalingui";
     public const string prefsKeylegacyMusic = "uselegacymusic";
-    
+    public enum WaterReflectRefract { Off = 0, Auto = 2 }
 
     /// <summary>
     /// Set in OnEnable, so it refers to the screen that was enabled last.

@@ -153,7 +153,7 @@ public class TavernDialog : GeneralDialog {
     /// </summary>
     int setDrunk() {
         PlayerCharacter pc = ap.character[curchar];
-        currenttext = string.Format(currenttext, pc.shortname, LanveLio.Loca(pc.geschlecht == Gender.male ? "text_3rdperson_male" : "text_3rdperson_female"));
+        currenttext = string.Format(currenttext, pc.shortname, LanveLio.Loca(pc.geschlecht == Gender.m ? "text_3rdperson_male" : "text_3rdperson_female"));
         pc.addDurableEffect("betrunken", true);
         DDCharacters.updateCharacterView(false);
         return -1;

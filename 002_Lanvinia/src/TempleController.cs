@@ -12,7 +12,7 @@ public class TempleController : InsideSceneController {
 	/// </summary>
 	public override GameObject house {
 		set {
-			bd=value.GetComponent<PRIVIVAN.Model.Temple>();
+			bd=value.GetComponent<Temple>();
 			if(bd==null) {
 				throw new MissingComponentException("TempleController needs Component Temple attached");
 			}
@@ -75,7 +75,7 @@ public class TempleController : InsideSceneController {
 
 	public override void initController() {
 		base.initController();
-		PRIVIVAN.Model.Temple temple=(bd as Temple);
+		Temple temple=(bd as Temple);
 		godid=(int)temple.templeGod;
 		godstate=MCP.cp.getGodState(temple.templeGod);
 		Debug.Log("TempleController: Initializing Temple controller, GodID is "+godid);

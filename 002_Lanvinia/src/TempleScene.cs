@@ -27,7 +27,7 @@ public class TempleScene : InsideScene {
 		// Index into godtexResname is the god's offset from godPraios, so the array order must
 		// match the GodChoice order from Praios on; a god before Praios or past the table end
 		// throws here.
-		int godidx = (int)tgod - (int)PRIVIVAN.GodChoice.godPraios;
+		int godidx = (int)tgod - (int)PRIVIVAN.GodChoice.Praios;
 		Texture2D tex = PRIVIVAN.Model.GlobalImgRepo.Get (TempleScene.godtexResname [godidx]);
 		if (tex != null) {
 			this.flagmat.mainTexture = tex;

@@ -220,7 +220,7 @@ public class TownView : LocationView {
 	}
 
 	// NOTE: events passed via triggerdata!
-	private void ExecuteBuildingEvent(BuildingEvent be, PRIVIVAN.Model.BuildingData obj = null) {
+	private void ExecuteBuildingEvent(BuildingEvent be, BuildingData obj = null) {
 		Debug.Log ("Executing BuildingEvent "+be.buildingid+" / "+be.data);
 		be.markknown(MCP.cp, this.intname);
 		if(be.type == BuildingEvent.Type.dialog) {

@@ -863,11 +863,11 @@ public class TraderMarketplace : Trader
 
     public override bool handles(string which)
     {
-        if (which == PRIVIVAN.TriggerType.hexmarket.ToString())
+        if (which == "hexmarket")
             return true;
-        if (which == PRIVIVAN.TriggerType.hexmarket_w.ToString())
+        if (which == "hexmarket_w")
             return true;
-        if (which == PRIVIVAN.TriggerType.hexmarket_h.ToString())
+        if (which == "hexmarket_h")
             return true;
         return false;
     }

@@ -32,7 +32,7 @@ public class oneLoadableChar : MonoBehaviour {
 		} else {
 			p = GlobalImgRepo.Get(lpc.picfile,false);
 			// Builds "images/dummy_male" or "images/dummy_female".
-			if(p==null) p=GlobalImgRepo.Get("images/dummy_"+ (lpc.g==Gender.female?"fe":string.Empty)+ "male",false);
+			if(p==null) p=GlobalImgRepo.Get("images/dummy_"+ (lpc.g==Gender.w?"fe":string.Empty)+ "male",false);
 		}
 		charpic.mainTexture=p;
 	}
