@@ -117,7 +117,7 @@ public static class MCPIF
     /// </summary>
     public static partycb getCurrentParty = null;
 
-    public static DifficultySetting diff;
+    public static DifficultySetting diff { get { return cp.diff; } }
     /// <summary>
     /// Returns null when no party delegate is set, so callers must handle a null party.
     /// </summary>

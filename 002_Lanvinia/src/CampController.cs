@@ -1162,7 +1162,7 @@ public class CampController : InsideSceneController {
 		
 		List<DurableEffect> toheal=new List<DurableEffect>();
 		foreach (DurableEffect d in patient.durableEffect) {
-			if (d.type==DurableEffect.Type.POISON && !d.hidden)
+			if (d.type==DurableEffectBase.Type.poison && !d.hidden)
 				toheal.Add(d);
 		}
 		
@@ -1197,7 +1197,7 @@ public class CampController : InsideSceneController {
 		
 		sicks.Clear();
 		foreach (DurableEffect d in patient.durableEffect) {
-			if (d.type==DurableEffect.Type.SICKNESS && !d.hidden)
+			if (d.type==DurableEffectBase.Type.sickness && !d.hidden)
 				sicks.Add(d);
 		}
 		

@@ -283,7 +283,7 @@ public abstract partial class LocationView : MonoBehaviour {
       if (ok) {
         // The effect is applied directly with a fresh roll and no caster, so level and skill value
         // play no part here.
-        var eff = new MagicEffect.Analues(0); //niveau etc not important
+        var eff = new MagicEffect.Analues(0, null); //niveau etc not important
         eff.analysewhat = which;
         eff.applyEffect(new SkillRoll(), null);
         enginecall(callbackname, eff.gotAddInfo?1:0);

@@ -1,4 +1,3 @@
-#if LANVINIA
 using UnityEngine;
 using Xunit;
 
@@ -62,4 +61,3 @@ public class PopupListTests {
 		Assert.Equal("c", r.last);
 	}
 }
-#endif

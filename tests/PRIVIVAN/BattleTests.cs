@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Xml;
 using PRIVIVAN;
 using PRIVIVAN.Model;
 using UnityEngine;
@@ -57,11 +56,7 @@ namespace Tests.PRIVIVAN
 		static BattleState NewBattle(Party party, int heroes, int orcs)
 		{
 			ItemTests.LoadItems();
-			XmlDocument doc = new XmlDocument();
-			doc.Load(GlobalSettings.GetDataPath() + "battleeffects.xml");
-			DurableEffect.repo = new Dictionary<string, DurableEffectBase>();
-			foreach (XmlNode n in doc.DocumentElement.ChildNodes)
-				DurableEffect.repo[n.Attributes["intname"].Value] = new DurableEffectBase(n);
+			new DurableEffectLoader().Load();
 			party.partypart.Add(new PartyPart());
 			for (int i = 0; i < heroes; i++)
 			{

@@ -16,7 +16,6 @@ namespace Tests.PRIVIVAN
 		{
 			MCPIF.getCurrentTimeL = () => now;
 			MCPIF.getCurrentTime = () => now / 86400f;
-			MCPIF.diff = new DifficultySetting();
 			if (loaded)
 				return;
 			loaded = true;

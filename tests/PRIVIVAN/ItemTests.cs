@@ -1,4 +1,3 @@
-using System.Xml;
 using PRIVIVAN;
 using PRIVIVAN.Model;
 using Xunit;
@@ -7,18 +6,10 @@ namespace Tests.PRIVIVAN
 {
 	public class ItemTests
 	{
-		/// The game's item loader comes with the game scripts; this reads Data/items.xml the same way.
 		internal static void LoadItems()
 		{
 			GameData.Load();
-			XmlDocument doc = new XmlDocument();
-			doc.Load(GlobalSettings.GetDataPath() + "items.xml");
-			foreach (XmlNode n in doc.DocumentElement.SelectNodes("item"))
-			{
-				ItemDefinition d = n.SelectSingleNode("weapon") != null ? new WeaponDefinition() : new ItemDefinition();
-				d.load(n);
-				ItemDefinition.repo[int.Parse(n.Attributes["id"].Value)] = d;
-			}
+			new ItemDefinitionLoader().Load();
 		}
 
 		static PlayerCharacter Hero()
@@ -106,6 +97,52 @@ namespace Tests.PRIVIVAN
 			pc.breakItem("inventory01");
 			Assert.Equal(2, pc.inventory["inventory01"].count);
 			Assert.True(pc.inventory["inventory02"].isBroken);
+		}
+
+		[Fact]
+		public void ItemDefinitionsAreFoundByTheirEffects()
+		{
+			LoadItems();
+			Assert.Equal(new[] { 1, 3, 5 }, ItemDefinition.getIdByOn("equip").ToArray());
+			Assert.Equal("checkbonus", ItemDefinition.repo[1].getSpecificEffect("equip", "checkbonus").type);
+			Assert.Null(ItemDefinition.repo[1].getSpecificEffect("use", "checkbonus"));
+			Assert.Equal("water", ItemDefinition.repo[6].hasStringData("usestype"));
+			Assert.Equal("", ItemDefinition.repo[6].hasStringData("leveltype"));
+			Assert.True(ItemDefinition.repo[6].hasAction("drink"));
+			Assert.False(ItemDefinition.repo[6].hasAction("eat"));
+			Assert.Equal("magier", ItemDefinition.repo[2].canusegrid);
+			Assert.False(ItemDefinition.repo[1].hascanuse);
+		}
+
+		[Fact]
+		public void ArmorGivesItsValuesWhenEquipped()
+		{
+			PlayerCharacter pc = Hero();
+			pc.addToInventory(new Item(5));
+			pc.moveInventoryItem("inventory01", "chest");
+			Assert.Equal(3, pc.attr("RS"));
+			Assert.Equal(-1, pc.getEffect("PA"));
+			Assert.Equal(0, pc.getEffect("AT"));
+		}
+
+		[Fact]
+		public void ItemDescribesItsStateAndStack()
+		{
+			PlayerCharacter pc = Hero();
+			Item sword = new Item(1);
+			pc.attribs["KK"].val = 17;
+			Assert.Equal("TP 1W6+4 (+2 KK)", sword.GetSpecialInfo(1, pc));
+			Assert.Equal("TP 1W6+4 (+0 KK)", sword.GetSpecialInfo(1));
+			Assert.Equal("", new Item(4).GetSpecialInfo(1));
+			Assert.Equal("item_quality_0", sword.quality);
+			sword.BF = 4;
+			Assert.Equal("item_quality_2", sword.quality);
+			sword.BF = 9;
+			Assert.Equal("item_quality_3", sword.quality);
+			sword.isBroken = true;
+			Assert.Equal("item_quality_broken", sword.quality);
+			Assert.Equal(1, new Item(4) { count = 5 }.slots);
+			Assert.Equal(2, new Item(4) { count = 6 }.slots);
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace PRIVIVAN.Model
 		public string name
 		{
 			get { return this._name; }
-			private set { setName(value); }
+			set { setName(value); }
 		}
 
 		public DSATime nextEvent;

@@ -13,7 +13,8 @@ namespace PRIVIVAN.Model {
 			goodspell,
 			badspell,
 			possession,
-			other
+			other,
+			UNKNOWN = other
 		}
 
 		public enum DisplayType {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Serialization;
+using UnityEngine;
 
 namespace PRIVIVAN.Model {
 	/// <summary>
@@ -49,6 +51,24 @@ namespace PRIVIVAN.Model {
 		public ItemDefinition baseitem { get { return ItemDefinition.repo[itemid]; } }
 		public string name { get { return LanveLio.Loca("item_" + itemid + "_sin"); } }
 		public string desc { get { return LanveLio.Loca("item_" + itemid + "_desc"); } }
+		public string plname { get { return LanveLio.Loca("item_" + itemid + "_plu"); } }
+		public string bfcaption { get { return LanveLio.Loca("item_bfcaption", BF); } }
+		/// <summary>
+		/// The state as a word: broken, or how far BF has risen above baseBF (0 to 3 and more).
+		/// </summary>
+		public string quality { get { return LanveLio.Loca("item_quality_" + (isBroken ? "broken" : Mathf.Clamp(BF - baseBF, 0, 3).ToString())); } }
+		/// <summary>
+		/// An add-on's item image of that name, else the general image item/name.
+		/// </summary>
+		public Texture2D image { get { return GlobalImgRepo.ContainsItem(baseitem.image) ? GlobalImgRepo.GetItem(baseitem.image) : GlobalImgRepo.Get("item/" + baseitem.image); } }
+		/// <summary>
+		/// Picks the battle model among those of the item's dispclass, the same for every item of an id.
+		/// </summary>
+		public int itemrep { get { return itemid; } }
+		/// <summary>
+		/// The inventory slots the stack needs.
+		/// </summary>
+		public int slots { get { return (count + baseitem.itemsPerStack - 1) / baseitem.itemsPerStack; } }
 		/// <summary>
 		/// The weight of the whole stack.
 		/// </summary>
@@ -82,6 +102,37 @@ namespace PRIVIVAN.Model {
 		public bool checkBF() {
 			int dmg = 0;
 			return checkBF(ref dmg);
+		}
+
+		/// <summary>
+		/// Info lines: for weapons 1 damage (with the KK bonus of pc), 2 AT/PA, 3 the KK bonus rule;
+		/// for armor 1 RS, 2 AT/PA; "" otherwise.
+		/// </summary>
+		public string GetSpecialInfo(int which, PlayerCharacter pc = null) {
+			WeaponDefinition w = baseitem as WeaponDefinition;
+			ArmorDefinition a = baseitem as ArmorDefinition;
+			if (w != null) {
+				switch (which) {
+					case 1: return LanveLio.Loca("iteminfo_damage", w.damage, pc != null ? w.kkmod(pc.attr("KK")) : 0);
+					case 2: return LanveLio.Loca("iteminfo_atpa", w.at, w.pa);
+					case 3: return LanveLio.Loca("iteminfo_kk", w.kkfrom, w.kkevery);
+				}
+			} else if (a != null) {
+				switch (which) {
+					case 1: return LanveLio.Loca("iteminfo_armor", a.armor);
+					case 2: return LanveLio.Loca("iteminfo_atpa", a.at, a.pa);
+				}
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// Caption and text of a tooltip: the info lines, then the description.
+		/// </summary>
+		public string[] GetTooltip() {
+			List<string> info = new List<string> { GetSpecialInfo(1), GetSpecialInfo(2), GetSpecialInfo(3) };
+			info.RemoveAll(string.IsNullOrEmpty);
+			return new string[] { name, info.Count > 0 ? string.Join("\n", info.ToArray()) + "\n\n" + desc : desc };
 		}
 
 		/// <summary>

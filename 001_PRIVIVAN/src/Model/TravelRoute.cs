@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Xml;
 
 namespace PRIVIVAN.Model
 {
 	/// <summary>
 	/// A route between two towns. Positions on it are given in percent (0 at fromTown, 100 at
-	/// toTown).
+	/// toTown). Read from &lt;route name="" from="" to="" distance="" type="" langtext=""&gt; with
+	/// &lt;roadq from="" type="" speedtype="" quality=""/&gt; stretches in order.
 	/// </summary>
 	public class TravelRoute {
 		/// <summary>
@@ -27,7 +30,26 @@ namespace PRIVIVAN.Model
 		public string toTown;
 		public float distance;
 		public RouteType type;
+		public string langtext;	// key of the route's display name
 		public List<LandRouteQuality> roadq = new List<LandRouteQuality>();
+
+		public TravelRoute() {}
+
+		public TravelRoute(XmlNode n) {
+			name = XmlTools.tryGetAttribute(n.Attributes["name"], "");
+			fromTown = XmlTools.tryGetAttribute(n.Attributes["from"], "");
+			toTown = XmlTools.tryGetAttribute(n.Attributes["to"], "");
+			distance = XmlTools.tryGetAttributeFloat(n.Attributes["distance"], 0);
+			type = (RouteType) Enum.Parse(typeof(RouteType), XmlTools.tryGetAttribute(n.Attributes["type"], "land"));
+			langtext = XmlTools.tryGetAttribute(n.Attributes["langtext"], "");
+			foreach (XmlNode q in n.SelectNodes("roadq")) {
+				roadq.Add(new LandRouteQuality {
+					from = XmlTools.tryGetAttributeFloat(q.Attributes["from"], 0),
+					type = (LandRouteType) Enum.Parse(typeof(LandRouteType), XmlTools.tryGetAttribute(q.Attributes["type"], "road")),
+					speedtype = XmlTools.tryGetAttribute(q.Attributes["speedtype"], "road"),
+					quality = XmlTools.tryGetAttributeInt(q.Attributes["quality"], 1) });
+			}
+		}
 
 		/// <summary>
 		/// The stretch at percent; a plain road if the route has none.

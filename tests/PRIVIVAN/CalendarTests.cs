@@ -1,0 +1,185 @@
+using System.IO;
+using System.Xml.Serialization;
+using PRIVIVAN;
+using PRIVIVAN.Model;
+using Xunit;
+
+namespace Tests.PRIVIVAN
+{
+	public class CalendarTests
+	{
+		static DSATime At(long day, int hour, int minute = 0)
+		{
+			return new DSATime(day * DSATime.oneDay + hour * DSATime.oneHourLong + minute * DSATime.oneMinuteLong);
+		}
+
+		[Fact]
+		public void TimestampGivesDateAndTime()
+		{
+			GameData.Load();
+			DSATime t = At(103, 8, 5);
+			Assert.Equal(8, t.hour);
+			Assert.Equal(5, t.minute);
+			Assert.Equal(104, t.day);
+			Assert.Equal(5, t.weekday);
+			Assert.Equal(DSATime.AUTUMN, t.season);
+			Assert.Equal(10, t.earthMonth);
+			Assert.Equal(2, t.earthDay);
+			Assert.Equal(103f, t.dateFraction);
+			Assert.Equal("Sechsttag, 14. Windmond im Jahr 1", t.date);
+			Assert.Equal("08:05", t.time);
+		}
+
+		[Fact]
+		public void AddHoursCrossesDayAndSeason()
+		{
+			DSATime t = At(89, 23);
+			Assert.Equal(DSATime.SUMMER, t.season);
+			t.AddHours(2);
+			Assert.Equal(91, t.day);
+			Assert.Equal(1, t.hour);
+			Assert.Equal(DSATime.AUTUMN, t.season);
+		}
+
+		[Fact]
+		public void FiveDaysAfterTheTwelfthMonthEndTheYearInSpring()
+		{
+			DSATime t = At(364, 12);
+			Assert.Equal(365, t.day);
+			Assert.Equal(3, t.season);
+			t.AddHours(24);
+			Assert.Equal(1, t.day);
+			Assert.Equal(DSATime.SUMMER, t.season);
+			Assert.Equal(6, t.earthMonth);
+			Assert.Equal(21, t.earthDay);
+		}
+
+		[Fact]
+		public void SettingTheHourGoesToThatFullHourOfTheSameDay()
+		{
+			DSATime t = At(10, 14, 30);
+			t.hour = 9;
+			Assert.Equal(10 * DSATime.oneDay + 9 * DSATime.oneHourLong, t.timestamplong);
+			t.timestamp = 12.5f;
+			Assert.Equal(12 * DSATime.oneDay + 12 * DSATime.oneHourLong, t.timestamplong);
+		}
+
+		[Fact]
+		public void TimesCompareByTheirSeconds()
+		{
+			DSATime a = At(5, 10), b = At(5, 11), a2 = At(5, 10);
+			Assert.True(a < b);
+			Assert.True(b > a);
+			Assert.True(a <= a2);
+			Assert.True(a >= a2);
+			Assert.False(b <= a);
+			Assert.False(a > a2);
+		}
+
+		[Fact]
+		public void SavedTimeKeepsItsSeconds()
+		{
+			DSATime t = new DSATime(1026L * DSATime.oneDay + 59);
+			XmlSerializer xs = new XmlSerializer(typeof(DSATime));
+			StringWriter w = new StringWriter();
+			xs.Serialize(w, t);
+			DSATime back = (DSATime)xs.Deserialize(new StringReader(w.ToString()));
+			Assert.Equal(t.timestamplong, back.timestamplong);
+		}
+
+		[Fact]
+		public void LoadSwitchesTheLanguage()
+		{
+			GameData.Load();
+			LanveLio l = LanveLio.instance;
+			int loaded = 0;
+			LanveLio.onLoaded = () => loaded++;
+			try
+			{
+				l.currentLanguage = "en";
+				Assert.Equal("D", LanveLio.Loca("text_singledieabbrevation"));
+				Assert.False(l.KeyExists("effect_poison"));
+				l.currentLanguage = "en";
+				Assert.Equal(1, loaded);
+			}
+			finally
+			{
+				LanveLio.onLoaded = null;
+				l.Load("de");
+			}
+			Assert.Equal("de", l.currentLanguage);
+			Assert.Equal("W", LanveLio.Loca("text_singledieabbrevation"));
+		}
+
+		[Fact]
+		public void PricesAndWeightsAreFormatted()
+		{
+			GameData.Load();
+			LanveLio l = LanveLio.instance;
+			Assert.Equal("12 D 4 H", LanveLio.LocaPrice(1204, false, " "));
+			Assert.Equal("5 H", l.GetPrice(5));
+			Assert.Equal("1240 Unzen", l.GetWeight(1240));
+			Assert.Equal("40\nUnzen", l.GetWeight(40, true));
+		}
+
+		[Fact]
+		public void TextWithVoKeyAsksForItsVoiceover()
+		{
+			GameData.Load();
+			LanveLio l = LanveLio.instance;
+			string heard = null;
+			System.Action<string> h = code => heard = code;
+			l.HandleVoiceover += h;
+			try
+			{
+				LanveLio.Loca("text_weight");
+				Assert.Null(heard);
+				Assert.Equal("Willkommen", LanveLio.Loca("text_greeting"));
+				Assert.Equal("text_greeting", heard);
+			}
+			finally
+			{
+				l.HandleVoiceover -= h;
+			}
+		}
+
+		[Fact]
+		public void VoiceoverStateIsKeptForKnownTextsOnly()
+		{
+			GameData.Load();
+			LanveLio l = LanveLio.instance;
+			Assert.Equal(EVOState.check, l.GetVOState("text_weight"));
+			LanveLio.LocaSetVOState("text_weight", EVOState.NotFound);
+			LanveLio.LocaSetVOState("no_such_key", EVOState.NotFound);
+			Assert.Equal(EVOState.NotFound, l.GetVOState("text_weight"));
+			Assert.Equal(EVOState.Unknown, l.GetVOState("no_such_key"));
+			LanveLio.LocaSetVOState("text_weight", EVOState.check);
+		}
+
+		[Fact]
+		public void TemperatureFollowsTheDayAndRainFreezesToSnow()
+		{
+			WeatherForecast wf = new WeatherForecast { tempNight = -4, tempDay = 6, rain = WeatherForecast.Rain.light };
+			Assert.Equal(-4f, wf.getTemp(0.125f), 3);
+			Assert.Equal(6f, wf.getTemp(0.625f), 3);
+			Assert.Equal(42.8f, wf.getTempF(0.625f), 3);
+			Assert.Equal("maptext_temp_freezing", wf.getTempDesc(wf.getTemp(0.125f)));
+			Assert.Equal("maptext_weather_rain", wf.getWeatherDesc());
+			wf.tempDay = -1;
+			Assert.Equal("maptext_weather_snow", wf.getWeatherDesc());
+		}
+
+		[Fact]
+		public void ClearSkyTypeDependsOnTheSeason()
+		{
+			WeatherForecast wf = new WeatherForecast { wind = WeatherForecast.Wind.Strong };
+			wf.calcUWSvalue(DSATime.AUTUMN);
+			Assert.Equal(13, wf.uwsValue);
+			wf.calcUWSvalue(DSATime.WINTER);
+			Assert.Equal(7, wf.uwsValue);
+			wf.rain = WeatherForecast.Rain.heavy;
+			wf.calcUWSvalue(DSATime.SUMMER);
+			Assert.Equal(12, wf.uwsValue);
+		}
+	}
+}
