@@ -54,7 +54,7 @@ namespace PRIVIVAN
         Temple = tempel, tt_temple = tempel, Tavern = taverne, tt_tavern = taverne, Healer = heiler, tt_healer = heiler,
         TraderMixed = handel_gemischt, tt_trader_general = handel_gemischt, TraderWeapons = handel_waffen, tt_trader_weapons = handel_waffen,
         TraderHerbs = handel_kraeuter, tt_trader_herbs = handel_kraeuter, Hostel = herberge, tt_hostel = herberge, Blacksmith = schmied, tt_blackSmith = schmied,
-        MarketMixed = marktplatz_gemischt, hexmarket = marktplatz_gemischt, MarketWeapons = marktplatz_waffen, hexmarket_w = marktplatz_waffen,
+        MarketMixed = marktplatz_gemischt, MarketWeapons = marktplatz_waffen, hexmarket_w = marktplatz_waffen,
         MarketHerbs = marktplatz_kraeuter, hexmarket_h = marktplatz_kraeuter, Population = haus, tt_simpleHouse = haus, ShopExternal = wegweiser, tt_sryLinkExternal = wegweiser,
         MDHostel = taverneundherberge, tinfo_hostel = taverneundherberge, enterTavern = taverneundherberge, Shelter = lager, tt_portcam = lager,
         Harbor = hafen, tt_seaOutTo = hafen, vesselExit = hafen, TownBoundary = stadtgrenze, tt_landOutTo = stadtgrenze, NPC = person

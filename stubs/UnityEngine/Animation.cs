@@ -5,7 +5,6 @@ namespace UnityEngine {
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
 	public class AnimationState {
-		public string name;
 		public float speed = 1f, time, length;
 		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 	}
@@ -13,7 +12,7 @@ namespace UnityEngine {
 	public class Animation : Behaviour {
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		public AnimationClip clip;
-		public AnimationState this[string name] { get { AnimationState s; if (!states.TryGetValue(name, out s)) states[name] = s = new AnimationState { name = name }; return s; } }
+		public AnimationState this[string name] { get { AnimationState s; if (!states.TryGetValue(name, out s)) states[name] = s = new AnimationState(); return s; } }
 		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
 		public bool Play(string animation, PlayMode mode) { this[animation].time = 0f; return true; }

@@ -1,6 +1,7 @@
 // Stand-in for Unity's asset types (textures, materials, meshes, clips, text): they hold their values and draw or play nothing.
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine {
 	public class Texture : Object {
@@ -22,7 +23,31 @@ namespace UnityEngine {
 		}
 		static int BE(byte[] d, int at, int n) { int v = 0; for (int i = 0; i < n; i++) v = (v << 8) | d[at + i]; return v; }
 		public void ReadPixels(Rect source, int destX, int destY) { }
-		public byte[] EncodeToPNG() { return new byte[0]; }
+		// A PNG of the texture's size (RGBA, 8 bits); nothing draws into textures here, so every pixel is transparent black.
+		public byte[] EncodeToPNG() {
+			byte[] rows = new byte[(width * 4 + 1) * height];
+			MemoryStream z = new MemoryStream();
+			z.WriteByte(0x78); z.WriteByte(0x9C);
+			using (DeflateStream d = new DeflateStream(z, CompressionMode.Compress, true)) d.Write(rows, 0, rows.Length);
+			uint a = 1, b = 0;
+			foreach (byte x in rows) { a = (a + x) % 65521; b = (b + a) % 65521; }
+			Put(z, b << 16 | a);
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10 }, 0, 8);
+			MemoryStream ihdr = new MemoryStream();
+			Put(ihdr, (uint)width); Put(ihdr, (uint)height); ihdr.Write(new byte[] { 8, 6, 0, 0, 0 }, 0, 5);
+			Chunk(png, "IHDR", ihdr.ToArray()); Chunk(png, "IDAT", z.ToArray()); Chunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+		static void Put(Stream s, uint v) { for (int i = 24; i >= 0; i -= 8) s.WriteByte((byte)(v >> i)); }
+		static void Chunk(Stream s, string type, byte[] data) {
+			byte[] td = new byte[4 + data.Length];
+			for (int i = 0; i < 4; i++) td[i] = (byte)type[i];
+			data.CopyTo(td, 4);
+			uint crc = 0xFFFFFFFF;
+			foreach (byte x in td) { crc ^= x; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1)); }
+			Put(s, (uint)data.Length); s.Write(td, 0, td.Length); Put(s, ~crc);
+		}
 	}
 
 	public class RenderTexture : Texture {
@@ -34,7 +59,6 @@ namespace UnityEngine {
 		public bool isPlaying { get; private set; }
 		public AudioClip audioClip { get; set; }
 		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
 	}
 
 	public class Material : Object {
@@ -63,12 +87,21 @@ namespace UnityEngine {
 	public class WWW : IDisposable {
 		byte[] data;
 		public string error { get; private set; }
-		public bool isDone { get { return true; } }
 		public WWW(string url) {
 			try { data = File.ReadAllBytes(new Uri(url).LocalPath); } catch (Exception e) { error = e.Message; }
 		}
 		public Texture2D texture { get { Texture2D t = new Texture2D(2, 2); if (data != null) t.LoadImage(data); return t; } }
-		public AudioClip GetAudioClip(bool threeD, bool stream) { return new AudioClip(); }
+		// The clip's length from Ogg Vorbis data: the last page's granule position (samples) over the sample rate.
+		public AudioClip GetAudioClip(bool threeD, bool stream) {
+			AudioClip clip = new AudioClip();
+			string s = data == null ? "" : System.Text.Encoding.GetEncoding(28591).GetString(data);
+			int id = s.IndexOf("\x01vorbis"), last = s.LastIndexOf("OggS");
+			if (id >= 0 && id + 16 <= s.Length && last >= 0 && last + 14 <= s.Length) {
+				uint rate = BitConverter.ToUInt32(data, id + 12);
+				if (rate > 0) clip.length = (float)((double)BitConverter.ToInt64(data, last + 6) / rate);
+			}
+			return clip;
+		}
 		public void Dispose() { }
 	}
 }

@@ -9,7 +9,6 @@ namespace UnityEngine {
 		public void Play() { started = Time.time; }
 		public void Stop() { started = float.NegativeInfinity; }
 		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
 	}
 

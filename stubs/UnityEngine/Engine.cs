@@ -18,8 +18,6 @@ namespace UnityEngine {
 		static bool levelAdditive;
 		static bool endOfFrame;
 		internal static float levelLoadTime;
-		// Called with the level's name when a level load (Application.LoadLevel...) completes at the end of a frame; a host builds the level's objects here.
-		public static Action<string> levelLoader;
 
 		// Advances Time by deltaTime seconds, then runs Start (first frame of a script), Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, Destroy and level loads.
 		public static void Frame(float deltaTime = 1f / 60f) {
@@ -109,12 +107,11 @@ namespace UnityEngine {
 			if (!levelAdditive) foreach (GameObject g in gameObjects.ToArray()) if (g && g.transform.parent == null && !g.keep) DestroyNow(g);
 			levelLoadTime = Time.time;
 			Application.loadedLevelName = levelName;
-			if (levelLoader != null) levelLoader(levelName);
 			op.isDone = true;
 		}
 
 		// Instantiate: copies the object graph (GameObjects, components with their serialized fields, children); references inside the graph point to the copies.
-		internal static Object Clone(Object original) {
+		internal static Object Clone(Object original, Vector3? position = null, Quaternion rotation = default(Quaternion)) {
 			if (!(original is GameObject || original is Component)) { Object o = original.Copy(); o.name += "(Clone)"; return o; }
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
@@ -125,6 +122,7 @@ namespace UnityEngine {
 				foreach (var kv in map) if (kv.Key is Component && !(kv.Key is Transform)) CopyFields((Component)kv.Key, (Component)kv.Value, map);
 			} finally { suspend--; }
 			copy.name = src.name + "(Clone)";
+			if (position.HasValue) { copy.transform.position = position.Value; copy.transform.rotation = rotation; }
 			Sync(copy);
 			return map[original];
 		}
@@ -142,7 +140,7 @@ namespace UnityEngine {
 			Assembly own = typeof(Object).Assembly;
 			for (Type t = src.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (t.Assembly == own || (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly)
+					if ((t.Assembly == own || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly)
 						f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 		static object Remap(object v, Dictionary<Object, Object> map) {
@@ -219,10 +217,9 @@ namespace UnityEngine {
 				object w = c.wait;
 				bool ready;
 				if (w is WaitForEndOfFrame) ready = endOfFrame && !(c.atEnd && c.frame == Time.frameCount);
-				else if (endOfFrame || w is Coroutine) ready = false;
+				else if (endOfFrame || w is Coroutine || c.frame == Time.frameCount) ready = false;
 				else if (w is WaitForSeconds) ready = Time.time >= c.until;
-				else if (w is AsyncOperation) ready = ((AsyncOperation)w).isDone;
-				else ready = Time.frameCount > c.frame;
+				else ready = !(w is AsyncOperation) || ((AsyncOperation)w).isDone;
 				if (ready) Advance(c);
 			}
 		}

@@ -50,7 +50,6 @@ namespace UnityEngine {
 			foreach (Component c in components) if (c is T && c) { l.Add((T)c); if (first) return; }
 			if (children) foreach (Transform t in transform.children) { t.gameObject.Collect(l, true, inactive, first); if (first && l.Count > 0) return; }
 		}
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) {
 			if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
@@ -61,7 +60,6 @@ namespace UnityEngine {
 			for (Transform t = transform; t != null; t = t.parent) got |= Engine.Send(t.gameObject, methodName, value);
 			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) {
 			bool got = false;

@@ -16,14 +16,14 @@ namespace UnityEngine {
 
 	public enum KeyCode { None = 0, Tab = 9, Return = 13, Pause = 19, Escape = 27, Space = 32, A = 97, D = 100, S = 115, W = 119, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, LeftShift = 304 }
 
-	public struct Resolution { public int width, height, refreshRate; }
+	public struct Resolution { public int width, height; }
 
 	public static class Screen {
 		public static int width { get; private set; }
 		public static int height { get; private set; }
 		public static bool fullScreen, showCursor = true, lockCursor;
 		static Screen() { width = 1024; height = 768; }
-		public static Resolution[] resolutions { get { return new Resolution[] { new Resolution { width = width, height = height, refreshRate = 60 } }; } }
+		public static Resolution[] resolutions { get { return new Resolution[] { new Resolution { width = width, height = height } }; } }
 		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
 	}
 }

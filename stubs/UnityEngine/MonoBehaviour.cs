@@ -8,7 +8,6 @@ namespace UnityEngine {
 			if (!gameObject.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!"); return null; }
 			return Engine.StartCoroutine(this, routine, null);
 		}
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value) {
 			IEnumerator e = (IEnumerator)Engine.Call(this, methodName, value, true);
 			if (!gameObject.activeInHierarchy) return StartCoroutine(e);

@@ -20,12 +20,7 @@ namespace UnityEngine {
 			if (go) go.transform.root.gameObject.keep = true;
 		}
 		public static Object Instantiate(Object original) { return Engine.Clone(original); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			Object c = Engine.Clone(original);
-			Transform t = c is GameObject ? ((GameObject)c).transform : c is Component ? ((Component)c).transform : null;
-			if (t != null) { t.position = position; t.rotation = rotation; }
-			return c;
-		}
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation); }
 		internal Object Copy() { return (Object)MemberwiseClone(); }
 	}
 }

@@ -14,7 +14,7 @@ namespace UnityEngine {
 
 	public class Rigidbody : Component {
 		public bool freezeRotation;
-		public Vector3 centerOfMass, velocity;
+		public Vector3 centerOfMass;
 		public float sleepAngularVelocity;
 		public void AddForceAtPosition(Vector3 force, Vector3 position) { }
 	}

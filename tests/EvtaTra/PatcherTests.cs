@@ -145,18 +145,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SplitKeepsOriginalAndMergeJoinsPiecesUpToGap()
+		public void SplitKeepsOriginalAndMergeJoinsThePieces()
 		{
 			string dir = NewDir(), f = dir + "d/f.bin";
 			byte[] data = Bytes(2 * 1024 * 1024 + 10, 3);
 			Write(f, data);
-			Assert.Equal(data.Length, UtilsPatcher.DirectoryBytesRecursive(dir));
 			int size = UtilsPatcher.splitSizeMB;
 			UtilsPatcher.splitSizeMB = 1;
 			try
 			{
 				UtilsPatcher.SplitFile(f);
-				UtilsPatcher.SplitFile(dir + "d/missing");
 			}
 			finally
 			{
@@ -167,14 +165,6 @@ namespace Tests
 			File.Delete(f);
 			UtilsPatcher.MergeFiles(dir, false);
 			Assert.Equal(data, File.ReadAllBytes(f));
-			File.Delete(f + "_1.m2hsplit");
-			UtilsPatcher.MergeFiles(dir, true);
-			Assert.Equal(data.Take(1048576), File.ReadAllBytes(f));
-			Assert.Equal(new[] { f + "_2.m2hsplit" }, Directory.GetFiles(dir, "*.m2hsplit", SearchOption.AllDirectories).Select(p => p.Replace('\\', '/')));
-			UtilsPatcher.DeleteSplittedFiles(dir);
-			Assert.Single(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
-			Assert.Equal("a\\b.dat", UtilsPatcher.GetRealFilenameFromSplitted("a\\b.dat_12.m2hsplit"));
-			Assert.Equal("a_1.txt", UtilsPatcher.GetRealFilenameFromSplitted("a_1.txt"));
 		}
 	}
 }

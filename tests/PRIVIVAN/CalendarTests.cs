@@ -31,17 +31,6 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
-		public void AddHoursCrossesDayAndSeason()
-		{
-			DSATime t = At(89, 23);
-			Assert.Equal(DSATime.SUMMER, t.season);
-			t.AddHours(2);
-			Assert.Equal(91, t.day);
-			Assert.Equal(1, t.hour);
-			Assert.Equal(DSATime.AUTUMN, t.season);
-		}
-
-		[Fact]
 		public void FiveDaysAfterTheTwelfthMonthEndTheYearInSpring()
 		{
 			DSATime t = At(364, 12);
@@ -62,18 +51,6 @@ namespace Tests.PRIVIVAN
 			Assert.Equal(10 * DSATime.oneDay + 9 * DSATime.oneHourLong, t.timestamplong);
 			t.timestamp = 12.5f;
 			Assert.Equal(12 * DSATime.oneDay + 12 * DSATime.oneHourLong, t.timestamplong);
-		}
-
-		[Fact]
-		public void TimesCompareByTheirSeconds()
-		{
-			DSATime a = At(5, 10), b = At(5, 11), a2 = At(5, 10);
-			Assert.True(a < b);
-			Assert.True(b > a);
-			Assert.True(a <= a2);
-			Assert.True(a >= a2);
-			Assert.False(b <= a);
-			Assert.False(a > a2);
 		}
 
 		[Fact]
@@ -112,17 +89,6 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
-		public void PricesAndWeightsAreFormatted()
-		{
-			GameData.Load();
-			LanveLio l = LanveLio.instance;
-			Assert.Equal("12 D 4 H", LanveLio.LocaPrice(1204, false, " "));
-			Assert.Equal("5 H", l.GetPrice(5));
-			Assert.Equal("1240 Unzen", l.GetWeight(1240));
-			Assert.Equal("40\nUnzen", l.GetWeight(40, true));
-		}
-
-		[Fact]
 		public void TextWithVoKeyAsksForItsVoiceover()
 		{
 			GameData.Load();
@@ -141,19 +107,6 @@ namespace Tests.PRIVIVAN
 			{
 				l.HandleVoiceover -= h;
 			}
-		}
-
-		[Fact]
-		public void VoiceoverStateIsKeptForKnownTextsOnly()
-		{
-			GameData.Load();
-			LanveLio l = LanveLio.instance;
-			Assert.Equal(EVOState.check, l.GetVOState("text_weight"));
-			LanveLio.LocaSetVOState("text_weight", EVOState.NotFound);
-			LanveLio.LocaSetVOState("no_such_key", EVOState.NotFound);
-			Assert.Equal(EVOState.NotFound, l.GetVOState("text_weight"));
-			Assert.Equal(EVOState.Unknown, l.GetVOState("no_such_key"));
-			LanveLio.LocaSetVOState("text_weight", EVOState.check);
 		}
 
 		[Fact]

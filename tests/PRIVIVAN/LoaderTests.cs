@@ -36,13 +36,15 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
-		public void TextsFormatArgumentsAndPrices()
+		public void TextsFormatArgumentsPricesAndWeights()
 		{
 			GameData.Load();
 			Assert.Equal("Alrik ist vergiftet (3)", LanveLio.Loca("effect_poison", "Alrik", 3));
 			Assert.Equal("no_such_key", LanveLio.Loca("no_such_key"));
 			Assert.Equal("12 D, 4 H", LanveLio.LocaPrice(1204, false));
 			Assert.Equal("0 D, 0 S, 5 H", LanveLio.LocaPrice(5, true));
+			Assert.Equal("1240 Unzen", LanveLio.instance.GetWeight(1240));
+			Assert.Equal("40\nUnzen", LanveLio.instance.GetWeight(40, true));
 		}
 
 		[Fact]

@@ -26,6 +26,13 @@ namespace Tests.PRIVIVAN
 			return party;
 		}
 
+		static string Save(Party p)
+		{
+			StringWriter w = new StringWriter();
+			new XmlSerializer(typeof(Party)).Serialize(w, p);
+			return w.ToString();
+		}
+
 		static T Settings<T>(string xml) where T : AbstractLoadableFromNode, new()
 		{
 			XmlDocument doc = new XmlDocument();
@@ -60,11 +67,17 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
-		public void PartyWithTownDungeonAndQuestStatesIsSavedAndReadBack()
+		public void PartyWithHeroTownDungeonAndQuestStatesIsSavedAndReadBack()
 		{
 			ItemTests.LoadItems();
 			Party party = new Party();
 			party.partypart.Add(new PartyPart());
+			PlayerCharacter pc = GameData.Hero();
+			pc.addToInventory(new Item(1));
+			pc.moveInventoryItem("inventory01", "weapon");
+			pc.addToInventory(new Item(4) { count = 3 });
+			party.ap.character.Add(pc);
+			party.currentTime = 103.5f;
 			party.getBuildingState("thorwal", "hostel_3").val1 = 2;
 			party.getTownState("thorwal").specialstate["bridge"] = "down";
 			DungeonState ds = new DungeonState { fowData = "fog", fowSize = new Point(4, 5) };
@@ -80,10 +93,13 @@ namespace Tests.PRIVIVAN
 			party.guardlist[1] = 3;
 
 			party.doSave();
-			StringWriter w = new StringWriter();
-			new XmlSerializer(typeof(Party)).Serialize(w, party);
-			Party back = (Party)new XmlSerializer(typeof(Party)).Deserialize(new StringReader(w.ToString()));
+			string xml = Save(party);
+			Party back = (Party)new XmlSerializer(typeof(Party)).Deserialize(new StringReader(xml));
 
+			Assert.Equal(xml, Save(back));
+			Assert.Equal(1, back.ap.character[0].inventory["weapon"].itemid);
+			Assert.Equal(3, back.ap.character[0].inventory["inventory01"].count);
+			Assert.Equal(103.5f, back.currentTime);
 			Assert.Equal(Party.CURRENTVERSION, back.savedVersion);
 			Assert.True(back.hasBuildingState("thorwal", "hostel_3"));
 			Assert.Equal(2, back.getBuildingState("thorwal", "hostel_3").val1);
@@ -193,9 +209,7 @@ namespace Tests.PRIVIVAN
 			Assert.Equal(party.currentTime + 10, party.getCompanionState("ulwulf").nextEvent.timestamp, 3);
 			Assert.Equal(7, party.addCompanion("ulwulf").attr("XP"));
 
-			StringWriter sw = new StringWriter();
-			new XmlSerializer(typeof(Party)).Serialize(sw, party);
-			Party back = (Party)new XmlSerializer(typeof(Party)).Deserialize(new StringReader(sw.ToString()));
+			Party back = (Party)new XmlSerializer(typeof(Party)).Deserialize(new StringReader(Save(party)));
 			Assert.Equal("ulwulf", back.cCompanion);
 			Assert.Equal(180f, back.getCompanionState("ulwulf").conf.maxStay);
 		}

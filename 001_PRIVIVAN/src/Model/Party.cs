@@ -307,12 +307,12 @@ namespace PRIVIVAN.Model
 
         public void addDurableEffect(string intname, bool ignoreerrors = false)
         {
-            ap.addDurableEffect(intname, ignoreerrors);
+            foreach (PartyPart pp in partypart) pp.addDurableEffect(intname, ignoreerrors);
         }
 
         public void removeDurableEffect(string intname, bool removeAll = true)
         {
-            ap.removeDurableEffect(intname, removeAll);
+            foreach (PartyPart pp in partypart) pp.removeDurableEffect(intname, removeAll);
         }
 
         public void SanitizeParty()

@@ -99,7 +99,7 @@ public static class NGUIMath
 		return CalculateRelativeWidgetBounds(t, t);
 	}
 
-	// Bounds, in root's local space, of the widgets under child; each widget spans its local scale around its position.
+	// Bounds, in root's local space, of the widgets under child; each widget spans its relativeSize, scaled by its transform, around its position.
 	internal static Bounds CalculateRelativeWidgetBounds(Transform root, Transform child)
 	{
 		UIWidget[] widgets = child.GetComponentsInChildren<UIWidget>();
@@ -109,9 +109,10 @@ public static class NGUIMath
 		Bounds b = new Bounds(Vector3.zero, Vector3.zero);
 		foreach (UIWidget w in widgets)
 		{
+			Vector2 size = w.relativeSize;
 			for (int i = 0; i < 4; i++)
 			{
-				Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, 0f);
+				Vector3 corner = new Vector3(((i & 1) == 0 ? -0.5f : 0.5f) * size.x, ((i & 2) == 0 ? -0.5f : 0.5f) * size.y, 0f);
 				Vector3 p = toLocal.MultiplyPoint3x4(w.cachedTransform.TransformPoint(corner));
 				if (first) { b = new Bounds(p, Vector3.zero); first = false; }
 				else b.Encapsulate(p);
