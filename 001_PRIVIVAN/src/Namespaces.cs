@@ -6,5 +6,4 @@ namespace UI { }
 namespace TelriRix { }
 namespace Common { }
 namespace ExtensionMethods { }
-namespace KGFMapTile { }
 namespace AiUtility { }

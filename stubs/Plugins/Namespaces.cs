@@ -2,5 +2,4 @@
 namespace HutongGames.PlayMaker { class Namespace { } }
 namespace Ez.Pooling { class Namespace { } }
 namespace KGF { class Namespace { } }
-namespace KGTools { class Namespace { } }
 namespace KGFMapTile { class Namespace { } }
