@@ -23,6 +23,7 @@ public static class GameHost {
 		CharacterView v = Add<CharacterView>("CharacterSlot", bar);
 		Transform t = v.transform;
 		v.cname = Add<UILabel>("Name", t);
+		v.gameObject.AddComponent<UICraftyColorTint>().target = v.cname;
 		v.charimg = Add<UITexture>("Picture", t);
 		v.health = Add<UIFilledSprite>("LE", t);
 		v.magic = Add<UIFilledSprite>("AE", t);
@@ -34,6 +35,15 @@ public static class GameHost {
 		v.statDead = Add<UISprite>("Dead", t);
 		v.statDisplay = new UISprite[6];
 		for (int i = 0; i < 6; i++) v.statDisplay[i] = Add<UISprite>("State" + i, t);
+	}
+
+	// A music player with its two sources, which it crossfades, and a town tune, its fallback for every list.
+	static MusicControl Music(string name) {
+		MusicControl m = Add<MusicControl>(name);
+		m.audio1 = Add<AudioSource>("Source1", m.transform);
+		m.audio2 = Add<AudioSource>("Source2", m.transform);
+		m.musicTown = new[] { new AudioClip { name = "town", length = 60f } };
+		return m;
 	}
 
 	// MCP's object stays inactive while its children are built and its fields set; activating it runs the Awakes.
@@ -51,6 +61,8 @@ public static class GameHost {
 		Add<Camera>("DungeonCam", mcp.currentParty.transform).gameObject.SetActive(false);
 		mcp.mapsys = new GameObject("Minimap").AddComponent<KGFMapSystem>();
 		mcp.lblVersion = Add<UILabel>("Version");
+		mcp.devPanel = Node("DevPanel", null, false).AddComponent<UIPanel>();
+		mcp.devInfoLabel = Add<UILabel>("DevInfo", mcp.devPanel.transform);
 		mcp.loadingScreen = Add<UIPanel>("LoadingScreen");
 		mcp.texLoading = Add<UITexture>("LoadingTexture", mcp.loadingScreen.transform);
 		mcp.lblLoading = Add<UILabel>("LoadingLabel", mcp.loadingScreen.transform);
@@ -58,7 +70,7 @@ public static class GameHost {
 		mcp.UICompass = Node("UICompass", null, false);
 		mcp.UICombat = Node("UICombat", null, false);
 		mcp.UIMap = Node("UIMap", null, false);
-		mcp.UITimeMinimap = Node("UITimeMinimap", null, false);
+		mcp.UITimeMinimap = Node("UITimeMinimap");
 		TimeDisplayCombiElement clock = mcp.UITimeMinimap.AddComponent<TimeDisplayCombiElement>();
 		clock.timeDisp = Add<UISprite>("Hand", clock.transform);
 		clock.coverSprite = Add<UISprite>("Cover", clock.transform);
@@ -67,8 +79,9 @@ public static class GameHost {
 		mcp.UIChars = Add<DDCharacters>("UIChars");
 		Slot(mcp.UIChars.transform);
 		mcp.map = Add<MapController>("Map");
-		mcp.musicHD = Add<MusicControl>("MusicHD");
-		mcp.musicLegacy = Add<MusicControl>("MusicLegacy");
+		mcp.timeCont = Add<TimeController>("Time");
+		mcp.musicHD = Music("MusicHD");
+		mcp.musicLegacy = Music("MusicLegacy");
 		mcp.musicLegacy.gameObject.SetActive(false);
 		mcp.footstepsc = Add<FootstepSoundControl>("Footsteps");
 		mcp.footstepsc.playa = mcp.footstepsc.gameObject.AddComponent<AudioSource>();
@@ -85,8 +98,8 @@ public static class GameHost {
 		return mcp;
 	}
 
-	// The game has started once the party is loaded and the main UI is active.
-	public static bool Started { get { return MCP.cp != null && MCP.mInst.UITimeMinimap.activeSelf; } }
+	// The game has started once the party is loaded and the main UI is active (its compass shows in the main UI only).
+	public static bool Started { get { return MCP.cp != null && MCP.mInst.UICompass.activeSelf; } }
 
 	public static bool Run(int maxFrames) {
 		for (int i = 0; i < maxFrames && !Started; i++) Engine.Frame();

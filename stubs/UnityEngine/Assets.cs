@@ -11,6 +11,8 @@ namespace UnityEngine {
 
 	public class Texture2D : Texture {
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		// Resources.Load's blank placeholder.
+		Texture2D() { }
 		// Reads the size from PNG or JPEG data, as Unity resizes the texture to the image it loads.
 		public bool LoadImage(byte[] data) {
 			if (data == null || data.Length < 24) return false;

@@ -1,17 +1,28 @@
-// Stand-in for Unity's Resources and AssetBundle (Unity 4 API): there are no built-in assets here, so loads find nothing.
+// Stand-in for Unity's Resources and AssetBundle (Unity 4 API): there is no art here, so a load gives a blank placeholder of the asked type,
+// a prefab when no type is asked: a blank GameObject kept out of the scene, as a prefab is, or a blank texture, material, clip, ...
 using System;
 using System.IO;
 
 namespace UnityEngine {
 	public static class Resources {
-		public static Object Load(string path) { return null; }
-		public static Object Load(string path, Type systemTypeInstance) { return null; }
+		public static Object Load(string path) { return Load(path, typeof(GameObject)); }
+		public static Object Load(string path, Type systemTypeInstance) {
+			string name = Path.GetFileName(path);
+			if (systemTypeInstance == typeof(GameObject)) {
+				GameObject go = new GameObject(name);
+				Engine.gameObjects.Remove(go);
+				return go;
+			}
+			Object o = (Object)Activator.CreateInstance(systemTypeInstance, true);
+			o.name = name;
+			return o;
+		}
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
 	}
 
 	public class AssetBundle : Object {
 		public static AssetBundle CreateFromFile(string path) { return File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null; }
-		public Object Load(string name) { return null; }
+		public Object Load(string name) { return Resources.Load(name); }
 		public void Unload(bool unloadAllLoadedObjects) { destroyed = true; }
 	}
 }

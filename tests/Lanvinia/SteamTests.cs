@@ -1,0 +1,43 @@
+using ManagedSteam;
+using ManagedSteam.SteamTypes;
+using UnityEngine;
+using Xunit;
+
+public class SteamTests {
+	static void StartGame() {
+		if (GameHost.Started) return;
+		GameHost.Build();
+		Assert.True(GameHost.Run(3000));
+	}
+
+	// An inside scene as its level brings it: tagged for MCP to find, naming the add-on it needs (0: none). True if MCP opened it.
+	static bool LoadScene(string name, int requiredid) {
+		GameObject scene = new GameObject(name) { tag = "InsideScene" };
+		scene.AddComponent<InsideScene>().requiredid = requiredid;
+		bool opened = false;
+		MCP.mInst.StartCoroutine(MCP.mInst.LoadHouseSubscene(name, () => opened = true));
+		for (int i = 0; i < 10; i++) Engine.Frame();
+		return opened && MCP.mInst.insideScenes.ContainsKey(name);
+	}
+
+	[Fact]
+	public void AnAddOnSceneIsRefusedUnlessItsAddOnIsInstalled() {
+		StartGame();
+		Assert.True(LoadScene("steam_base", 0));
+		SteamApps apps = (SteamApps)Steamworks.SteamInterface.Apps;
+		apps.installed.Add(new AppID(4712));
+		Assert.True(LoadScene("steam_owned", 4712));
+		apps.installed.Remove(new AppID(4712));
+		// Last: with no location loaded, MCP's clean-up after a refusal stops before it destroys the still tagged scene.
+		Assert.False(LoadScene("steam_addon", 4711));
+	}
+
+	[Fact]
+	public void AnAchievementTheGameSetsReachesTheStore() {
+		StartGame();
+		bool achieved;
+		MCP.mInst.StatsController.SetAchievementUnlocked("ACH_TRAP");
+		Assert.True(Steamworks.SteamInterface.Stats.GetAchievement("ACH_TRAP", out achieved));
+		Assert.True(achieved);
+	}
+}
