@@ -215,9 +215,7 @@ namespace PRIVIVAN
 		}
 
 		/**Result of a single skilltest. */
-		public enum RollResult {criticalsuccess, autosuccess, success, failure, autofailure, criticalfailure,
-			CriticalSuccess = criticalsuccess, crit = criticalsuccess, critsuccess = criticalsuccess, autocrit = autosuccess, Success = success,
-			CriticalFailure = criticalfailure, critfail = criticalfailure, KRITFAIL = criticalfailure}
+		public enum RollResult {criticalsuccess, autosuccess, success, failure, autofailure, criticalfailure}
 		/// <summary>
 		/// Three d20 results checked against three attributes. restskill is the skill left over
 		/// after covering the misses.

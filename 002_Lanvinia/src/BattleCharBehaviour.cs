@@ -1242,13 +1242,13 @@ public class BattleCharBehaviour : MonoBehaviour {
         // One random variation from 0 to 99 is shared by whichever weapon class is chosen below.
         int variation = UnityEngine.Random.Range(0, 100);
 
-        if (data.npc.currentWeapon == cAttackType.NOW) {
+        if (data.npc.currentWeapon == cAttackType.unarmed) {
             bca.unsetWeapon(true);
-        } else if (data.npc.currentWeapon == cAttackType.SW) {
+        } else if (data.npc.currentWeapon == cAttackType.ranged) {
             bca.setItemDispclass(ItemClass.schusswaffen, bca.rightHand, variation);
-        } else if (data.npc.currentWeapon == cAttackType.WW) {
+        } else if (data.npc.currentWeapon == cAttackType.throwing) {
             bca.setItemDispclass(ItemClass.wurfwaffen, bca.rightHand, variation);
-        } else if (data.npc.currentWeapon == cAttackType.ZAUBER) {
+        } else if (data.npc.currentWeapon == cAttackType.magic) {
             bca.setItemDispclass(ItemClass.zauberstaebe, bca.rightHand, variation);
         } else {
             ItemClass[] options = {ItemClass.aexte, ItemClass.hiebwaffen, ItemClass.stichwaffen,

@@ -817,7 +817,7 @@ public class BattleController : MonoBehaviour, IBattleController {
 		currentTarget.setState("target");
         currentTarget.highlight_target = false;
 		bs.calculateAttack(currentAttacker.data,currentTarget.data,
-            bs.curChar.chosenaction == ActionChoice.Melee,false);
+            bs.curChar.chosenaction == ActionChoice.melee,false);
 
         if (!currentAttacker.data.isnpc) {
             // ACH_BATTLE_AXE unlocks on any attack by a player character wielding item 11.
@@ -950,9 +950,9 @@ public class BattleController : MonoBehaviour, IBattleController {
 				// 25% chance to display an actioncam
                 bav.activateActionCam(camFrom,camTo);
 			}
-            if (currentAttacker.data.chosenaction == ActionChoice.Magic) {
+            if (currentAttacker.data.chosenaction == ActionChoice.magic) {
                 currentAttacker.attackCast(currentAttacker.data.selSpell,bs.catkResult);
-            } else if (currentAttacker.data.chosenaction == ActionChoice.Ranged) {
+            } else if (currentAttacker.data.chosenaction == ActionChoice.ranged) {
                 currentAttacker.attackRanged(bs.catkResult);
             } else {
                 // Melee passes whether the attack will be parried, so the animation can play the
@@ -1575,9 +1575,9 @@ public class BattleController : MonoBehaviour, IBattleController {
         }
 
         if (bc.selSpell != string.Empty) {
-            bc.chosenaction = ActionChoice.Magic;
+            bc.chosenaction = ActionChoice.magic;
             bav.undrawPath();
-            BattleAttackInfo attackInfo = new BattleAttackInfo { Attacker = curVisual, Defender = bcb, ActionChoice = ActionChoice.Magic };
+            BattleAttackInfo attackInfo = new BattleAttackInfo { Attacker = curVisual, Defender = bcb, ActionChoice = ActionChoice.magic };
             curVisual.SetPreviousAttack(attackInfo);
 			execSpellCharacterAt(bcb.data);
 		}
@@ -1615,14 +1615,14 @@ public class BattleController : MonoBehaviour, IBattleController {
 
     public void execCastSpellAt(BattleCharacter tgt) {
         BattleCharacter bc = bs.curChar;
-        bc.chosenaction = ActionChoice.Magic;
+        bc.chosenaction = ActionChoice.magic;
         bav.undrawPath();
         execSpellCharacterAt(tgt);
     }
 
     private void ReallyHandleAttack(BattleCharBehaviour bcb) {
 		BattleCharacter bc = bs.curChar;
-        ActionChoice action = bs.curChar.isRanged ? ActionChoice.Ranged : ActionChoice.Melee;
+        ActionChoice action = bs.curChar.isRanged ? ActionChoice.ranged : ActionChoice.melee;
         bc.chosenaction = action;
         BattleAttackInfo attackInfo = new BattleAttackInfo { Attacker = curVisual, Defender = bcb, ActionChoice = action };
         curVisual.SetPreviousAttack(attackInfo);
@@ -1686,7 +1686,7 @@ public class BattleController : MonoBehaviour, IBattleController {
         bool weaponReady = false;
 
         switch (attackInfo.ActionChoice) {
-            case ActionChoice.Melee: {
+            case ActionChoice.melee: {
                 weaponReady = CheckWeaponReady(attacker, out errorMessage);
                 if (weaponReady) {
                     // If the weapon is ready but the target is out of reach, the method returns
@@ -1702,7 +1702,7 @@ public class BattleController : MonoBehaviour, IBattleController {
                 break;
             }
 
-            case ActionChoice.Ranged: {
+            case ActionChoice.ranged: {
                 weaponReady = CheckWeaponReady(attacker, out errorMessage);
                 if (weaponReady) {
                     if (CheckDistanceRanged(attacker, defender)) {
@@ -1716,7 +1716,7 @@ public class BattleController : MonoBehaviour, IBattleController {
                 break;
             }
 
-            case ActionChoice.Magic: {
+            case ActionChoice.magic: {
                 if (CheckCanDoMagic(attacker)) {
                     HandleCastMagic(attackInfo.Defender);
                     success = true;
@@ -1749,7 +1749,7 @@ public class BattleController : MonoBehaviour, IBattleController {
 			BattleCharacter bc = bs.curChar;
             // Every click clears any half-chosen spell and action from earlier clicks.
             bs.curChar.selSpell = string.Empty;
-            bs.curChar.chosenaction = ActionChoice.None;
+            bs.curChar.chosenaction = ActionChoice.none;
             bav.undrawPath();
             if (bc == bcb.data) {
                 List<RadialMenu.Entry> enlist = new List<RadialMenu.Entry>();

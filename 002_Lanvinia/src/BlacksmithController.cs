@@ -249,7 +249,7 @@ public class BlacksmithController : InsideSceneController, ITrader {
 					acceptBarter = true;
 					str = t.Get("text_okbarter" + class_id);
 					leaveHouse = true;
-				} else if(sr.res == RollResult.KRITFAIL || tt.barterCount >= bs.maxBarterRetry) {
+				} else if(sr.res == RollResult.criticalfailure || tt.barterCount >= bs.maxBarterRetry) {
 					Messagebox.show("text_failbarterend" + class_id, false);
 					leaveHouse = true;
 				} else {

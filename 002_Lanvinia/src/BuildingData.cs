@@ -51,15 +51,15 @@ public class BuildingData : MonoBehaviour
 			// BuildingId is ut1 alone.
 			string typeId = string.Empty;
 			switch (triggertyp) {
-			case TriggerType.Blacksmith: typeId="blacksmith_";break;
-			case TriggerType.Hostel: 	 typeId="hostel_";break;
-			case TriggerType.Healer:	 typeId="healer_";break;
+			case TriggerType.schmied: typeId="blacksmith_";break;
+			case TriggerType.herberge: 	 typeId="hostel_";break;
+			case TriggerType.heiler:	 typeId="healer_";break;
 			// Shelters share the hostel prefix, so a shelter and a hostel with the same ut1
 			// resolve to the same building state.
-			case TriggerType.Shelter:    typeId="hostel_";break;
-			case TriggerType.Tavern:	 typeId="tavern_";break;
-			case TriggerType.Temple:     typeId="temple_";break;
-			case TriggerType.TraderMixed: case TriggerType.TraderHerbs: case TriggerType.TraderWeapons: typeId="trader_";break;
+			case TriggerType.lager:    typeId="hostel_";break;
+			case TriggerType.taverne:	 typeId="tavern_";break;
+			case TriggerType.tempel:     typeId="temple_";break;
+			case TriggerType.handel_gemischt: case TriggerType.handel_kraeuter: case TriggerType.handel_waffen: typeId="trader_";break;
 			}			
 			return typeId;	
 		}
@@ -90,16 +90,16 @@ public class BuildingData : MonoBehaviour
 	Color origColor;
 	/// <summary>
 	/// Shows the map icon for special triggers, for buildings with events and for every type except
-	/// NPC, Population and TownBoundary; otherwise hides an existing icon.
+	/// person, haus and stadtgrenze; otherwise hides an existing icon.
 	/// </summary>
 	public void UpdateMapIcon()
 	{
 		icon = this.GetComponentInChildren<KGFMapIcon>();
 		bool hasevents=hasEvent();
 		if ((this.trigger!="quest" && this.trigger!=string.Empty)
-		  ||(((this.triggertyp!=TriggerType.NPC)
-		  && (this.triggertyp!=TriggerType.Population)
-		  && (this.triggertyp!=TriggerType.TownBoundary))
+		  ||(((this.triggertyp!=TriggerType.person)
+		  && (this.triggertyp!=TriggerType.haus)
+		  && (this.triggertyp!=TriggerType.stadtgrenze))
 		  || (hasevents==true))
 		   ) {
 					
@@ -205,48 +205,48 @@ public class BuildingData : MonoBehaviour
 		
 		switch (triggertyp)
 		{
-		  case TriggerType.Hostel: return l.Get("text_bldtype_hostel");
-		  case TriggerType.Tavern: return l.Get("text_bldtype_tavern");
-		  case TriggerType.Healer: return l.Get("text_bldtype_healer");
-		  case TriggerType.Blacksmith: return l.Get("text_bldtype_blacksmith");
-	      case TriggerType.MDHostel: return l.Get("text_bldtype_hosteltavern");
-		  case TriggerType.TraderMixed: return l.Get("text_bldtype_tradermixed");
-		  case TriggerType.TraderWeapons: return l.Get("text_bldtype_traderweapons");
-		  case TriggerType.TraderHerbs: return l.Get("text_bldtype_traderherbs");
-		  case TriggerType.MarketMixed: return l.Get("text_bldtype_marketmixed");
-		  case TriggerType.MarketWeapons: return l.Get("text_bldtype_marketweapons");
-		  case TriggerType.MarketHerbs: return l.Get("text_bldtype_marketherbs");
-		  case TriggerType.Temple: return l.Get("text_bldtype_temple");
-		  case TriggerType.Harbor: return l.Get("text_bldtype_harbor");
-		  case TriggerType.ShopExternal: return l.Get("text_bldtype_signpost");
-		  case TriggerType.TownBoundary: return l.Get("text_bldtype_townboundary");
+		  case TriggerType.herberge: return l.Get("text_bldtype_hostel");
+		  case TriggerType.taverne: return l.Get("text_bldtype_tavern");
+		  case TriggerType.heiler: return l.Get("text_bldtype_healer");
+		  case TriggerType.schmied: return l.Get("text_bldtype_blacksmith");
+	      case TriggerType.taverneundherberge: return l.Get("text_bldtype_hosteltavern");
+		  case TriggerType.handel_gemischt: return l.Get("text_bldtype_tradermixed");
+		  case TriggerType.handel_waffen: return l.Get("text_bldtype_traderweapons");
+		  case TriggerType.handel_kraeuter: return l.Get("text_bldtype_traderherbs");
+		  case TriggerType.marktplatz_gemischt: return l.Get("text_bldtype_marketmixed");
+		  case TriggerType.marktplatz_waffen: return l.Get("text_bldtype_marketweapons");
+		  case TriggerType.marktplatz_kraeuter: return l.Get("text_bldtype_marketherbs");
+		  case TriggerType.tempel: return l.Get("text_bldtype_temple");
+		  case TriggerType.hafen: return l.Get("text_bldtype_harbor");
+		  case TriggerType.wegweiser: return l.Get("text_bldtype_signpost");
+		  case TriggerType.stadtgrenze: return l.Get("text_bldtype_townboundary");
 		  // Houses take the town display name as a format argument.
-		  case TriggerType.NPC: case TriggerType.Population: return l.Get("text_bldtype_house",MCP.mInst.currentLocation.displayname);
+		  case TriggerType.person: case TriggerType.haus: return l.Get("text_bldtype_house",MCP.mInst.currentLocation.displayname);
 		  default: return string.Empty;
 		}
 	}	
 
   public bool IsTrader {
 	get {
-			return triggertyp==TriggerType.TraderMixed || triggertyp==TriggerType.TraderHerbs || triggertyp==TriggerType.TraderWeapons;
+			return triggertyp==TriggerType.handel_gemischt || triggertyp==TriggerType.handel_kraeuter || triggertyp==TriggerType.handel_waffen;
 	}
   }
 
   public bool IsMarket {
 	get {
-			return triggertyp==TriggerType.MarketMixed || triggertyp==TriggerType.MarketHerbs || triggertyp==TriggerType.MarketWeapons;
+			return triggertyp==TriggerType.marktplatz_gemischt || triggertyp==TriggerType.marktplatz_kraeuter || triggertyp==TriggerType.marktplatz_waffen;
 	}
   }
 
   public bool IsTavern {
 	get {
-			return triggertyp==TriggerType.Tavern;
+			return triggertyp==TriggerType.taverne;
 	}
   }
 
   public bool IsTavernAndShelter {
 	get {
-			return triggertyp==TriggerType.MDHostel;
+			return triggertyp==TriggerType.taverneundherberge;
 	}
   }
 
@@ -255,7 +255,7 @@ public class BuildingData : MonoBehaviour
 	  get
 	  { bool isBanInPlace=false;
 	    // A ban end at or below float.Epsilon means no ban; only traders, markets, taverns and
-	    // MDHostel can be banned.
+	    // taverneundherberge can be banned.
 	    if (this.TimeBanEnd>float.Epsilon)
 	    {
 		   if (IsTrader || IsMarket)
@@ -301,7 +301,7 @@ public class BuildingData : MonoBehaviour
 			{
 				string eventLocalizationId=MCP.mInst.currentLocation.intname+"_event_"+this.ut1;
 				if (l.KeyExists(eventLocalizationId)) return l.Get(eventLocalizationId);
-				else if (ev.type==PRIVIVAN.Model.BuildingEvent.Type.Dialog)
+				else if (ev.type==PRIVIVAN.Model.BuildingEvent.Type.dialog)
 				{				   
 				   return l.Get("text_houseof_tooltip",GeneralDialog.getName(ev.data));
 				}
@@ -309,20 +309,20 @@ public class BuildingData : MonoBehaviour
 		}
 		switch (triggertyp)
 		{
-		  case TriggerType.Hostel:
-		  case TriggerType.Tavern:
-		  case TriggerType.Healer:
-		  case TriggerType.Blacksmith:
-	      case TriggerType.MDHostel:
-		  case TriggerType.TraderMixed:
-		  case TriggerType.TraderWeapons:
-		  case TriggerType.TraderHerbs:
+		  case TriggerType.herberge:
+		  case TriggerType.taverne:
+		  case TriggerType.heiler:
+		  case TriggerType.schmied:
+	      case TriggerType.taverneundherberge:
+		  case TriggerType.handel_gemischt:
+		  case TriggerType.handel_waffen:
+		  case TriggerType.handel_kraeuter:
                 return l.Get("text_namedbld_tooltip", getTranslationType(), getTranslationName());
-		  case TriggerType.MarketMixed:
-		  case TriggerType.MarketWeapons:
-		  case TriggerType.MarketHerbs:
-		  case TriggerType.ShopExternal: 
-		  case TriggerType.Harbor:
+		  case TriggerType.marktplatz_gemischt:
+		  case TriggerType.marktplatz_waffen:
+		  case TriggerType.marktplatz_kraeuter:
+		  case TriggerType.wegweiser: 
+		  case TriggerType.hafen:
 				return getTranslationType();
 		  default:
 				if (ut2!=string.Empty) return getTranslationName();
@@ -413,11 +413,11 @@ public class BuildingData : MonoBehaviour
 		if (ignoreEnterTrigger) return;
 		
 		// Markets never open by walking in; they open by click only.
-		if (triggertyp==TriggerType.MarketMixed || triggertyp==TriggerType.MarketWeapons || triggertyp==TriggerType.MarketHerbs) return;
+		if (triggertyp==TriggerType.marktplatz_gemischt || triggertyp==TriggerType.marktplatz_waffen || triggertyp==TriggerType.marktplatz_kraeuter) return;
 		
 		// The town boundary always reacts; other buildings react only when walk-in entry is
 		// enabled globally.
-		if (triggertyp==TriggerType.TownBoundary || MCP.buildingTriggerEnter)
+		if (triggertyp==TriggerType.stadtgrenze || MCP.buildingTriggerEnter)
 		  StartCoroutine(enterBuildingdataTrigger());
 	}
 
@@ -621,14 +621,14 @@ public class BuildingData : MonoBehaviour
 			{
 				switch (triggertyp)
 				{
-				case TriggerType.MarketMixed:
-				case TriggerType.MarketWeapons:
-				case TriggerType.MarketHerbs:
+				case TriggerType.marktplatz_gemischt:
+				case TriggerType.marktplatz_waffen:
+				case TriggerType.marktplatz_kraeuter:
 					hoursOpen = tview.GetOpeningHours("market");
 					break;
-				case TriggerType.TraderMixed:
-				case TriggerType.TraderHerbs:
-				case TriggerType.TraderWeapons:
+				case TriggerType.handel_gemischt:
+				case TriggerType.handel_kraeuter:
+				case TriggerType.handel_waffen:
 					hoursOpen = tview.GetOpeningHours("trader");
 					break;
 				}

@@ -540,8 +540,8 @@ public class CampController : InsideSceneController {
 		int mod=(MCP.cp.ctime.season==DSATime.WINTER)?-4:0;
 		switch (lrt) {
 		case LandRouteType.WILDERNESS: return mod+getMod("hunt");
-		case LandRouteType.STREET: return mod+getMod("hunt");
-		case LandRouteType.RIVER: return mod+2+getMod("hunt");
+		case LandRouteType.road: return mod+getMod("hunt");
+		case LandRouteType.freshwater: return mod+2+getMod("hunt");
 		default: return mod-2+getMod("hunt");
 		}
 	}
@@ -549,8 +549,8 @@ public class CampController : InsideSceneController {
 	private int getWaterModifier() {
 		switch (lrt) {
 			case LandRouteType.WILDERNESS: return 99;
-			case LandRouteType.STREET: return -3+getMod("water");
-			case LandRouteType.RIVER: return -2+getMod("water");
+			case LandRouteType.road: return -3+getMod("water");
+			case LandRouteType.freshwater: return -2+getMod("water");
 			default : return 4+getMod("water");
 		}
 	}
@@ -1103,7 +1103,7 @@ public class CampController : InsideSceneController {
 				
 				int healed=0;
 				
-				if (a.res==Dice.RollResult.CriticalSuccess) {
+				if (a.res==Dice.RollResult.criticalsuccess) {
 					sum*=2;
 					healed= Mathf.Min(patient.attr(Character.LE)-patient.attr(Character.cLE),sum);
 					MCP.LogDiceroll(string.Format("Critical success, healing double: base {0} tool {1} = sum {2} x2 = max {3} = final {4}",heilung,itemheal,heilung+itemheal,sum,healed),ConsoleLogType.SkillSuccess);
@@ -1115,7 +1115,7 @@ public class CampController : InsideSceneController {
 				Messagebox.show(LanveLio.Loca("camp_treatwound_success",patient.shortname,selectedChar.shortname,healed));
 				patient.healDamage(healed,true);
 			} else {
-				if (a.res==Dice.RollResult.CriticalFailure) {
+				if (a.res==Dice.RollResult.criticalfailure) {
 					Messagebox.show(LanveLio.Loca("camp_treatwound_criticalfail",patient.shortname,selectedChar.shortname));
 					MCP.mInst.StatsController.SetAchievementUnlocked("ACH_HEALING_ILLNESS");
 					patient.addDurableEffect("wundfieber",true);
@@ -1319,7 +1319,7 @@ public class CampController : InsideSceneController {
 		} else {
 			if (a.isBadFail) {
 				Messagebox.show(LanveLio.Loca("camp_treatsickness_badfail",selectedChar.shortname,patient.shortname));
-				patient.dealDamage("Bad Healer",new Dice("2W6"),Damagetype.INTERNAL,true);
+				patient.dealDamage("Bad Healer",new Dice("2W6"),Damagetype.ignorers,true);
 			} else {
 				Messagebox.show(LanveLio.Loca("camp_treatsickness_fail",selectedChar.shortname,patient.shortname));
 			}
@@ -1385,7 +1385,7 @@ public class CampController : InsideSceneController {
 			Messagebox.show(LanveLio.Loca("camp_alchemysuccess",selectedChar.shortname,r.locaname));
 			MCP.mInst.StatsController.IncrementPoisonsCooked();
 		} else if (x.isBadFail) {
-			int h=selectedChar.dealDamage("Alchemy Accident",new Dice("2W6"),Damagetype.CHEMICAL,true);
+			int h=selectedChar.dealDamage("Alchemy Accident",new Dice("2W6"),Damagetype.ignorers,true);
 			Messagebox.show(LanveLio.Loca("camp_alchemybadfail",selectedChar.shortname,r.locaname,h));
 		} else {
 			Messagebox.show(LanveLio.Loca("camp_alchemyfailed",selectedChar.shortname,r.locaname));
@@ -1502,7 +1502,7 @@ public class CampController : InsideSceneController {
 					def.forceawake=pc.uniqueid;
 					if (sr.isSuccess) {
 						def.awakechars=1;
-						if (sr.res==Dice.RollResult.Success)
+						if (sr.res==Dice.RollResult.success)
 							def.awakechars+=sr.restskill;
 						else def.awakechars+=6;
 					} else {

@@ -42,7 +42,7 @@ public class CharLoadScreen : WindowControl
 		contentlist.Clear ();
 		// Bundled heroes are read first, then the user's folder. Both go into one list that is
 		// sorted afterwards.
-		fillCharList (Directory.GetFiles(PRIVIVAN.Model.GlobalSettings.GetDataPath(PRIVIVAN.Model.ContentType.Base), "*.dsa1char"));
+		fillCharList (Directory.GetFiles(PRIVIVAN.Model.GlobalSettings.GetDataPath(PRIVIVAN.Model.ContentType.Core), "*.dsa1char"));
 		fillCharList (Directory.GetFiles(PRIVIVAN.Model.GlobalSettings.CharacterPath, "*.dsa1char"));
 
 		// Sorted by longname so the list order does not depend on the file order on disk.

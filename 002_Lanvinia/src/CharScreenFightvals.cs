@@ -35,7 +35,7 @@ public class CharScreenFightvals : CharScreenPage {
       if (pc.weaponskills.ContainsKey(wsv.dataID)) {
         wsv.skill = pc.weaponskills[wsv.dataID];
         // Skills of this type count as ranged: they use the FK base and get no parry value.
-        if (wsv.skill.type.sktype == PRIVIVAN.Model.BaseType.Körperlich_Talent) {
+        if (wsv.skill.type.sktype == PRIVIVAN.Model.BaseType.fernwaffe) {
           baseAT = pc.fkbase + pc.getEffect("FK");
           if (wsv.dataID == ccs) {
             baseAT += atmod;

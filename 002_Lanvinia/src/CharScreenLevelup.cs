@@ -346,7 +346,7 @@ public class CharScreenLevelup : MonoBehaviour
 			serializedSkills.Add (pair.Key, pair.Value);
 		}
 	
-		AutoLevelUp (serializedSkills, pc.klasse.AutoLevelUpSkills, BaseType.Skill, 4);
+		AutoLevelUp (serializedSkills, pc.klasse.AutoLevelUpSkills, BaseType.standard, 4);
 		cs.skills.deactLevelupButtons ();
 	}
 
@@ -365,7 +365,7 @@ public class CharScreenLevelup : MonoBehaviour
 		orderedList.AddRange (pc.klasse.AutoLevelUpMagic.FindAll (item => IsCharacterSchoolSpell (serializedSkills, item) == true));
 		orderedList.AddRange (pc.klasse.AutoLevelUpMagic.FindAll (item => !IsCharacterSchoolSpell (serializedSkills, item)));
 		// levelup
-		AutoLevelUp (serializedSkills, orderedList, BaseType.MagicSkill, 5);
+		AutoLevelUp (serializedSkills, orderedList, BaseType.magie, 5);
 
 		cs.spells.deactLevelupButtons ();
 	}
@@ -401,7 +401,7 @@ public class CharScreenLevelup : MonoBehaviour
 
 		for(int i = 0; i < outerLoopIterations; i++) {
 			int tries = levelupinfo.skillUps;
-			if(skillType == BaseType.MagicSkill) {
+			if(skillType == BaseType.magie) {
 				tries= levelupinfo.spellUps;
 			}
 			if(tries <= 0) {
@@ -457,7 +457,7 @@ public class CharScreenLevelup : MonoBehaviour
 
 		// Leftover points are only reported. They stay in levelupinfo until finalizeLevelup.
 		if(!levelUpSuccessful) {
-			if(skillType == BaseType.MagicSkill) {
+			if(skillType == BaseType.magie) {
 				Inform("chartext_levelup_auto_spellup_error", null);
 			} else {
 				Inform("chartext_levelup_auto_skillup_error", null);
@@ -756,7 +756,7 @@ public class CharScreenLevelup : MonoBehaviour
 		bool success = false;
 		try {
 			// assume spellups, if the skill type is magic skill...
-			if (skillType == BaseType.MagicSkill) {
+			if (skillType == BaseType.magie) {
 				success = pc.enhanceSpell (which);
 				cs.spells.setTriesLeft (levelupinfo.spellUps);
 				// Each spell enhance checks whether step 3 is finished, so the last point ends the

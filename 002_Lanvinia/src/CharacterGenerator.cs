@@ -408,11 +408,11 @@ public class CharacterGenerator : WindowControl
 			godStr += ((val>0) ? "+"+val.ToString() : val.ToString()) + "\n";
 			try {
 				switch (g.type) {
-				case ModifierType.Skill:
-				case ModifierType.ZoneSkill:
+				case ModifierType.skill:
+				case ModifierType.weaponskill:
 					godStrCaption += SkillDefinition.skills[g.id].getLoca() + "\n";
 					break;
-				case ModifierType.MagicSkill:
+				case ModifierType.spell:
 					godStrCaption += ((SkillType)SkillDefinition.magicskills[g.id]).getLoca() + "\n";
 					break;
 				default:

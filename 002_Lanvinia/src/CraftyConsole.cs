@@ -622,10 +622,10 @@ public class CraftyConsole : MonoBehaviour
 			{
 				if( (npcs && bc.isnpc) || (!npcs && !bc.isnpc) )
 				{
-					// 1000 damage of the INSTANT_DEATH type is applied with the extra flag set. An
+					// 1000 damage of the ignorers type is applied with the extra flag set. An
 					// argument of "npc" kills the enemies; any other argument kills the player's
 					// side.
-					bc.chara.dealDamage("killemall",1000,Damagetype.INSTANT_DEATH,true);
+					bc.chara.dealDamage("killemall",1000,Damagetype.ignorers,true);
 				}
 			}
 
@@ -634,7 +634,7 @@ public class CraftyConsole : MonoBehaviour
 		}
 		else
 		{
-			MCP.cp.dealDamage("killemall",1000,Damagetype.INSTANT_DEATH,true);
+			MCP.cp.dealDamage("killemall",1000,Damagetype.ignorers,true);
 		}
 	}
 

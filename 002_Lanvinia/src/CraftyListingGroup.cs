@@ -100,7 +100,7 @@ public class CraftyListingGroup : MonoBehaviour {
             l.skill = sorting[i];
             // Only spells can belong to the hero's school; this needs CharScreenLevelup.mInst to
             // exist.
-            if(sorting[i].type.sktype==BaseType.baseSpell) {
+            if(sorting[i].type.sktype==BaseType.magie) {
                 l.isschool = sorting[i].type.groupid == CharScreenLevelup.mInst.getSchoolId();
             } else {
                 l.isschool = false;

@@ -33,16 +33,16 @@ public class DungeonDoor : Door {
 	/// data; used for restoring, not for player actions.
 	/// </summary>
 	public override void forceDoorState(LockableState which) {
-		if (which == LockableState.Unlocked)
+		if (which == LockableState.open)
 			anim[toopen.name].time = toopen.length;		// reset open door to final state.
 		
 		switch (which) {
-			case LockableState.Unlocked :
+			case LockableState.open :
 				anim[toopen.name].speed = 1.0f;
     			anim.Play(toopen.name);
 				break;
-			case LockableState.Locked:
-			case LockableState.Crossable:
+			case LockableState.locked:
+			case LockableState.closed:
 			case LockableState.Magic:
 				// Shared clip: playing it at speed -1 from time 0 lands on the closed pose.
 				if(toclose.name == toopen.name) {
@@ -54,7 +54,7 @@ public class DungeonDoor : Door {
 				
         		anim.Play(toclose.name);
 				break;
-			// Any other state, such as Destroyed, shows the crash clip at its last frame.
+			// Any other state, such as brokenopen, shows the crash clip at its last frame.
 			default:
 				anim[tocrash.name].time = tocrash.length;
         		anim.Play(tocrash.name);
@@ -65,8 +65,8 @@ public class DungeonDoor : Door {
 	}
 	
 	void updateMapIcon(){
-		// Destroyed counts as open on the minimap; either icon may be missing.
-		if(lockstate == LockableState.Unlocked || lockstate == LockableState.Destroyed){
+		// brokenopen counts as open on the minimap; either icon may be missing.
+		if(lockstate == LockableState.open || lockstate == LockableState.brokenopen){
 			if (doorOpen != null)
 				doorOpen.SetVisibility(true);
 			if (doorClosed != null)
@@ -95,7 +95,7 @@ public class DungeonDoor : Door {
 			return; // No change.
 		
 		switch (which) {
-			case LockableState.Unlocked :
+			case LockableState.open :
 				
 				// Undo the reversed speed a shared clip may still carry from a close.
 				if(toclose.name == toopen.name)
@@ -111,8 +111,8 @@ public class DungeonDoor : Door {
     				anim.Play(toopen.name);
 				
 				break;
-			case LockableState.Locked:
-			case LockableState.Crossable:
+			case LockableState.locked:
+			case LockableState.closed:
 			case LockableState.Magic:
 			
 			// Shared clip is played backwards from time 1.0 to reach the closed pose.
@@ -126,7 +126,7 @@ public class DungeonDoor : Door {
     			anim.Play(toclose.name);
 
 				break;
-			case LockableState.Destroyed:
+			case LockableState.brokenopen:
 				anim[tocrash.name].time = 0.0f;			// reset to start
 				if(crashOpen != null) crashOpen.Emit();
 				anim.Play(tocrash.name);

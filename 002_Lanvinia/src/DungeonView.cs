@@ -454,7 +454,7 @@ public class DungeonView : LocationView {
             foreach (Dungeontrigger trig in d.trigger)
             {
                 string tname = i + "_" + trig.name;
-                if (state != null && state.trigger.ContainsKey(tname) && state.trigger[tname] == TriggerState.used)
+                if (state != null && state.trigger.ContainsKey(tname) && state.trigger[tname] == TriggerState.inactive)
                 {
                     continue; // skip already used one shots
                 }
@@ -559,7 +559,7 @@ public class DungeonView : LocationView {
                 string tname = i + "_" + trig.name;
                 // Used one-shot triggers are never rebuilt, so they cannot fire again after
                 // loading.
-                if (state != null && state.trigger.ContainsKey(tname) && state.trigger[tname] == TriggerState.used)
+                if (state != null && state.trigger.ContainsKey(tname) && state.trigger[tname] == TriggerState.inactive)
                 {
                     continue; // skip already used one shots
                 }
@@ -743,7 +743,7 @@ public class DungeonView : LocationView {
     {
         if (!_inbattle)
         {
-            if (tname.ToLower().Contains("stair") || ((!ds.trigger.ContainsKey(tname) || ds.trigger[tname] != TriggerState.used) && cp.ap.lastTrigger != tname))
+            if (tname.ToLower().Contains("stair") || ((!ds.trigger.ContainsKey(tname) || ds.trigger[tname] != TriggerState.inactive) && cp.ap.lastTrigger != tname))
             {
 				cp.ap.lastTrigger = tname;
 				bool handled = enginereturn<bool>("OnTrigger", tname);
@@ -797,14 +797,14 @@ public class DungeonView : LocationView {
             {
                 if (dtrigger.oneshot)
                 {
-                    ds.trigger[tname] = TriggerState.used;
+                    ds.trigger[tname] = TriggerState.inactive;
                 }
             }
             else // no dtrigger found, stair?
             {
                 // A trigger without a definition is a registered stair; marking it used has no
                 // effect on later entries because stair names bypass the used check above.
-                ds.trigger[tname] = TriggerState.used;
+                ds.trigger[tname] = TriggerState.inactive;
             }
 		}
 	}
@@ -897,7 +897,7 @@ public class DungeonView : LocationView {
                     },
                     new RadialMenu.radialCallback2(this.handleMenuClick));
             }
-            else if (dio.lockstate != LockableState.lockbroken)
+            else if (dio.lockstate != LockableState.brokenclosed)
             {
                 Debug.Log("Opening Dungeondoor Dio");
                 openDio();
@@ -916,7 +916,7 @@ public class DungeonView : LocationView {
                     },
                     new RadialMenu.radialCallback2(this.handleMenuClick));
             }
-            else if (dio.lockstate != LockableState.lockbroken)
+            else if (dio.lockstate != LockableState.brokenclosed)
                 openDio();
             else
                 Messagebox.show("text_brokenlockchest");
@@ -1220,8 +1220,8 @@ public class DungeonView : LocationView {
             // failures full; when all succeed only plain successes take half.
             if (fail)
             {
-                if (results[i].res == Dice.RollResult.autocrit ||
-                    results[i].res == Dice.RollResult.crit)
+                if (results[i].res == Dice.RollResult.autosuccess ||
+                    results[i].res == Dice.RollResult.criticalsuccess)
                 {
                     MCP.LogDiceroll(string.Format("Door runin, no damage for {0}, critical success",
                         runners[i].shortname));
@@ -1229,16 +1229,16 @@ public class DungeonView : LocationView {
 				else
 				if (results[i].isSuccess) {
 					// Integer halving, so difficulty 3 deals 1 and difficulty 1 deals 0.
-					runners[i].dealDamage("Door runin, half Damage for success", difficulty / 2, Damagetype.area );
+					runners[i].dealDamage("Door runin, half Damage for success", difficulty / 2, Damagetype.physical );
 				} else {
-					runners[i].dealDamage("Door runin, full Damage for failure", difficulty, Damagetype.area );
+					runners[i].dealDamage("Door runin, full Damage for failure", difficulty, Damagetype.physical );
 				}
             }
             else
             {
                 if (results[i].res == Dice.RollResult.success)
 				{
-					runners[i].dealDamage("Door runin, half Damage for success", difficulty / 2, Damagetype.area );
+					runners[i].dealDamage("Door runin, half Damage for success", difficulty / 2, Damagetype.physical );
 				}
 				else
 				{
@@ -1392,7 +1392,7 @@ public class DungeonView : LocationView {
 
         if (checkRunin(pcs, runindiff))
         {
-            (dio as Door).setDoorState(LockableState.broken);
+            (dio as Door).setDoorState(LockableState.brokenopen);
             openDio();
             dio = null;
         }
@@ -1540,7 +1540,7 @@ public class DungeonView : LocationView {
             if (valto == 1)
                 ds.trigger[which] = TriggerState.active;
             else
-                ds.trigger[which] = TriggerState.used;
+                ds.trigger[which] = TriggerState.inactive;
         }
         else
             debugLog("setTS: Trigger " + which + " not found");

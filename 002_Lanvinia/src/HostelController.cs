@@ -81,7 +81,7 @@ public class HostelController: InsideSceneController
   
         // The tavern entry appears only when the building triggers a tavern, matching the check in
         // EnterTavern.
-        if (bd != null && bd.triggertyp == TriggerType.enterTavern)
+        if (bd != null && bd.triggertyp == TriggerType.taverneundherberge)
         {
             baserm.Add(new RadialMenu.Entry("tavern", "tavern", "text_bldtype_tavern", false));
         }
@@ -314,7 +314,7 @@ public class HostelController: InsideSceneController
 
     void EnterTavern()
     {
-        if (bd != null && bd.triggertyp == TriggerType.enterTavern)
+        if (bd != null && bd.triggertyp == TriggerType.taverneundherberge)
         {
             ins.StopAnimation();
             todo = string.Empty;

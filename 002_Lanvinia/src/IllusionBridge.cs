@@ -20,7 +20,7 @@ public class IllusionBridge : Door {
 	
 	// Triggers...
 	void OnTriggerEnter(Collider other) {
-		if(lockstate != LockableState.Unlocked) {
+		if(lockstate != LockableState.open) {
 		msgTarget.SendMessage("triggerEntered",sendname); } // Send the object name.
 	}
 	void OnTriggerExit(Collider other) {
@@ -28,7 +28,7 @@ public class IllusionBridge : Door {
 			// triggerLeft is sent until the first exit after the bridge is unlocked.
 			if(!leftfired) {
 		msgTarget.SendMessage("triggerLeft",sendname);  // Send the object name.
-				if(lockstate == LockableState.Unlocked) {
+				if(lockstate == LockableState.open) {
 					leftfired = true; // only happens if the door was unlocked.
 				}
 			} 
@@ -40,7 +40,7 @@ public class IllusionBridge : Door {
 	}
 	
 	public override void forceDoorState(LockableState which) {
-		if (which == LockableState.Unlocked) {
+		if (which == LockableState.open) {
 			bridgeTile.renderer.sharedMaterial = StandardMaterial;
 
 		}
@@ -62,7 +62,7 @@ public class IllusionBridge : Door {
 	public override void setDoorState(LockableState which, bool wasmagical = false) {
 		if (which == lockstate)
 			return; // No change.
-		if (which == LockableState.Unlocked) {
+		if (which == LockableState.open) {
 			TweenColor tween = null;
 			MeshRenderer meshrend = bridgeTile.GetComponent<MeshRenderer>();
 			meshrend.sharedMaterial = TransparentMaterial;

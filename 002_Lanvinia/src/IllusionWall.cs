@@ -17,7 +17,7 @@ public class IllusionWall : Door {
 	}
 	
 	public override void forceDoorState(LockableState which){
-		if(which == LockableState.Unlocked) {
+		if(which == LockableState.open) {
 			foreach(var it in wallTiles) {
 				it.SetActive(false);
 			}
@@ -31,7 +31,7 @@ public class IllusionWall : Door {
 	public override void setDoorState(LockableState which, bool wasmagical = false){
 		if (which == lockstate)
 			return; // No change.
-		if(which == LockableState.Unlocked) {
+		if(which == LockableState.open) {
 			MCP.mInst.StatsController.IncrementStatInt("STAT_SECRETDOOR",1,true);
 			effect.SetActive(true);
 			TweenColor tween = null;

@@ -1011,7 +1011,7 @@ public abstract partial class LocationView : MonoBehaviour {
       // use_custom is true when the type parsed, so type matching is used; otherwise effects are
       // matched by name.
       bool use_custom = false;
-      var type = DurableEffectBase.Type.UNKNOWN;
+      var type = DurableEffectBase.Type.other;
       if (param["type"] != null) { 
         try {
           type = (DurableEffectBase.Type)(int)Enum.Parse(typeof(DurableEffectBase.Type), which);
@@ -1049,7 +1049,7 @@ public abstract partial class LocationView : MonoBehaviour {
     if (param["preventmod"] != null) {
       try { preventmod = Convert.ToInt32(param["preventmod"].ToString()); } catch (Exception) { }
     }
-    Damagetype type = Damagetype.TYPELESS;
+    Damagetype type = Damagetype.ignorers;
     if (param["type"] != null) {
       try {  type = (Damagetype)(int)Enum.Parse(typeof(Damagetype), param["type"].ToString()); } catch (Exception) { }
     }
@@ -1180,7 +1180,7 @@ public abstract partial class LocationView : MonoBehaviour {
     string reason = "Trap";
     if (param["reason"] != null)
       reason = param["reason"].ToString();
-    Damagetype type = Damagetype.TYPELESS;
+    Damagetype type = Damagetype.ignorers;
     if (param["type"] != null) {
       try {
         type = (Damagetype)(int)Enum.Parse(typeof(Damagetype), param["type"].ToString());

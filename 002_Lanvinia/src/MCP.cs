@@ -1311,7 +1311,7 @@ public class MCP : MonoBehaviour {
                 Debug.Log("Loading LGC savefile " + savefile);
                 Destroy(lgc);
             } else {
-                savefile = string.Format("{0}/{1}.dsa1save", GlobalSettings.GetDataPath(ContentType.none), loadGameName);
+                savefile = string.Format("{0}/{1}.dsa1save", GlobalSettings.GetDataPath(ContentType.Core), loadGameName);
             }
 
             Debug.Log("Loading File "+savefile);
@@ -1689,7 +1689,7 @@ public class MCP : MonoBehaviour {
         // After a sea route, a vessel exit signpost is preferred over any land entrance.
         if(!map.lastRouteLand) { //if we have a vessel TT, return it
             foreach(Signpost sp in spl) {
-                if(sp.triggertyp == TriggerType.vesselExit) {
+                if(sp.triggertyp == TriggerType.hafen) {
                     return sp;
                 }
             }
@@ -1715,10 +1715,10 @@ public class MCP : MonoBehaviour {
             haggis = new Vector2(lastMapMovement.x, lastMapMovement.z);
         }
         foreach(Signpost sp in spl) {
-            if(sp.triggertyp == TriggerType.vesselExit && map.lastRouteLand) {
+            if(sp.triggertyp == TriggerType.hafen && map.lastRouteLand) {
                 continue;
             }
-            if(sp.triggertyp != TriggerType.vesselExit && !map.lastRouteLand) {
+            if(sp.triggertyp != TriggerType.hafen && !map.lastRouteLand) {
                 continue;
             }
             var spp = new Vector2(sp.transform.position.x, sp.transform.position.z);
@@ -1982,7 +1982,7 @@ public class MCP : MonoBehaviour {
         }
 
         if(returnValue == null) {
-            log.Error(Logger.User.developer, "Failed to load asset '" + assetPath + "' from asset bundle file '" + assetBundleFilePath + "'.");
+            log.Error(Logger.User.Dev, "Failed to load asset '" + assetPath + "' from asset bundle file '" + assetBundleFilePath + "'.");
         }
 
         return returnValue;

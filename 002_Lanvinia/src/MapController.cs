@@ -45,7 +45,7 @@ public class MapController : MonoBehaviour
 		for(int i=0;i<paths.Length;i++)
 		{
 			// Sea mode takes every route that is not Land, so any non-land type counts as sea.
-			if( (useSea && paths[i].type != RouteType.Land) || (!useSea && paths[i].type == RouteType.Land) )
+			if( (useSea && paths[i].type != RouteType.land) || (!useSea && paths[i].type == RouteType.land) )
 			{
 				// A path is stored under both of its towns, so the destination is whichever end is
 				// not the current location.
@@ -69,7 +69,7 @@ public class MapController : MonoBehaviour
 			
 			for(int i=0;i<paths.Length;i++)
 			{
-				if( (useSea && paths[i].type != RouteType.Land) || (!useSea && paths[i].type == RouteType.Land) )
+				if( (useSea && paths[i].type != RouteType.land) || (!useSea && paths[i].type == RouteType.land) )
 				{
 					dest.Add (paths [i]);
 				}
@@ -360,7 +360,7 @@ public class MapController : MonoBehaviour
 			journey = MCP.cp.journey;
 			Debug.Log("Travelling on Route "+currentPath.route.name+", distance "+currentPath.route.distance+", expected speed "+journey.travelSpeed+" MpH");
 			// Set before mapmode changes so the travel type is kept even after mapmode moves on.
-			this.lastRouteLand = currentPath.route.type == RouteType.Land;
+			this.lastRouteLand = currentPath.route.type == RouteType.land;
 			MCP.mInst.startTravel();
 			journey.forcedmarch = false;
 			journey.continueJourney(false);
@@ -576,7 +576,7 @@ public class MapController : MonoBehaviour
 					// The journey resumes only if the dialogue did not end, stop or camp, and no
 					// camp or battle has taken over.
 					if (act != "tobecontinued" && act != "stopjourney" && act != "forcecamp" && !(MCP.mInst.currentControl is CampController) && !this.mv.inBattle)
-						this.startMoving((journey.route.type == RouteType.Land ? "Land" : "Sea"));
+						this.startMoving((journey.route.type == RouteType.land ? "Land" : "Sea"));
 					if (act=="forcecamp")
 						this.forceCamp ();
 
@@ -601,7 +601,7 @@ public class MapController : MonoBehaviour
 			// If the dialogue cannot be shown, the event is skipped and travel resumes.
 			Debug.LogError("MapController: Error showing Dialog "+ name + ": " + ex.Message+", skipping event");
 			TimeController.holdQueue = false;
-			startMoving((journey.route.type == RouteType.Land ? "Land" : "Sea"));
+			startMoving((journey.route.type == RouteType.land ? "Land" : "Sea"));
 		}
 	}
 

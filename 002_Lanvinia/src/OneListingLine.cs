@@ -74,7 +74,7 @@ public class OneListingLine : MonoBehaviour {
             nfo = CharScreenLevelup.mInst.levelupinfo;
             // Rules precedence: spells (school or single), then the harder skill groups, then the
             // easier groups, then the default skill rules.
-            if(_skill.type.sktype == BaseType.spellskill){
+            if(_skill.type.sktype == BaseType.magie){
 		        rules = isschool?(PRIVIVAN.Model.GlobalSettings.charset.levelup.spellschool):(PRIVIVAN.Model.GlobalSettings.charset.levelup.spell); 
 		    }else if(PRIVIVAN.Model.GlobalSettings.charset.levelup.skillharder.group.Contains(_skill.type.groupid)){
 		        rules = PRIVIVAN.Model.GlobalSettings.charset.levelup.skillharder;
@@ -109,7 +109,7 @@ public class OneListingLine : MonoBehaviour {
         
         val.text = value.ToString();
         // Only combat skills above 0 are read as WeaponSkill to show attack/parry bonuses.
-        if (_skill.type.sktype == BaseType.combatskill && _skill.val > 0) {
+        if (_skill.type.sktype == BaseType.waffe && _skill.val > 0) {
             PRIVIVAN.Model.WeaponSkill ws = _skill as PRIVIVAN.Model.WeaponSkill;
             atpa.text = string.Format("{0}/{1}",ws.atbonus,ws.pabonus);
         } else {
@@ -128,7 +128,7 @@ public class OneListingLine : MonoBehaviour {
             if(nfo != null){
                 maxups = nfo.skillUps;
                 // Spells draw on the spell-up allowance, all else on skill-ups.
-                if( _skill.type.sktype == BaseType.spellskill) { maxups = nfo.spellUps; }
+                if( _skill.type.sktype == BaseType.magie) { maxups = nfo.spellUps; }
             }
             
             if(nfo != null && nfo.tries.ContainsKey(_skill.skillname)){
@@ -162,7 +162,7 @@ public class OneListingLine : MonoBehaviour {
     public void OnTooltip(bool isIn) {
         if (isIn) {
             // Hovering shows the details like a click; leaving clears the header highlight.
-            if (_skill.type.sktype == BaseType.spellskill) {
+            if (_skill.type.sktype == BaseType.magie) {
                 CharacterScreen.mInst.spells.setCurrentSpell(_skill as MagicSkill);
             } else {
                 CharacterScreen.mInst.skills.setCurrentSkill(_skill);
@@ -173,7 +173,7 @@ public class OneListingLine : MonoBehaviour {
     }
 
     public void OnClick() {
-        if (_skill.type.sktype == BaseType.spellskill) {
+        if (_skill.type.sktype == BaseType.magie) {
             CharacterScreen.mInst.spells.setCurrentSpell(_skill as MagicSkill);
         } else {
             CharacterScreen.mInst.skills.setCurrentSkill(_skill);

@@ -16,7 +16,7 @@ public class RemovableWall : Door {
 	}
 	
 	public override void forceDoorState(LockableState which){
-		if(which == LockableState.Unlocked) {
+		if(which == LockableState.open) {
 			ChangeWallObjects(false);
 		} else {
 			ChangeWallObjects(true);
@@ -37,7 +37,7 @@ public class RemovableWall : Door {
 	public override void setDoorState(LockableState which, bool wasmagical = false){
 		if (which == lockstate)
 			return; // No change.
-		if(which == LockableState.Unlocked) {
+		if(which == LockableState.open) {
 			if( TransparentMaterial != null) {
 			TweenColor tween = null;
 			foreach(var it in wallTiles) {

@@ -119,7 +119,7 @@ public class SaveLoadControl : WindowControl
 			}
 
 			// Added for dummy saveGame.
-			tempList= Directory.GetFiles(GlobalSettings.GetDataPath(ContentType.AdventureModels), "*.dsa1save");
+			tempList= Directory.GetFiles(GlobalSettings.GetDataPath(ContentType.Core), "*.dsa1save");
 			foreach(string s in tempList){
 				saves.Add(s);
 			}
@@ -129,7 +129,7 @@ public class SaveLoadControl : WindowControl
 		foreach(var game in saves) {
 			// Compares the full path by exact string, so the data path must be built the same way
 			// as the one returned by Directory.GetFiles for the skip to match.
-			if (game == (GlobalSettings.GetDataPath(ContentType.AdventureModels)+"start.dsa1gime")) {
+			if (game == (GlobalSettings.GetDataPath(ContentType.Core)+"start.dsa1gime")) {
 				// ignore "start" placeholder for new game
 				continue;
 			}

@@ -25,11 +25,11 @@ public class SecretDoor : Door {
 	
 	public override void forceDoorState(LockableState which) {
 		// Restoring: open jumps to its final frame.
-		if (which == LockableState.Unlocked)
+		if (which == LockableState.open)
 			anim[toopen.name].time = toopen.length;		// reset open door to final state.
 		
 		switch (which) {
-			case LockableState.Unlocked :
+			case LockableState.open :
 				anim.Play(toopen.name);
 				break;
 			// Every non-open state shows the closed pose.
@@ -61,7 +61,7 @@ public class SecretDoor : Door {
 			return; // No change.
 		
 		switch (which) {
-			case LockableState.Unlocked :
+			case LockableState.open :
 				
 				if(toclose.name == toopen.name)
 					anim[toopen.name].speed = 1.0f;

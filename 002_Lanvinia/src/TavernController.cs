@@ -47,7 +47,7 @@ public class TavernController : InsideSceneController {
 			new RadialMenu.Entry("talk","talk","text_talk"),
 			new RadialMenu.Entry("talent","skill","text_useskill")
 		});
-		if(bd!=null&&bd.triggertyp==PRIVIVAN.TriggerType.tinfo_hostel)
+		if(bd!=null&&bd.triggertyp==PRIVIVAN.TriggerType.taverneundherberge)
 			temp.Add(new RadialMenu.Entry("room","hostel","text_bldtype_hostel"));
 		rmControl=temp.ToArray();
 	}
@@ -331,7 +331,7 @@ public class TavernController : InsideSceneController {
 	}
 
 	void EnterHostel() {
-		if(bd!=null&&bd.triggertyp==PRIVIVAN.TriggerType.tinfo_hostel) {
+		if(bd!=null&&bd.triggertyp==PRIVIVAN.TriggerType.taverneundherberge) {
 			// The tavern scene is stopped and hidden only once the hostel scene is active.
 			ins.StopAnimation();
 			todo=string.Empty;

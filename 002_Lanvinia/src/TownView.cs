@@ -256,41 +256,42 @@ public class TownView : LocationView {
 	private void startByTrigger(TriggerType tt, GameObject obj)
 	{
 		switch (tt) {
-		case TriggerType.tt_temple:
+		case TriggerType.tempel:
 			loadHouse("temple", obj);
 			return;
-		case TriggerType.tt_tavern:
+		case TriggerType.taverne:
+		case TriggerType.taverneundherberge:
 			loadHouse("tavern", obj);
 			return;
-		case TriggerType.tt_landOutTo:
+		case TriggerType.stadtgrenze:
 			MCP.mInst.LoadMap(this.intname, "landroutes");
 			return;
-		case TriggerType.tt_sryLinkExternal:
+		case TriggerType.wegweiser:
 			MCP.mInst.LoadMap(this.intname, "landroutes");
 			return;
-		case TriggerType.tt_seaOutTo:
+		case TriggerType.hafen:
 			MCP.mInst.LoadMap(this.intname, "searoutes");
 			return;
-		case TriggerType.tt_blackSmith:
+		case TriggerType.schmied:
 			loadHouse("blacksmith", obj);
 			return;
-		case TriggerType.tt_hostel:
-		case TriggerType.tt_portcam:
+		case TriggerType.herberge:
+		case TriggerType.lager:
 			loadHouse("hostel", obj);
 			return;
-		case TriggerType.tt_healer:
+		case TriggerType.heiler:
 			loadHouse("healer", obj);
 			return;
-		case TriggerType.tt_simpleHouse:
+		case TriggerType.haus:
 			loadHouse("simple_house_door", obj);
 			return;
-		case TriggerType.tt_trader_general:
+		case TriggerType.handel_gemischt:
 			loadHouse("trader_gen", obj);
 			return;
-		case TriggerType.tt_trader_weapons:
+		case TriggerType.handel_waffen:
 			loadHouse("trader_weap", obj);
 			return;
-		case TriggerType.tt_trader_herbs:
+		case TriggerType.handel_kraeuter:
 			loadHouse("trader_herbs", obj);
 			return;
 		case TriggerType.tt_church:
@@ -474,7 +475,7 @@ public class TownView : LocationView {
 	public bool hasHarbor() {
 		Signpost[] sp = GetComponentsInChildren<Signpost>();
 		foreach(Signpost s in sp) {
-			if(s.triggertyp == PRIVIVAN.TriggerType.tt_seaOutTo) {
+			if(s.triggertyp == PRIVIVAN.TriggerType.hafen) {
 				return(true);
 			}
 		}
@@ -506,7 +507,7 @@ public class TownView : LocationView {
 		if(currentTrigger != null) {
 			// These trigger types keep the player where they are on return; the others place the
 			// party in front of the building.
-			if(currentTrigger.triggertyp == TriggerType.tt_blackSmith
+			if(currentTrigger.triggertyp == TriggerType.schmied
 			   || currentTrigger.triggertyp == TriggerType.tt_spo
 			   || currentTrigger.triggertyp == TriggerType.tt_sto
 			   || currentTrigger.triggertyp == TriggerType.tt_church) {
@@ -524,7 +525,7 @@ public class TownView : LocationView {
 
 			LocationState dest = new LocationState();
 			dest.coords = tt.position + (tt.rotation *bc.center);
-			if(currentTrigger.triggertyp == TriggerType.tt_blackSmith) {
+			if(currentTrigger.triggertyp == TriggerType.schmied) {
 				// The blacksmith exit lies to the side of the box, 0.6 past its width, facing 90
 				// degrees left of the trigger; others lie 0.6 past the box depth, facing along the
 				// trigger.
@@ -533,7 +534,7 @@ public class TownView : LocationView {
 			} else {
 				dest.coords = dest.coords + (tt.rotation * new Vector3(0,0 ,bc.size.z+0.6f));
 				dest.rotation = tt.eulerAngles.y;
-				if(currentTrigger.triggertyp == TriggerType.tt_temple) {
+				if(currentTrigger.triggertyp == TriggerType.tempel) {
 					// rotate if on SE side
 					if(bc.size.z < 0) {
 						dest.rotation += 180;

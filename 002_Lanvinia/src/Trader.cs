@@ -658,12 +658,12 @@ public class Trader : InsideSceneController, ITrader
                     
                     ok = true;
                     Messagebox.show("text_okbarter" + suffix);
-                    if (sr.res == PRIVIVAN.Dice.RollResult.critsuccess)
+                    if (sr.res == PRIVIVAN.Dice.RollResult.criticalsuccess)
                         modifyTraderMood(ts.succBarterMod);
                 }
-                else if (sr.res == PRIVIVAN.Dice.RollResult.critfail || tt.barterCount >= ts.maxBarterRetry)
+                else if (sr.res == PRIVIVAN.Dice.RollResult.criticalfailure || tt.barterCount >= ts.maxBarterRetry)
                 {
-                    if (sr.res == PRIVIVAN.Dice.RollResult.critfail)
+                    if (sr.res == PRIVIVAN.Dice.RollResult.criticalfailure)
                         modifyTraderMood(ts.critfailBarterMod);//kritischer Fehlschlag
                     else if (tt.barterCount >= ts.maxBarterRetry)
                         modifyTraderMood(ts.maxBarterRetryMod);
@@ -840,9 +840,9 @@ public class TraderMarketplace : Trader
                 return loca.Get(specialtrader);
             switch (bd.triggertyp)
             {
-                case PRIVIVAN.TriggerType.hexmarket_h:
+                case PRIVIVAN.TriggerType.marktplatz_kraeuter:
                     return loca.Get("text_marketherb");
-                case PRIVIVAN.TriggerType.hexmarket_w:
+                case PRIVIVAN.TriggerType.marktplatz_waffen:
                     return loca.Get("text_marketweap");
                 default:
                     return loca.Get("text_marketmix");

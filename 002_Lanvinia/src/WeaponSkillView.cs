@@ -186,7 +186,7 @@ public class WeaponSkillView : MonoBehaviour {
 			// - Skillval >= 0 (Eines von beiden machbar für PA; wenn -, dann nur AT)
 			// - PA-Bonus < AT-Bonus + Konstante
 
-			if (skill.type.sktype != BaseType.Fern
+			if (skill.type.sktype != BaseType.fernwaffe
 				&& skill.val >= 0
 				&& skill.pabonus < skill.atbonus + atkIsGreater
 			)

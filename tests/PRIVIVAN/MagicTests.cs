@@ -57,6 +57,18 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void CriticalSuccessReachesTheScriptByItsDeclaredName()
+		{
+			PlayerCharacter pc = Mage();
+			DurableEffect.repo["omen"] = Effect("<effect intname='omen' duration='6'><script>function roll() {"
+				+ " var r = rollCheck({ type: 'attribute', which: 'MU' }); return r.ok ? r.result : ''; }</script></effect>");
+			DurableEffect de = pc.addDurableEffect("omen");
+			string res;
+			do res = de.enginereturn<string>("roll"); while (res == "" || res == "success");
+			Assert.Equal("criticalsuccess", res);
+		}
+
+		[Fact]
 		public void NotEnoughAEThrowsBeforeRolling()
 		{
 			PlayerCharacter pc = Mage();

@@ -81,7 +81,7 @@ namespace Tests.PRIVIVAN
 			party.getBuildingState("thorwal", "hostel_3").val1 = 2;
 			party.getTownState("thorwal").specialstate["bridge"] = "down";
 			DungeonState ds = new DungeonState { fowData = "fog", fowSize = new Point(4, 5) };
-			ds.trigger["0_lever"] = TriggerState.used;
+			ds.trigger["0_lever"] = TriggerState.inactive;
 			ds.door["0_door1"] = LockableState.open;
 			ds.itemset["chest"] = new ItemSet();
 			ds.itemset["chest"].AddItem(new Item(4), 3);
@@ -107,7 +107,7 @@ namespace Tests.PRIVIVAN
 			DungeonState ds2 = back.dungeonstate["dngf131"];
 			Assert.Equal("fog", ds2.fowData);
 			Assert.Equal(new Point(4, 5), ds2.fowSize);
-			Assert.Equal(TriggerState.used, ds2.trigger["0_lever"]);
+			Assert.Equal(TriggerState.inactive, ds2.trigger["0_lever"]);
 			Assert.Equal(LockableState.open, ds2.door["0_door1"]);
 			Assert.Equal(3, ds2.itemset["chest"].entry[0].item.count);
 			Assert.Equal("1", back.mapstate.specialstate["storm"]);

@@ -5,6 +5,6 @@ namespace PRIVIVAN.Model
         /// <summary>
         /// default(ActionChoice) is melee, not none, because none is 3.
         /// </summary>
-        melee, ranged, magic, none, Melee = melee, Ranged = ranged, Magic = magic, None = none
+        melee, ranged, magic, none
     }
 }

@@ -8,7 +8,7 @@ namespace PRIVIVAN.Model
 {
 	public class BuildingEvent
 	{
-		public enum Type { dialog, script, Dialog = dialog };
+		public enum Type { dialog, script };
 
 		public static Dictionary<string, List<BuildingEvent>> repo;
 

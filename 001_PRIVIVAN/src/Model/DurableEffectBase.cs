@@ -13,8 +13,7 @@ namespace PRIVIVAN.Model {
 			goodspell,
 			badspell,
 			possession,
-			other,
-			UNKNOWN = other
+			other
 		}
 
 		public enum DisplayType {

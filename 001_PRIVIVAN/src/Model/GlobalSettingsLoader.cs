@@ -74,7 +74,7 @@ namespace PRIVIVAN.Model {
 				}
 				// Only non-base content is logged, so the log lists the sections that mods
 				// changed.
-				if (settingsType != ContentType.Base) {
+				if (settingsType != ContentType.Core) {
 					LogString.AppendLine("Updating entry with id '" + xmlNodeName + "' from " + settingsType.ToString());
 				}
 			}

@@ -24,7 +24,6 @@ namespace PRIVIVAN.Model
         /// aufgebrochen und geplündert - trägt mit leerem Inventar keinerlei Beitrag zur Geschichte bei
         /// </summary>
          brokenclosed,
-        Magic,
-        Unlocked = open, Locked = locked, Crossable = closed, Destroyed = brokenopen, broken = brokenopen, lockbroken = brokenclosed
+        Magic
     }
 }

@@ -7,7 +7,7 @@ namespace PRIVIVAN.Model
 	/// Writes log lines tagged with the class that logs them.
 	/// </summary>
 	public class Logger {
-		public enum User { Dev, developer = Dev }
+		public enum User { Dev }
 
 		private string owner;
 

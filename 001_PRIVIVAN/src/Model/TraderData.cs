@@ -42,7 +42,7 @@ namespace PRIVIVAN.Model {
 				// Later content files can add towns that the initial file did not define; existing
 				// towns are extended in place.
 				if (!TraderData.townTraderData.ContainsKey(curTown)) {
-					if (contentType != ContentType.INITIAL)
+					if (contentType != ContentType.Core)
 						LogString.AppendLine("Adding new town '" + curTown + "' to trader data.");
 					TraderData.townTraderData.Add(curTown, new TownTraderData());
 				}

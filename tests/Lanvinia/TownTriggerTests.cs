@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Xml;
+using PRIVIVAN;
+using PRIVIVAN.Model;
+using UnityEngine;
+using Xunit;
+
+public class TownTriggerTests {
+	// The started game in thorwal; no scenes are written, so the town's view is built here.
+	static TownView Town() {
+		if (!GameHost.Started) GameHost.Build();
+		Assert.True(GameHost.Run(3000));
+		TownView town = new GameObject("thorwal").AddComponent<TownView>();
+		town.intname = "thorwal";
+		town.cp = MCP.cp;
+		town.initState(new TownState());
+		MCP.mInst.currentLocation = town;
+		return town;
+	}
+
+	static BuildingData Building(TriggerType tt) {
+		BuildingData bd = new GameObject(tt.ToString()).AddComponent<BuildingData>();
+		bd.triggertyp = tt;
+		bd.ut1 = "7";
+		bd.trigger = string.Empty;
+		return bd;
+	}
+
+	[Fact]
+	public void HouseTriggerTypedWithTheDeclaredNameFires() {
+		TownView town = Town();
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml("<quest><id>q_smith</id><housetrigger town='thorwal' type='schmied'>setSpecialState('smith', 'met');</housetrigger></quest>");
+		QuestDefinition q = new QuestDefinition(doc.DocumentElement);
+		QuestDefinition.quest["q_smith"] = q;
+		QuestDefinition.trigger.AddRange(q.housetrigger);
+		GameObject book = new GameObject("Questbook");
+		book.SetActive(false);
+		QuestbookControl.mInst = book.AddComponent<QuestbookControl>();
+
+		town.enteredTrigger(Building(TriggerType.schmied));
+		QuestDefinition.quest.Remove("q_smith");
+		QuestDefinition.trigger.RemoveAll(t => t.triggers == "q_smith");
+		Assert.Equal("met", town.getSpecialState("smith"));
+	}
+
+	[Fact]
+	public void TavernAndInnOpensItsTavernWhoseRoomLeadsToTheInnAndBack() {
+		TownView town = Town();
+		TavernController tavern = new GameObject("tavernControl").AddComponent<TavernController>();
+		HostelController inn = new GameObject("hostelControl").AddComponent<HostelController>();
+		MCP.mInst.houseControl = new List<InsideSceneController> { tavern, inn };
+		MCP.mInst.insideScenes["tavern"] = new GameObject("tavernScene").AddComponent<InsideScene>().gameObject;
+		MCP.mInst.insideScenes["hostel"] = new GameObject("hostelScene").AddComponent<InsideScene>().gameObject;
+
+		town.enteredTrigger(Building(TriggerType.taverneundherberge));
+		Assert.Same(tavern, MCP.mInst.currentControl);
+		tavern.handleMenuClick("hostel");
+		Assert.Same(inn, MCP.mInst.currentControl);
+		inn.handleMenuClick("tavern");
+		Assert.Same(tavern, MCP.mInst.currentControl);
+	}
+}
