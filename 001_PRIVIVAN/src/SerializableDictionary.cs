@@ -20,7 +20,7 @@ public class SerializableDictionary<TKey, TValue>
     /// &lt;item&gt;&lt;key&gt;…&lt;/key&gt;&lt;value&gt;…&lt;/value&gt;&lt;/item&gt; per entry
     /// inside the wrapper element.
     /// </summary>
-    public void ReadXml(System.Xml.XmlReader reader)
+    public virtual void ReadXml(System.Xml.XmlReader reader)
     {
         XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
         XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
@@ -59,7 +59,7 @@ public class SerializableDictionary<TKey, TValue>
     /// <summary>
     /// Writes only the items; the wrapper element comes from the caller.
     /// </summary>
-    public void WriteXml(System.Xml.XmlWriter writer)
+    public virtual void WriteXml(System.Xml.XmlWriter writer)
     {
         XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
         XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));

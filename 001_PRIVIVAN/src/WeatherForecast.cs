@@ -1,4 +1,5 @@
 using System;
+using PRIVIVAN;
 using PRIVIVAN.Model;
 
 /// <summary>
@@ -19,6 +20,25 @@ public class WeatherForecast
 	public Wind wind;
 	public Cloud cloud;
 	public Rain rain;
+
+	/// <summary>
+	/// A day's weather for a season (SUMMER, AUTUMN, WINTER, 3 spring) and area: by day 2W6-7 °C
+	/// about 20 in summer, 10 in autumn and spring and 0 in winter, 6 less in the mountains; the
+	/// night 2W6 colder, 1W6 on the coast and over water. Wind 1W6-1, 2W6-2 in the mountains, on the
+	/// coast and over water; clouds 1W5-1; rain 1W3-1 under clouds or overcast only.
+	/// </summary>
+	public static WeatherForecast roll(int season, Area area)
+	{
+		WeatherForecast wf = new WeatherForecast();
+		bool sea = area == Area.coast || area == Area.overWater;
+		wf.tempDay = new int[] { 20, 10, 0, 10 }[season] + Dice.roll(6, -7, 2) - (area == Area.mountain ? 6 : 0);
+		wf.tempNight = wf.tempDay - Dice.roll(6, 0, sea ? 1 : 2);
+		wf.wind = (Wind)(sea || area == Area.mountain ? Dice.roll(6, -2, 2) : Dice.roll(6, -1));
+		wf.cloud = (Cloud)Dice.roll(5, -1);
+		wf.rain = wf.cloud == Cloud.cloudy || wf.cloud == Cloud.overcast ? (Rain)Dice.roll(3, -1) : Rain.none;
+		wf.calcUWSvalue(season);
+		return wf;
+	}
 
 	/// <summary>
 	/// UniStorm's types: 1 fog, 2 rain (snow when cold), 3 thunderstorm, 4 partly cloudy, 7 clear,

@@ -135,7 +135,7 @@ public class ItemTradeView : MonoBehaviour {
 			}
 			else if (isGlobal)
 			{
-				string[] globalTooltip = item.GetTooltip();
+				string[] globalTooltip = item.GetTooltip(MCP.cp.ap.character[origitem.originpc]);
                 name = globalTooltip[0];
                 tooltip = globalTooltip[1];
 			}

@@ -246,8 +246,8 @@ public class TavernDialog : GeneralDialog {
     }
 
     int payBill() {
-        // nextcost is added here, so payment depends on its sign.
-        ap.changeWealth(nextcost);
+        // Charges the round set last (nextcost), as incDrunkMod does.
+        ap.changeWealth(-nextcost);
         ap.fillUsesType("water");
         return -1;
     }

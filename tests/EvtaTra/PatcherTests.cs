@@ -3,8 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Resources;
 using System.Text;
+using System.Windows.Forms;
 using DownloadPatcher;
 using Xunit;
 
@@ -142,6 +144,35 @@ namespace Tests
 			Assert.Equal("sub/a.txt", File.ReadAllText(outDir + "sub/a.txt"));
 			Assert.Equal("old", File.ReadAllText(outDir + "b.txt"));
 			Assert.False(File.Exists(dir + "evil.txt"));
+		}
+
+		[Fact]
+		public void PretestsRefuseAGameLargerThanTheFreeSpace()
+		{
+			string game = NewDir(), cwd = Directory.GetCurrentDirectory();
+			Write(game + "Launcher_data/patchsettings.txt", "thisVersion=5\r\n");
+			// A sparse file: its length counts, the disk holds none of it.
+			using (FileStream f = File.Create(game + "game.dat"))
+				f.SetLength(DriveInfo.GetDrives().Max(d => d.AvailableFreeSpace) + (1L << 30));
+			EvtaTra.Main main = new EvtaTra.Main();
+			typeof(EvtaTra.Main).GetField("fromVer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, "Patcher");
+			// Closes the error box that the refusal shows.
+			Timer close = new Timer { Interval = 100 };
+			close.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != main).ToArray()) f.Close(); };
+			PatchAll.resetProtocol();
+			Directory.SetCurrentDirectory(game);
+			try
+			{
+				close.Start();
+				Assert.False((bool)typeof(EvtaTra.Main).GetMethod("runPretests", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null));
+			}
+			finally
+			{
+				close.Dispose();
+				main.Dispose();
+				Directory.SetCurrentDirectory(cwd);
+			}
+			Assert.Contains("Nicht genügend freier Speicherplatz", PatchAll.protocol);
 		}
 
 		[Fact]

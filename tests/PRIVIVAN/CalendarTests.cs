@@ -123,6 +123,27 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void EachNewDayRollsItsWeatherAndKeepsYesterdays()
+		{
+			Party party = new Party { area = WeatherForecast.Area.mountain };
+			party.currentTime = 199.5f;
+			party.weather = new WeatherForecast { tempNight = 3, tempDay = 9 };
+			WeatherForecast today = party.weather;
+			party.advanceCurrentTime(6 * 3600);
+			Assert.Same(today, party.weather);
+			party.advanceCurrentTime(6 * 3600);
+			Assert.Same(today, party.yesterdayWeather);
+			WeatherForecast wf = party.weather;
+			// Winter in the mountains: 0 + 2W6-7 - 6 by day, 2W6 colder at night.
+			Assert.InRange(wf.tempDay, -11, -1);
+			Assert.InRange(wf.tempDay - wf.tempNight, 2, 12);
+			Assert.InRange(wf.uwsValue, 1, 13);
+			float[] t = party.get48hTemp();
+			Assert.Equal(today.getTemp(0.5f), t[12]);
+			Assert.Equal(wf.getTemp(0.5f), t[36]);
+		}
+
+		[Fact]
 		public void ClearSkyTypeDependsOnTheSeason()
 		{
 			WeatherForecast wf = new WeatherForecast { wind = WeatherForecast.Wind.Strong };

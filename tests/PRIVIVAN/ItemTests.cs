@@ -133,6 +133,7 @@ namespace Tests.PRIVIVAN
 			pc.attribs["KK"].val = 17;
 			Assert.Equal("TP 1W6+4 (+2 KK)", sword.GetSpecialInfo(1, pc));
 			Assert.Equal("TP 1W6+4 (+0 KK)", sword.GetSpecialInfo(1));
+			Assert.StartsWith("TP 1W6+4 (+2 KK)\n", sword.GetTooltip(pc)[1]);
 			Assert.Equal("", new Item(4).GetSpecialInfo(1));
 			Assert.Equal("item_quality_0", sword.quality);
 			sword.BF = 4;

@@ -1,3 +1,4 @@
+using System.Xml;
 using PRIVIVAN.Model;
 using Xunit;
 
@@ -21,6 +22,37 @@ namespace Tests.PRIVIVAN
 			Assert.Equal(11, orc.fixedAttribs["AT"]);
 			Assert.Equal("2W6+10", orc.rolledAttribs["LE"].ToString());
 			Assert.Equal(2, QuestDefinition.quest["q_rats"].steps.Count);
+		}
+
+		class AddOnRouteEvents : TravelRouteEventsLoader
+		{
+			public void Add(string xml) { OnLoadIncremental(ContentType.DLC, Node(xml), "addon"); }
+		}
+
+		class AddOnWonders : WonderDefinitionLoader
+		{
+			public void Add(string xml) { OnLoadIncremental(ContentType.DLC, Node(xml), "addon"); }
+		}
+
+		static XmlNode Node(string xml)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			return doc.DocumentElement;
+		}
+
+		[Fact]
+		public void AddOnEntriesReplaceThoseOfTheirId()
+		{
+			GameData.Load();
+			AddOnRouteEvents events = new AddOnRouteEvents();
+			events.Load();
+			events.Add("<travelrouteevents><event id=\"1\" name=\"hostel_new\" type=\"hostel\" route=\"thorwal_serske\"/></travelrouteevents>");
+			Assert.Equal(new[] { TravelRoute.fullEventList[1] }, TravelRoute.events["thorwal_serske"].FindAll(e => e.id == 1));
+			AddOnWonders wonders = new AddOnWonders();
+			wonders.Load();
+			wonders.Add("<wonders><wonder id=\"2\" god=\"Praios\" langid=\"wonder_new\"/></wonders>");
+			Assert.Equal(new[] { "wonder_new" }, WonderDefinition.repo["Praios"].ConvertAll(w => w.loctext));
 		}
 
 		[Fact]

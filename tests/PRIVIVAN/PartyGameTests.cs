@@ -118,6 +118,59 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void SavedHeroListsItsLevelAndXP()
+		{
+			PlayerCharacter pc = GameData.Hero();
+			pc.attribs["Level"].val = 2;
+			pc.attribs["XP"].val = 120;
+			string file = Path.GetTempFileName();
+			try
+			{
+				using (StreamWriter w = new StreamWriter(file))
+					new XmlSerializer(typeof(PlayerCharacter)).Serialize(w, pc);
+				LoadPlayerChar lpc = new LoadPlayerChar(file);
+				Assert.Equal(2, lpc.level);
+				Assert.Equal(120, lpc.xp);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void LoadingDropsItemsOfUnknownId()
+		{
+			ItemTests.LoadItems();
+			PlayerCharacter pc = GameData.Hero();
+			pc.addToInventory(new Item(1));
+			pc.addToInventory(new Item(4));
+			pc.inventory["inventory01"].itemid = 99;
+			MCPIF.cp.doSave();
+			Party back = (Party)new XmlSerializer(typeof(Party)).Deserialize(new StringReader(Save(MCPIF.cp)));
+			back.doLoad();
+			Assert.Null(back.ap.character[0].inventory["inventory01"]);
+			Assert.Equal(4, back.ap.character[0].inventory["inventory02"].itemid);
+			Assert.Equal(1, back.DidIgnoreItems);
+		}
+
+		[Fact]
+		public void ExpiredBuildingStateIsGoneWhenLookedUp()
+		{
+			Party party = new Party();
+			party.currentTime = 10f;
+			party.getBuildingState("thorwal", "hostel_3").expires = new DSATime(11f);
+			party.getBuildingState("thorwal", "trader_1").expires = new DSATime(11f);
+			party.getBuildingState("thorwal", "trader_1").val1 = 4;
+			party.currentTime = 11f;
+			Assert.True(party.hasBuildingState("thorwal", "hostel_3"));
+			party.currentTime = 11.5f;
+			Assert.False(party.hasBuildingState("thorwal", "hostel_3"));
+			Assert.Equal(-1, party.getBuildingState("thorwal", "trader_1").val1);
+			Assert.Null(party.getBuildingState("thorwal", "trader_1").expires);
+		}
+
+		[Fact]
 		public void LoadingDropsTriggersOfPassedQuestSteps()
 		{
 			GameData.Load();

@@ -127,10 +127,11 @@ namespace PRIVIVAN.Model {
 		}
 
 		/// <summary>
-		/// Caption and text of a tooltip: the info lines, then the description.
+		/// Caption and text of a tooltip: the info lines (the damage with the KK bonus of pc), then the
+		/// description.
 		/// </summary>
-		public string[] GetTooltip() {
-			List<string> info = new List<string> { GetSpecialInfo(1), GetSpecialInfo(2), GetSpecialInfo(3) };
+		public string[] GetTooltip(PlayerCharacter pc = null) {
+			List<string> info = new List<string> { GetSpecialInfo(1, pc), GetSpecialInfo(2), GetSpecialInfo(3) };
 			info.RemoveAll(string.IsNullOrEmpty);
 			return new string[] { name, info.Count > 0 ? string.Join("\n", info.ToArray()) + "\n\n" + desc : desc };
 		}

@@ -15,7 +15,8 @@ namespace PRIVIVAN.Model
     public class Party : ISaveLoad
     {
         /// <summary>
-        /// Written into savedVersion by doSave; older saves get fixed on load.
+        /// Written into savedVersion by doSave; doLoad does not read it, the game's loading (MCP,
+        /// SaveLoadControl) mends older saves by it.
         /// </summary>
         public const int CURRENTVERSION = 137;
 
@@ -28,6 +29,10 @@ namespace PRIVIVAN.Model
         public Journey journey;
         public Journey savedJourney;
         public WeatherForecast weather;
+        /// <summary>
+        /// The day before's weather, for get48hTemp.
+        /// </summary>
+        public WeatherForecast yesterdayWeather;
         public WeatherForecast.Area area;
         public DifficultySetting diff;
         public SerializableStringDictionary<QuestState> queststate;
@@ -73,6 +78,7 @@ namespace PRIVIVAN.Model
             ctime = new DSATime();
             lastTimedTrigger = new DSATime();
             weather = new WeatherForecast();
+            yesterdayWeather = new WeatherForecast();
             diff = new DifficultySetting();
             queststate = new SerializableStringDictionary<QuestState>();
             tips = new SerializableStringDictionary<QBTipArea>();
@@ -146,6 +152,11 @@ namespace PRIVIVAN.Model
         /// </summary>
         public void doLoad()
         {
+            // An id no longer in the data becomes 0, which PlayerCharacter.doLoad drops and counts.
+            foreach (PartyPart pp in partypart)
+                foreach (PlayerCharacter pc in pp.character)
+                    foreach (Item i in pc.inventory.Values)
+                        if (i != null && !ItemDefinition.repo.ContainsKey(i.itemid)) i.itemid = 0;
             foreach (PartyPart pp in partypart) pp.doLoad();
             if (bs != null) bs.doLoad();
             QuestDefinition.initGlobalTriggers();
@@ -338,11 +349,18 @@ namespace PRIVIVAN.Model
 
         /// <summary>
         /// Moves the clock on and lets hunger, thirst, effects and items of every part run out.
+        /// Each new day rolls its weather from the season and the area.
         /// </summary>
         /// <returns>the messages, with who null for "charupdate"/"itemupdate"; null for none</returns>
         public List<WhoWhat> advanceCurrentTime(int seconds)
         {
+            long day = ctime.dateFractionLong;
             ctime.timestamplong += seconds;
+            for (; day < ctime.dateFractionLong; day++)
+            {
+                yesterdayWeather = weather;
+                weather = WeatherForecast.roll(ctime.season, area);
+            }
             List<WhoWhat> msg = new List<WhoWhat>();
             foreach (PartyPart pp in partypart)
             {
@@ -355,12 +373,13 @@ namespace PRIVIVAN.Model
         }
 
         /// <summary>
-        /// Hourly temperatures from midnight yesterday to the end of today, from today's weather.
+        /// Hourly temperatures from midnight yesterday to the end of today, from yesterday's and
+        /// today's weather.
         /// </summary>
         public float[] get48hTemp()
         {
             float[] t = new float[48];
-            for (int i = 0; i < 48; i++) t[i] = weather.getTemp((i % 24) / 24f);
+            for (int i = 0; i < 48; i++) t[i] = (i < 24 ? yesterdayWeather : weather).getTemp((i % 24) / 24f);
             return t;
         }
         #endregion
@@ -512,23 +531,25 @@ namespace PRIVIVAN.Model
         }
 
         /// <summary>
-        /// A building not seen before gets a fresh state, which is kept.
+        /// A building not seen before, or whose state has expired, gets a fresh state, which is kept.
         /// </summary>
         public BuildingState getBuildingState(string town, string id)
         {
             TownState ts = getTownState(town);
-            BuildingState bs;
-            if (!ts.bldstate.TryGetValue(id, out bs))
-            {
-                bs = new BuildingState();
-                ts.bldstate.Add(id, bs);
-            }
-            return bs;
+            if (!hasBuildingState(town, id)) ts.bldstate.Add(id, new BuildingState());
+            return ts.bldstate[id];
         }
 
+        /// <summary>
+        /// A state whose expires has passed is dropped here.
+        /// </summary>
         public bool hasBuildingState(string town, string id)
         {
-            return townstate.ContainsKey(town) && townstate[town].bldstate.ContainsKey(id);
+            BuildingState bs;
+            if (!townstate.ContainsKey(town) || !townstate[town].bldstate.TryGetValue(id, out bs)) return false;
+            if (bs.expires == null || bs.expires >= ctime) return true;
+            removeBuildingState(town, id);
+            return false;
         }
 
         public void removeBuildingState(string town, string id)

@@ -25,6 +25,9 @@ namespace PRIVIVAN.Model
             foreach (XmlNode n in root.SelectNodes("event"))
             {
                 RouteEvent ev = new RouteEvent(n);
+                RouteEvent old;
+                if (TravelRoute.fullEventList.TryGetValue(ev.id, out old))
+                    foreach (List<RouteEvent> ol in TravelRoute.events.Values) ol.Remove(old);
                 AddIncremental(TravelRoute.fullEventList, ev.id, ev, contentType, fullFilePath);
                 foreach (string r in ev.route == "random" ? new List<string>(TravelRoute.repo.Keys) : new List<string> { ev.route })
                 {

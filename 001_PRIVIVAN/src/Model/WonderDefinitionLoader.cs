@@ -22,6 +22,7 @@ namespace PRIVIVAN.Model
             foreach (XmlNode n in root.SelectNodes("wonder"))
             {
                 WonderDefinition w = new WonderDefinition(n);
+                foreach (List<WonderDefinition> ol in WonderDefinition.repo.Values) ol.RemoveAll(o => o.id == w.id);
                 List<WonderDefinition> l;
                 if (!WonderDefinition.repo.TryGetValue(w.god, out l))
                     WonderDefinition.repo[w.god] = l = new List<WonderDefinition>();

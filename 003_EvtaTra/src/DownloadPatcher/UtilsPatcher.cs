@@ -76,12 +76,11 @@ namespace DownloadPatcher
 		}
 
 		/// <summary>
-		/// Total bytes of all files below folder, at most int.MaxValue.
+		/// Total bytes of all files below folder.
 		/// </summary>
-		public static int DirectoryBytesRecursive(string folder)
+		public static long DirectoryBytesRecursive(string folder)
 		{
-			long sum = new DirectoryInfo(folder).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
-			return (int)Math.Min(sum, int.MaxValue);
+			return new DirectoryInfo(folder).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
 		}
 	}
 }

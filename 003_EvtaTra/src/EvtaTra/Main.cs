@@ -102,7 +102,7 @@ namespace EvtaTra
 				}
 			}
 			// genügend freier Platz? zumindest back + neue hashes
-            int totalSpaceNeeded = UtilsPatcher.DirectoryBytesRecursive(targetpath);
+            long totalSpaceNeeded = UtilsPatcher.DirectoryBytesRecursive(targetpath);
             // The space needed is the size of the installation plus the size of the working
             // folder. For example, 300 MB + 50 MB means each drive must have more than 350 MB
             // free. The target drive and the temp drive are each checked separately against the

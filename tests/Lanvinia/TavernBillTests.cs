@@ -1,0 +1,33 @@
+using System.Xml;
+using PRIVIVAN.Model;
+using Tests.PRIVIVAN;
+using Xunit;
+
+public class TavernBillTests {
+	static XmlNode Node(string xml) {
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml(xml);
+		return doc.DocumentElement;
+	}
+
+	[Fact]
+	public void PayingTheBillChargesTheRound() {
+		PlayerCharacter pc = GameData.Hero();
+		MCP.cp = MCPIF.cp;
+		GlobalSettings.tavern = new GlobalSettings.TavernSettings();
+		pc.attribs["Geld"].val = 290;
+		DialogPartner tavern = new DialogPartner(Node("<partner><id>tavern_1</id></partner>"));
+		foreach (string t in new[] { "<text><id>1</id><adddata>calcround</adddata><empty>true</empty><response1 goto=\"2\"/><response2 goto=\"leave\"/></text>",
+				"<text><id>2</id><adddata>paybill</adddata><empty>true</empty><response1 goto=\"leave\"/></text>" }) {
+			DialogEntry e = new DialogEntry(Node(t));
+			tavern.data[e.id] = e;
+		}
+		if (GeneralDialog.dialog == null) GeneralDialog.dialog = new System.Collections.Generic.Dictionary<string, DialogPartner>();
+		GeneralDialog.dialog["tavern_1"] = tavern;
+		string result = null;
+		new TavernDialog(MCP.cp.ap, r => result = r, null).start();
+		Assert.Equal("leave", result);
+		// One round at price class 1, rounded up to 10.
+		Assert.Equal(280, pc.attr("Geld"));
+	}
+}
