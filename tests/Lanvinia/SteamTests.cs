@@ -4,12 +4,6 @@ using UnityEngine;
 using Xunit;
 
 public class SteamTests {
-	static void StartGame() {
-		if (GameHost.Started) return;
-		GameHost.Build();
-		Assert.True(GameHost.Run(3000));
-	}
-
 	// An inside scene as its level brings it: tagged for MCP to find, naming the add-on it needs (0: none). True if MCP opened it.
 	static bool LoadScene(string name, int requiredid) {
 		GameObject scene = new GameObject(name) { tag = "InsideScene" };
@@ -22,7 +16,7 @@ public class SteamTests {
 
 	[Fact]
 	public void AnAddOnSceneIsRefusedUnlessItsAddOnIsInstalled() {
-		StartGame();
+		TestGame.Start();
 		Assert.True(LoadScene("steam_base", 0));
 		SteamApps apps = (SteamApps)Steamworks.SteamInterface.Apps;
 		apps.installed.Add(new AppID(4712));
@@ -34,7 +28,7 @@ public class SteamTests {
 
 	[Fact]
 	public void AnAchievementTheGameSetsReachesTheStore() {
-		StartGame();
+		TestGame.Start();
 		bool achieved;
 		MCP.mInst.StatsController.SetAchievementUnlocked("ACH_TRAP");
 		Assert.True(Steamworks.SteamInterface.Stats.GetAchievement("ACH_TRAP", out achieved));

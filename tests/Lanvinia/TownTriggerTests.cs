@@ -8,8 +8,7 @@ using Xunit;
 public class TownTriggerTests {
 	// The started game in thorwal; no scenes are written, so the town's view is built here.
 	static TownView Town() {
-		if (!GameHost.Started) GameHost.Build();
-		Assert.True(GameHost.Run(3000));
+		TestGame.Start();
 		TownView town = new GameObject("thorwal").AddComponent<TownView>();
 		town.intname = "thorwal";
 		town.cp = MCP.cp;
