@@ -54,13 +54,13 @@ namespace Tests.PRIVIVAN
 		{
 			GameData.Load();
 			new TravelRouteLoader().Load();
-			TravelRoute r = TravelRoute.repo["thorwal_serske"];
+			TravelRoute r = TravelRoute.repo["thorwal-serske"];
 			Assert.Equal("serske", r.toTown);
 			Assert.Equal("route_thorwal_serske", r.langtext);
 			Assert.Equal(2, r.getRoadQ(50).quality);
 			Assert.Equal(LandRouteType.forest, r.getRoadQ(90).type);
-			Assert.Equal(RouteType.sea, TravelRoute.repo["thorwal_prem"].type);
-			Assert.Equal(25.5f, TravelRoute.repo["thorwal_prem"].distance);
+			Assert.Equal(RouteType.sea, TravelRoute.repo["thorwal-prem"].type);
+			Assert.Equal(25.5f, TravelRoute.repo["thorwal-prem"].distance);
 		}
 
 		[Fact]
@@ -75,9 +75,9 @@ namespace Tests.PRIVIVAN
 			RouteEvent camp = TravelRoute.fullEventList[2];
 			Assert.Equal(3, camp.modifiers["rest"]);
 			Assert.Equal("camp_wolves", new RouteEvent(camp).forcecampfight);
-			Assert.Equal(new[] { hostel, camp }, TravelRoute.events["thorwal_serske"]);
-			Assert.Equal(new[] { camp }, TravelRoute.events["thorwal_prem"]);
-			Assert.Equal(new[] { camp }, TravelRoute.repo["thorwal_serske"].getRandomEvents(90));
+			Assert.Equal(new[] { hostel, camp }, TravelRoute.events["thorwal-serske"]);
+			Assert.Equal(new[] { camp }, TravelRoute.events["thorwal-prem"]);
+			Assert.Equal(new[] { camp }, TravelRoute.repo["thorwal-serske"].getRandomEvents(90));
 		}
 
 		[Fact]

@@ -177,10 +177,10 @@ namespace Tests.PRIVIVAN
 			Party party = new Party();
 			party.partypart.Add(new PartyPart());
 			MCPIF.getCurrentParty = () => party;
-			party.setQuestState("q_rats", 1);
+			party.setQuestState("q_rats", 0);
 			party.doLoad();
 			Assert.Single(QuestDefinition.getHouseTriggers("any", "thorwal", "12"));
-			party.setQuestState("q_rats", 2);
+			party.setQuestState("q_rats", 1);
 			party.doLoad();
 			Assert.Empty(QuestDefinition.trigger);
 		}

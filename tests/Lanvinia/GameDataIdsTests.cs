@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using PRIVIVAN.Model;
+using UnityEngine;
+using Xunit;
+
+public class GameDataIdsTests {
+	static T Add<T>(string name, Transform parent = null) where T : Component {
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		return go.AddComponent<T>();
+	}
+
+	static bool started;
+
+	// The game, started once for these tests, with the dialog window that the talk shows its texts and choices in.
+	static void Game() {
+		if (!started) {
+			GameHost.Build();
+			Assert.True(started = GameHost.Run(3000));
+		}
+		if (Dialog._i)
+			return;
+		Dialog d = Add<Dialog>("Dialog");
+		Transform t = d.transform;
+		d.window = Add<UIPanel>("Window", t);
+		d._text = Add<UILabel>("Text", t);
+		d._headline = Add<UILabel>("Headline", t);
+		d._image = Add<UITexture>("Image", t);
+		d._imagebg = Add<UITexture>("ImageBg", t);
+		d.pnlMain = Add<UISprite>("Main", t);
+		d.pnlaMain = Add<UIAnchor>("Anchor", t);
+		d.btChoice = new UICraftyImageButton[7];
+		d.btChoiceText = new UILabel[7];
+		for (int i = 0; i < 7; i++) {
+			d.btChoice[i] = Add<UICraftyImageButton>("choice" + (i + 1), t);
+			d.btChoice[i].target = Add<UISprite>("Background", d.btChoice[i].transform);
+			d.btChoiceText[i] = Add<UILabel>("Caption", d.btChoice[i].transform);
+		}
+		Dialog._i = d;
+	}
+
+	static TownView Thorwal() {
+		TownView town = Add<TownView>("thorwal");
+		town.intname = "thorwal";
+		town.cp = MCP.cp;
+		town.initState(new TownState());
+		MCP.mInst.currentLocation = town;
+		return town;
+	}
+
+	[Fact]
+	public void AJourneySavedOnEachRouteFindsItsPathOnTheTravelMap() {
+		MCP.LoadXML<TravelRouteLoader>();
+		GameObject map = new GameObject("TravelMap");
+		map.SetActive(false);
+		MapController mc = map.AddComponent<MapController>();
+		mc.mv = map.AddComponent<MapView>();
+		List<MapPathView> paths = new List<MapPathView>();
+		foreach (TravelRoute r in TravelRoute.repo.Values) {
+			MapPathView p = Add<MapPathView>(r.name, map.transform);
+			p.townFrom = r.fromTown;
+			p.townTo = r.toTown;
+			p.type = r.type;
+			paths.Add(p);
+		}
+		mc.mv.mappaths = paths.ToArray();
+		XmlSerializer x = new XmlSerializer(typeof(Journey));
+		foreach (TravelRoute r in TravelRoute.repo.Values) {
+			Assert.Contains(mc.getDestinationsMPV(r.fromTown, r.type != PRIVIVAN.RouteType.land), p => p.route == r);
+			StringWriter saved = new StringWriter();
+			x.Serialize(saved, new Journey { route = r });
+			mc.prepareJourney((Journey)x.Deserialize(new StringReader(saved.ToString())));
+			Assert.Same(r, mc.currentPath.route);
+		}
+	}
+
+	[Fact]
+	public void LeavingTheTavernStartsTheQuestOfItsTriggerAndLeavesOnceTheMessageCloses() {
+		Game();
+		Thorwal();
+		MCP.mInst.devInfoLabel = Add<UILabel>("DevInfo");
+		MCP.mInst.locationLabel = Add<UILabel>("Location");
+		QuestbookControl.mInst = Add<QuestbookControl>("Questbook");
+		GameObject house = new GameObject("Tavern");
+		house.AddComponent<BuildingData>().ut1 = "12";
+		TavernController tavern = Add<TavernController>("TavernControl");
+		tavern.house = house;
+		tavern.hadCompDlg = true;
+		MCP.mInst.currentControl = tavern;
+
+		tavern.Leave();
+		Assert.Equal(1, MCP.cp.getQuestState("q_rats").step);
+		Assert.Equal(LanveLio.Loca("quest_rats_start"), GameHost.box.text.text);
+		Assert.Same(tavern, MCP.mInst.currentControl);
+		GameHost.box.closeMessageBox();
+		Assert.Null(MCP.mInst.currentControl);
+	}
+
+	[Fact]
+	public void TheTavernTalkServesAMealAndARoundThatMakesTheDrinkersTipsyThenLeaves() {
+		Game();
+		string result = null;
+		new TavernDialog(MCP.cp.ap, a => result = a, Thorwal()).start();
+		Dialog._i.closeDialog(0);
+		Assert.Equal(0, MCP.cp.ap.character[0].attr("hunger"));
+		Dialog._i.closeDialog(0);
+		Dialog._i.closeDialog(1);
+		Assert.True(MCP.cp.ap.character.TrueForAll(c => c.getEffect("zechen") < 0));
+		do
+			Dialog._i.closeDialog(0);
+		while (Dialog._i._text.text != LanveLio.Loca("tavern_1_1"));
+		Dialog._i.closeDialog(3);
+		Assert.Equal("leave", result);
+	}
+
+	[Fact]
+	public void TheTradersSmithsAndInnsRandomTalkOffersToDeal() {
+		Game();
+		foreach (string area in new[] { "waffen", "gemischt", "kraeuter", "schmiede", "herberge" }) {
+			string result = null;
+			new RandomDialog(area, MCP.cp, a => result = a).start("Trader", "tipswaffen");
+			Dialog._i.closeDialog(0);
+			Assert.Equal("buy", result);
+		}
+	}
+
+	[Fact]
+	public void TheCampTalkAndTheEffectsThatHealerCampAndBattleGiveAreKnown() {
+		Game();
+		string result = null;
+		new GeneralDialog("lagerpalaver", MCP.cp.ap, a => result = a, Thorwal()).start("1");
+		Dialog._i.closeDialog(0);
+		Assert.Equal("0", result);
+		PlayerCharacter pc = new PlayerCharacter("Alrik", "Alrik");
+		foreach (string id in new[] { "healattempt_sick", "healattempt_poison", "wundfieber", "erfrierungen", "stillsleeping", "betrunken" })
+			Assert.NotNull(pc.addDurableEffect(id));
+	}
+}
