@@ -6,43 +6,8 @@ using UnityEngine;
 using Xunit;
 
 public class GameDataIdsTests {
-	static T Add<T>(string name, Transform parent = null) where T : Component {
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent;
-		return go.AddComponent<T>();
-	}
-
-	static bool started;
-
-	// The game, started once for these tests, with the dialog window that the talk shows its texts and choices in.
-	static void Game() {
-		if (!started) {
-			GameHost.Build();
-			Assert.True(started = GameHost.Run(3000));
-		}
-		if (Dialog._i)
-			return;
-		Dialog d = Add<Dialog>("Dialog");
-		Transform t = d.transform;
-		d.window = Add<UIPanel>("Window", t);
-		d._text = Add<UILabel>("Text", t);
-		d._headline = Add<UILabel>("Headline", t);
-		d._image = Add<UITexture>("Image", t);
-		d._imagebg = Add<UITexture>("ImageBg", t);
-		d.pnlMain = Add<UISprite>("Main", t);
-		d.pnlaMain = Add<UIAnchor>("Anchor", t);
-		d.btChoice = new UICraftyImageButton[7];
-		d.btChoiceText = new UILabel[7];
-		for (int i = 0; i < 7; i++) {
-			d.btChoice[i] = Add<UICraftyImageButton>("choice" + (i + 1), t);
-			d.btChoice[i].target = Add<UISprite>("Background", d.btChoice[i].transform);
-			d.btChoiceText[i] = Add<UILabel>("Caption", d.btChoice[i].transform);
-		}
-		Dialog._i = d;
-	}
-
 	static TownView Thorwal() {
-		TownView town = Add<TownView>("thorwal");
+		TownView town = TestGame.Add<TownView>("thorwal");
 		town.intname = "thorwal";
 		town.cp = MCP.cp;
 		town.initState(new TownState());
@@ -59,7 +24,7 @@ public class GameDataIdsTests {
 		mc.mv = map.AddComponent<MapView>();
 		List<MapPathView> paths = new List<MapPathView>();
 		foreach (TravelRoute r in TravelRoute.repo.Values) {
-			MapPathView p = Add<MapPathView>(r.name, map.transform);
+			MapPathView p = TestGame.Add<MapPathView>(r.name, map.transform);
 			p.townFrom = r.fromTown;
 			p.townTo = r.toTown;
 			p.type = r.type;
@@ -78,14 +43,14 @@ public class GameDataIdsTests {
 
 	[Fact]
 	public void LeavingTheTavernStartsTheQuestOfItsTriggerAndLeavesOnceTheMessageCloses() {
-		Game();
+		TestGame.Start();
 		Thorwal();
-		MCP.mInst.devInfoLabel = Add<UILabel>("DevInfo");
-		MCP.mInst.locationLabel = Add<UILabel>("Location");
-		QuestbookControl.mInst = Add<QuestbookControl>("Questbook");
+		MCP.mInst.devInfoLabel = TestGame.Add<UILabel>("DevInfo");
+		MCP.mInst.locationLabel = TestGame.Add<UILabel>("Location");
+		QuestbookControl.mInst = TestGame.Add<QuestbookControl>("Questbook");
 		GameObject house = new GameObject("Tavern");
 		house.AddComponent<BuildingData>().ut1 = "12";
-		TavernController tavern = Add<TavernController>("TavernControl");
+		TavernController tavern = TestGame.Add<TavernController>("TavernControl");
 		tavern.house = house;
 		tavern.hadCompDlg = true;
 		MCP.mInst.currentControl = tavern;
@@ -100,7 +65,7 @@ public class GameDataIdsTests {
 
 	[Fact]
 	public void TheTavernTalkServesAMealAndARoundThatMakesTheDrinkersTipsyThenLeaves() {
-		Game();
+		TestGame.Start();
 		string result = null;
 		new TavernDialog(MCP.cp.ap, a => result = a, Thorwal()).start();
 		Dialog._i.closeDialog(0);
@@ -117,7 +82,7 @@ public class GameDataIdsTests {
 
 	[Fact]
 	public void TheTradersSmithsAndInnsRandomTalkOffersToDeal() {
-		Game();
+		TestGame.Start();
 		foreach (string area in new[] { "waffen", "gemischt", "kraeuter", "schmiede", "herberge" }) {
 			string result = null;
 			new RandomDialog(area, MCP.cp, a => result = a).start("Trader", "tipswaffen");
@@ -128,7 +93,7 @@ public class GameDataIdsTests {
 
 	[Fact]
 	public void TheCampTalkAndTheEffectsThatHealerCampAndBattleGiveAreKnown() {
-		Game();
+		TestGame.Start();
 		string result = null;
 		new GeneralDialog("lagerpalaver", MCP.cp.ap, a => result = a, Thorwal()).start("1");
 		Dialog._i.closeDialog(0);
