@@ -1,5 +1,10 @@
-// The engine's part for the game, a host: builds MCP's object with what its fields hold, then runs frames until the game has started.
+// The engine's part for the game, a host: builds MCP's object with what its fields hold, and what a loaded town's scene and a battle
+// character's prefab hold, then runs frames until the game has started.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using PRIVIVAN.Model;
 using UnityEngine;
 
@@ -46,16 +51,45 @@ public static class GameHost {
 		return m;
 	}
 
+	// A level's scene, which has no file here: a town (an end of a travel route) holds its view on an object tagged TownDungeon,
+	// with its weather system and the signpost where the party enters; its serialized list is empty, not null.
+	static void Scene(string level) {
+		if (!TravelRoute.repo.Values.Any(r => r.fromTown == level || r.toTown == level)) return;
+		GameObject go = new GameObject(level) { tag = "TownDungeon" };
+		TownView town = go.AddComponent<TownView>();
+		town.intname = level;
+		town.partiesInRange = new List<string>();
+		town.usws = Add<UniStormWeatherSystem>("Weather", go.transform);
+		town.weathersys = town.usws.gameObject;
+		town.usws.sun = Node("Sun", town.weathersys.transform);
+		Signpost entry = Add<Signpost>("Entry", go.transform);
+		entry.triggertyp = PRIVIVAN.TriggerType.wegweiser;
+		Add<KGFMapIcon>("Icon", entry.transform);
+	}
+
+	// A battle character's prefab, its art missing: its behaviour (which brings its controller, highlight and accessories) and
+	// animator; a prefab's serialized lists and arrays are empty, not null.
+	static void BattleChar(GameObject go) {
+		go.AddComponent<BattleCharBehaviour>();
+		go.AddComponent<Animator>();
+		BattleCharAccessory bca = go.GetComponent<BattleCharAccessory>();
+		foreach (FieldInfo f in typeof(BattleCharAccessory).GetFields())
+			if (f.GetValue(bca) == null && typeof(IList).IsAssignableFrom(f.FieldType)) f.SetValue(bca, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+	}
+
 	// MCP's object stays inactive while its children are built and its fields set; activating it runs the Awakes.
 	public static MCP Build() {
 		GameObject main = new GameObject("MCP");
 		main.SetActive(false);
 		under = main.transform;
+		Engine.LevelLoaded += Scene;
+		Resources.prefabs["battle/"] = BattleChar;
 		Add<Camera>("UICamera");
 		MCP mcp = main.AddComponent<MCP>();
 		main.AddComponent<AudioListener>();
 		main.AddComponent<LanveLio>();
 		mcp.currentParty = Node("Party");
+		mcp.currentParty.AddComponent<CharacterController>();
 		mcp.partycam = Add<Camera>("TownCam", mcp.currentParty.transform);
 		mcp.partycam.gameObject.AddComponent<UICamera>();
 		Add<Camera>("DungeonCam", mcp.currentParty.transform).gameObject.SetActive(false);
@@ -76,9 +110,19 @@ public static class GameHost {
 		clock.coverSprite = Add<UISprite>("Cover", clock.transform);
 		clock.mapControlParent = Node("MapControls", clock.transform);
 		clock.mapControlButtons = new UICraftyImageButton[0];
+		MainUIView ui = Add<MainUIView>("MainUI");
+		ui.icButton1 = Add<UICraftyImageButton>("Right1", ui.transform);
+		ui.icButton2 = Add<UICraftyImageButton>("Right2", ui.transform);
+		ui.icButton3 = Add<UICraftyImageButton>("Right3", ui.transform);
+		ui.icLeftButton1 = Add<UICraftyImageButton>("Left1", ui.transform);
+		ui.icLeftButton2 = Add<UICraftyImageButton>("Left2", ui.transform);
+		ui.icLeftButton3 = Add<UICraftyImageButton>("Left3", ui.transform);
 		mcp.UIChars = Add<DDCharacters>("UIChars");
 		Slot(mcp.UIChars.transform);
 		mcp.map = Add<MapController>("Map");
+		mcp.mph = Add<MultiPartyHandling>("Parties");
+		mcp.weatherstuff = Node("Weather", null, false);
+		mcp.locationLabel = Add<UILabel>("Location");
 		mcp.timeCont = Add<TimeController>("Time");
 		mcp.musicHD = Music("MusicHD");
 		mcp.musicLegacy = Music("MusicLegacy");
@@ -113,7 +157,7 @@ static class Program {
 		bool started = GameHost.Run(3000);
 		Console.WriteLine("--- after " + Time.frameCount + " frames");
 		if (MCP.cp != null) {
-			Console.WriteLine("party loaded: " + MCP.cp.ap.character.Count + " characters (" + string.Join(", ", MCP.cp.ap.character.ConvertAll(c => c.shortname)) + ") at " + MCP.cp.ap.loc.dungeon);
+			Console.WriteLine("party loaded: " + MCP.cp.ap.character.Count + " characters (" + string.Join(", ", MCP.cp.ap.character.ConvertAll(c => c.shortname)) + ") in " + MCP.mInst.currentLocation);
 		}
 		Console.WriteLine("texts (" + LanveLio.instance.currentLanguage + ") " + LanveLio.instance.MDictionary.Count + ", skills " + SkillDefinition.skills.Count
 			+ ", durable effects " + DurableEffect.repo.Count + ", monsters " + NPCDefinition.repo.Count + ", items " + ItemDefinition.repo.Count

@@ -1,4 +1,5 @@
-// The stand-in's host API (Unity has no such class): Frame() runs one engine frame for a host program, like Unity's player loop.
+// The stand-in's host API (Unity has no such class): Frame() runs one engine frame for a host program, like Unity's player loop; LevelLoaded
+// tells the host that a level has loaded, so that it builds what the level's scene holds.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,12 +13,14 @@ namespace UnityEngine {
 		static readonly List<Invocation> invokes = new List<Invocation>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
-		static int suspend;
+		internal static int suspend;
 		static AsyncOperation levelOp;
 		static string levelName;
 		static bool levelAdditive;
 		static bool endOfFrame;
 		internal static float levelLoadTime;
+		// Raised when a level has loaded, with its name (there are no scene files).
+		public static event Action<string> LevelLoaded;
 
 		// Advances Time by deltaTime seconds, then runs Start (first frame of a script), Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, Destroy and level loads.
 		public static void Frame(float deltaTime = 1f / 60f) {
@@ -107,6 +110,7 @@ namespace UnityEngine {
 			if (!levelAdditive) foreach (GameObject g in gameObjects.ToArray()) if (g && g.transform.parent == null && !g.keep) DestroyNow(g);
 			levelLoadTime = Time.time;
 			Application.loadedLevelName = levelName;
+			if (LevelLoaded != null) LevelLoaded(levelName);
 			op.isDone = true;
 		}
 

@@ -22,7 +22,6 @@ public class SteamTests {
 		apps.installed.Add(new AppID(4712));
 		Assert.True(LoadScene("steam_owned", 4712));
 		apps.installed.Remove(new AppID(4712));
-		// Last: with no location loaded, MCP's clean-up after a refusal stops before it destroys the still tagged scene.
 		Assert.False(LoadScene("steam_addon", 4711));
 	}
 
