@@ -8,8 +8,7 @@ using Xunit;
 // The jobs that read the shipped globalsettings.xml and classdefinition.xml, on that data alone.
 public class GameDataSettingsTests {
 	static PlayerCharacter Game() {
-		GameHost.Build();
-		Assert.True(GameHost.Run(3000));
+		TestGame.Start();
 		return MCP.cp.ap.character[0];
 	}
 
@@ -19,25 +18,20 @@ public class GameDataSettingsTests {
 		return go.AddComponent<T>();
 	}
 
-	// A town scene: the town's view with its weather, the party's input controller (whose mouselook a building's controller
-	// turns off) and a house. LeaveTown takes it away, leaving the game as it started, with no location.
+	// A house in the host's thorwal, with the party's input controller (whose mouselook a building's controller turns off).
+	// LeaveTown takes it away, leaving the game as it started.
 	static BuildingData Town() {
-		TownView town = Add<TownView>();
-		town.intname = "thorwal";
-		town.usws = Add<UniStormWeatherSystem>(town);
-		MCP.mInst.currentLocation = town;
-		Add<CraftyMouseLook>(town).gameObject.AddComponent<CraftyInputController>();
-		MCP.mInst.partycam.gameObject.AddComponent<CraftyMouseLook>();
-		BuildingData house = Add<BuildingData>(town);
+		BuildingData house = Add<BuildingData>(MCP.mInst.currentLocation);
 		house.gameObject.AddComponent<BoxCollider>();
 		house.ut1 = house.ut2 = "1";
+		Add<CraftyMouseLook>(house).gameObject.AddComponent<CraftyInputController>();
+		if (!MCP.mInst.partycam.GetComponent<CraftyMouseLook>()) MCP.mInst.partycam.gameObject.AddComponent<CraftyMouseLook>();
 		Engine.Frame();
 		return house;
 	}
 
-	static void LeaveTown() {
-		UnityEngine.Object.DestroyImmediate(MCP.mInst.currentLocation.gameObject);
-		MCP.mInst.currentLocation = null;
+	static void LeaveTown(BuildingData house) {
+		UnityEngine.Object.DestroyImmediate(house.gameObject);
 		MCP.mInst.currentControl = null;
 	}
 
@@ -157,7 +151,7 @@ public class GameDataSettingsTests {
 			camp.initController();
 			Assert.Equal(GlobalSettings.hostel.rooms[i].regen, camp.modifiers["rest"]);
 		}
-		LeaveTown();
+		LeaveTown(house);
 	}
 
 	[Fact]
@@ -196,6 +190,6 @@ public class GameDataSettingsTests {
 		pc.addToInventory(sword);
 		GlobalSettings.BlacksmithSettings bs = GlobalSettings.blacksmith;
 		Assert.Equal(Mathf.RoundToInt(200 * bs.pricemod * bs.brokenmult), MCP.cp.ap.getInventoryForRepair(bs.baseprice, bs.pricemod).entry[0].price);
-		LeaveTown();
+		LeaveTown(house);
 	}
 }

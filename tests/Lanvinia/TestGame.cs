@@ -14,6 +14,10 @@ public static class TestGame {
 			GameHost.Build();
 			Assert.True(GameHost.Run(3000));
 		}
+		// The rules' tests hand MCPIF a party and a clock of their own: the game's are handed back.
+		MCPIF.getCurrentParty = () => MCP.cp;
+		MCPIF.getCurrentTime = () => MCP.currentTime;
+		MCPIF.getCurrentTimeL = () => MCP.currentTimeL;
 		if (Dialog._i)
 			return;
 		Dialog d = Add<Dialog>("Dialog");
