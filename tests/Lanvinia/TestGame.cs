@@ -10,11 +10,12 @@ public static class TestGame {
 	}
 
 	public static void Start() {
-		if (!GameHost.Started) {
+		if (MCP.mInst == null || !GameHost.Started) {
 			GameHost.Build();
 			Assert.True(GameHost.Run(3000));
 		}
-		// The rules' tests hand MCPIF a party and a clock of their own: the game's are handed back.
+		// The rules' tests between stand in for the host themselves: the game's party, and MCP's view of it and of the time, come back.
+		MCP.cp = TimeController.cp;
 		MCPIF.getCurrentParty = () => MCP.cp;
 		MCPIF.getCurrentTime = () => MCP.currentTime;
 		MCPIF.getCurrentTimeL = () => MCP.currentTimeL;

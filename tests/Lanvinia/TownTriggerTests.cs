@@ -7,7 +7,7 @@ using Xunit;
 
 public class TownTriggerTests {
 	// The started game in thorwal; no scenes are written, so the town's view is built here.
-	static TownView Town() {
+	internal static TownView Town() {
 		TestGame.Start();
 		TownView town = new GameObject("thorwal").AddComponent<TownView>();
 		town.intname = "thorwal";
@@ -58,5 +58,7 @@ public class TownTriggerTests {
 		Assert.Same(inn, MCP.mInst.currentControl);
 		inn.handleMenuClick("tavern");
 		Assert.Same(tavern, MCP.mInst.currentControl);
+		// Left open, the tavern would take the next inside scene that a later test loads.
+		MCP.mInst.currentControl = null;
 	}
 }

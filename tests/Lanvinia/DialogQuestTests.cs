@@ -1,0 +1,58 @@
+using UnityEngine;
+using Xunit;
+
+public class DialogQuestTests {
+	static T Widget<T>(string name) where T : Component {
+		return new GameObject(name).AddComponent<T>();
+	}
+
+	[Fact]
+	public void TheInnkeepersAnswerStartsTheRatQuestAndTheQuestbookListsIt() {
+		TownView town = TownTriggerTests.Town();
+		Dialog dlg = Widget<Dialog>("Dialog");
+		dlg.window = dlg.gameObject.AddComponent<UIPanel>();
+		dlg._text = Widget<UILabel>("Text");
+		dlg._headline = Widget<UILabel>("Headline");
+		dlg.pnlMain = Widget<UISprite>("Main");
+		dlg.pnlaMain = dlg.pnlMain.gameObject.AddComponent<UIAnchor>();
+		dlg.btChoiceText = new[] { Widget<UILabel>("choice1") };
+		dlg.btChoice = new[] { dlg.btChoiceText[0].gameObject.AddComponent<UICraftyImageButton>() };
+		dlg.btChoice[0].target = dlg.btChoice[0].gameObject.AddComponent<UISprite>();
+		QuestbookControl book = Widget<QuestbookControl>("Questbook");
+		book.window = book.gameObject.AddComponent<UIPanel>();
+		book.questbook = book.gameObject;
+		book.listPanel = Widget<UIPanel>("List");
+		book.csList = book.listPanel.gameObject.AddComponent<CraftyScroll>();
+		book.csList.panel = book.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+		book.contentPanel = book.contentParentPanel = Widget<UIPanel>("Content");
+		book.catButtons = new QuestbookButton[0];
+		book.prefabHeadline = Widget<UILabel>("Headline").gameObject;
+		GameObject entry = new GameObject("Entry");
+		entry.SetActive(false);
+		QuestbookEntry qbe = entry.AddComponent<QuestbookEntry>();
+		qbe.lbl = entry.AddComponent<UILabel>();
+		qbe.selBg = entry.AddComponent<UISprite>();
+		entry.SetActive(true);
+		book.prefabEntry = entry;
+		Engine.Frame();
+
+		// Entering the innkeeper's house (building 12 of thorwal) opens his dialog; its only answer is chosen.
+		BuildingData house = Widget<BuildingData>("House");
+		house.ut1 = "12";
+		house.trigger = string.Empty;
+		town.enteredTrigger(house);
+		Assert.True(dlg.isVisible);
+		dlg.closeDialog(dlg.btChoice[0].gameObject);
+		Assert.False(dlg.isVisible);
+		Assert.Null(town.cdlg); // the town's callback ended the dialog
+		Assert.Equal(1, MCP.cp.getQuestState("q_rats").step);
+
+		QuestbookControl.show();
+		QuestbookEntry[] listed = book.listPanel.GetComponentsInChildren<QuestbookEntry>();
+		Assert.Single(listed);
+		Assert.Equal("q_rats", listed[0].id);
+		Assert.Equal(LanveLio.Loca("quest_rats"), listed[0].lbl.text);
+		WindowManager.ForceCloseAllWindows();
+		MCP.cp.queststate.Remove("q_rats");
+	}
+}
