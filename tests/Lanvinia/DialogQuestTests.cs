@@ -9,15 +9,7 @@ public class DialogQuestTests {
 	[Fact]
 	public void TheInnkeepersAnswerStartsTheRatQuestAndTheQuestbookListsIt() {
 		TownView town = TownTriggerTests.Town();
-		Dialog dlg = Widget<Dialog>("Dialog");
-		dlg.window = dlg.gameObject.AddComponent<UIPanel>();
-		dlg._text = Widget<UILabel>("Text");
-		dlg._headline = Widget<UILabel>("Headline");
-		dlg.pnlMain = Widget<UISprite>("Main");
-		dlg.pnlaMain = dlg.pnlMain.gameObject.AddComponent<UIAnchor>();
-		dlg.btChoiceText = new[] { Widget<UILabel>("choice1") };
-		dlg.btChoice = new[] { dlg.btChoiceText[0].gameObject.AddComponent<UICraftyImageButton>() };
-		dlg.btChoice[0].target = dlg.btChoice[0].gameObject.AddComponent<UISprite>();
+		Dialog dlg = Dialog._i;
 		QuestbookControl book = Widget<QuestbookControl>("Questbook");
 		book.window = book.gameObject.AddComponent<UIPanel>();
 		book.questbook = book.gameObject;

@@ -9,6 +9,7 @@ public class GameDataIdsTests {
 	static TownView Thorwal() {
 		TownView town = TestGame.Add<TownView>("thorwal");
 		town.intname = "thorwal";
+		town.usws = TestGame.Add<UniStormWeatherSystem>("Weather", town.transform);
 		town.cp = MCP.cp;
 		town.initState(new TownState());
 		MCP.mInst.currentLocation = town;

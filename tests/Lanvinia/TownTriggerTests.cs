@@ -6,15 +6,10 @@ using UnityEngine;
 using Xunit;
 
 public class TownTriggerTests {
-	// The started game in thorwal; no scenes are written, so the town's view is built here.
+	// The started game in thorwal, the town that the host built for its level.
 	internal static TownView Town() {
 		TestGame.Start();
-		TownView town = new GameObject("thorwal").AddComponent<TownView>();
-		town.intname = "thorwal";
-		town.cp = MCP.cp;
-		town.initState(new TownState());
-		MCP.mInst.currentLocation = town;
-		return town;
+		return (TownView)MCP.mInst.currentLocation;
 	}
 
 	static BuildingData Building(TriggerType tt) {

@@ -1,11 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using PRIVIVAN.Model;
 using Xunit;
+using Xunit.Abstractions;
 
-// The rules keep their data and host callbacks in statics, so tests must not run side by side.
+// The rules keep their data and host callbacks in statics, so tests must not run side by side, and the game's tests go on in
+// one started game, so they run in one order: the game's first, then the rules' and the patcher's, each by class name.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Tests.PRIVIVAN.ByName", "Tests")]
 
 namespace Tests.PRIVIVAN
 {
+	public class ByName : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+		{
+			return collections.OrderBy(c => c.DisplayName.Contains(" Tests.")).ThenBy(c => c.DisplayName, StringComparer.Ordinal);
+		}
+	}
+
 	/// The host's part for the rules: game data from Data/ (loaded once) and MCPIF's time.
 	public static class GameData
 	{
