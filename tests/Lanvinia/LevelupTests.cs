@@ -1,0 +1,150 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using PRIVIVAN.Model;
+using UnityEngine;
+using Xunit;
+
+public class LevelupTests {
+	static T Add<T>(Transform parent) where T : Component {
+		return TestGame.Add<T>(typeof(T).Name, parent);
+	}
+
+	static UISlider Bar(Transform parent) {
+		UISlider bar = Add<UISlider>(parent);
+		bar.foreground = Add<UISprite>(bar.transform).transform;
+		return bar;
+	}
+
+	// A list of skills or spells with its headline.
+	static CraftyListingGroup Group(Transform parent) {
+		CraftyListingGroup g = Add<CraftyListingGroup>(parent);
+		g.headline = Add<CraftyLocalize>(g.transform).gameObject.AddComponent<UILabel>();
+		g.lineParent = g.gameObject;
+		return g;
+	}
+
+	static CraftyScroll Scroll(Transform parent) {
+		CraftyScroll s = Add<CraftyScroll>(parent);
+		s.slider = Bar(s.transform);
+		return s;
+	}
+
+	static AttributeView Attribute(Transform parent, string id) {
+		AttributeView a = Add<AttributeView>(parent);
+		a.dataID = id;
+		a.locaID = "chartext_" + id.ToLower();
+		a.currentValue = a.caption = a.deltaValue = Add<UILabel>(a.transform);
+		a.progressBar = Bar(a.transform);
+		return a;
+	}
+
+	// The character screen's window with its pages and its level-up part, as its scene holds them.
+	static CharacterScreen Screen(Transform t) {
+		CharacterScreen cs = Add<CharacterScreen>(t);
+		cs.window = Add<UIPanel>(t);
+		cs.tabs = Enumerable.Range(0, 6).Select(i => Add<UIPanel>(t)).ToArray();
+		cs.tabButtons = new UICraftyImageButton[0];
+		cs.ItemPrefab = new GameObject("Item");
+		cs.ItemPrefab.transform.parent = t;
+		cs.pbLoad = cs.pbBP = Bar(t);
+		cs.fgLoad = Add<UIFilledSprite>(t);
+		cs.lblWeight = cs.lblMovement = cs.lblWealth = Add<UILabel>(t);
+		cs.closeButton = new GameObject("Close");
+		cs.closeButton.transform.parent = t;
+		cs.header = Add<CharScreenHeader>(t);
+		cs.header.labelState = Add<CraftyMultiLocalize>(t).gameObject.AddComponent<UILabel>();
+		cs.header.labelGod = cs.header.labelName = Add<UILabel>(t);
+		cs.header.texImage = Add<UITexture>(t);
+		cs.header.posAttribs = new AttributeView[0];
+		cs.header.body = new GameObject[0];
+		cs.header.switchButtons = cs.closeButton;
+		cs.basevals = Add<CharScreenBasevals>(t);
+		cs.basevals.baseVals = new AttributeView[0];
+		cs.fightvals = Add<CharScreenFightvals>(t);
+		cs.fightvals.calcAttack = cs.fightvals.calcParry = cs.fightvals.calcRanged = Add<UILabel>(t);
+		WeaponSkillView w = Add<WeaponSkillView>(t);
+		w.dataID = w.locaID = "schwerter";
+		w.atbase = w.atcval = w.atdelta = w.pabase = w.pacval = w.padelta = w.caption = Add<UILabel>(w.transform);
+		w.atperc = w.paperc = Bar(w.transform);
+		w.atLevelup = w.paLevelup = Add<UISprite>(w.transform).gameObject;
+		cs.fightvals.wskills = new[] { w };
+		cs.skills = Add<CharScreenSkills>(t);
+		cs.skills.scrollPanel = Add<UIPanel>(t);
+		cs.skills.lblTries = cs.skills.shortname = cs.skills.val = cs.skills.description = Add<UILabel>(t);
+		cs.skills.scrollControl = Scroll(t);
+		cs.skills.group1 = Enumerable.Range(0, 3).Select(i => Group(t)).ToArray();
+		cs.skills.group2 = Enumerable.Range(0, 3).Select(i => Group(t)).ToArray();
+		cs.spells = Add<CharScreenSpells>(t);
+		cs.spells.scrollPanel = Add<UIPanel>(t);
+		cs.spells.desc = cs.spells.desc2 = cs.spells.shortname = cs.spells.val = cs.spells.lblTries = cs.spells.valRange = Add<UILabel>(t);
+		cs.spells.scrollControl = Scroll(t);
+		cs.spells.group1 = Enumerable.Range(0, 6).Select(i => Group(t)).ToArray();
+		cs.spells.group2 = Enumerable.Range(0, 6).Select(i => Group(t)).ToArray();
+		cs.stats = Add<CharScreenStatusvals>(t);
+		cs.stats.levelxp = cs.stats.sizeheight = Add<UILabel>(t);
+		cs.stats.pbHunger = cs.stats.pbThirst = Bar(t);
+		cs.stats.inibase = Attribute(t, "inibase");
+		cs.stats.constitution = Attribute(t, "KO");
+		cs.stats.expview = Add<ExperienceView>(t);
+		CharScreenLevelup lu = cs.gameObject.AddComponent<CharScreenLevelup>();
+		lu.levelupBG = Add<UIAnchor>(t).gameObject.AddComponent<UITexture>();
+		lu.levelupText = lu.levelupHL = Add<UILabel>(t);
+		lu.levelupInvCover = Add<BoxCollider>(t);
+		lu.levelupAvailable = Add<UISprite>(t).gameObject;
+		lu.levelupTextObject = lu.levelupText.gameObject;
+		Add<ContainerItemWindow>(t);
+		return cs;
+	}
+
+	// A click on a dialog's choice, or on a dialog without choices.
+	static void Answer(int choice) {
+		Assert.True(Dialog._i.isVisible);
+		if (choice < 0)
+			Dialog._i.cancelDialog();
+		else
+			Dialog._i.closeDialog(Dialog._i.btChoice[choice].gameObject);
+	}
+
+	[Fact]
+	public void WithEnoughXPTheLevelupRunsOnTheCharacterScreenAndLevelAndLifeRise() {
+		TestGame.Start();
+		GameObject scene = new GameObject("CharScreen");
+		scene.SetActive(false);
+		CharacterScreen cs = Screen(scene.transform);
+		scene.SetActive(true);
+		Engine.Frame();
+		// The party's first hero as a hero file holds him, so that the party's own stays as it is.
+		XmlSerializer ser = new XmlSerializer(typeof(PlayerCharacter));
+		StringWriter file = new StringWriter();
+		ser.Serialize(file, MCP.cp.ap.character[0]);
+		PlayerCharacter pc = (PlayerCharacter)ser.Deserialize(new StringReader(file.ToString()));
+		pc.doLoad();
+		pc.attribs["XP"].val = BaseSettings.getNextLevelXP(pc.level);
+		int level = pc.level;
+		int le = pc.attribs["LE"].val;
+		CharScreenLevelup lu = cs.GetComponent<CharScreenLevelup>();
+
+		MCP.ShowCharacter(pc);
+		Assert.True(lu.levelupAvailable.activeSelf);
+		cs.startLevelup();
+		Assert.True(cs.inLevelupMode);
+		Answer(1); // no automatic level-up
+		Answer(-1); // the life gained
+		Answer(0); // a positive attribute to raise
+		Answer(-1);
+		Answer(0); // a negative attribute to lower
+		Answer(-1);
+		Answer(-1); // on to the skills
+		Assert.Equal(level + 1, pc.level);
+		Assert.True(pc.attribs["LE"].val > le);
+		cs.fightvals.wskills[0].OnATLevelup();
+		Assert.Equal(pc.klasse.skillUps - 1, lu.levelupinfo.skillUps);
+
+		WindowManager.CloseTopmostWindow(); // Escape
+		Engine.Frame();
+		Assert.False(cs.inLevelupMode);
+		Assert.False(cs.isVisible);
+		Object.Destroy(scene);
+	}
+}
