@@ -13,6 +13,10 @@ public class TavernBillTests {
 	[Fact]
 	public void PayingTheBillChargesTheRound() {
 		PlayerCharacter pc = GameData.Hero();
+		// The started game's party, settings and dialogs are handed back at the end.
+		Party game = MCP.cp;
+		GlobalSettings.TavernSettings settings = GlobalSettings.tavern;
+		System.Collections.Generic.Dictionary<string, DialogPartner> dialogs = GeneralDialog.dialog;
 		MCP.cp = MCPIF.cp;
 		GlobalSettings.tavern = new GlobalSettings.TavernSettings();
 		pc.attribs["Geld"].val = 290;
@@ -22,12 +26,15 @@ public class TavernBillTests {
 			DialogEntry e = new DialogEntry(Node(t));
 			tavern.data[e.id] = e;
 		}
-		if (GeneralDialog.dialog == null) GeneralDialog.dialog = new System.Collections.Generic.Dictionary<string, DialogPartner>();
+		GeneralDialog.dialog = new System.Collections.Generic.Dictionary<string, DialogPartner>();
 		GeneralDialog.dialog["tavern_1"] = tavern;
 		string result = null;
 		new TavernDialog(MCP.cp.ap, r => result = r, null).start();
 		Assert.Equal("leave", result);
 		// One round at price class 1, rounded up to 10.
 		Assert.Equal(280, pc.attr("Geld"));
+		MCP.cp = game;
+		GlobalSettings.tavern = settings;
+		GeneralDialog.dialog = dialogs;
 	}
 }
