@@ -54,6 +54,7 @@ public static class GameHost {
 	// A level's scene, which has no file here: a town (an end of a travel route) holds its view on an object tagged TownDungeon,
 	// with its weather system and the signpost where the party enters; its serialized list is empty, not null.
 	static void Scene(string level) {
+		if (level == "travelmap2d") Map();
 		if (!TravelRoute.repo.Values.Any(r => r.fromTown == level || r.toTown == level)) return;
 		GameObject go = new GameObject(level) { tag = "TownDungeon" };
 		TownView town = go.AddComponent<TownView>();
@@ -65,6 +66,31 @@ public static class GameHost {
 		Signpost entry = Add<Signpost>("Entry", go.transform);
 		entry.triggertyp = PRIVIVAN.TriggerType.wegweiser;
 		Add<KGFMapIcon>("Icon", entry.transform);
+	}
+
+	// The travel map's scene: its view on an object tagged TravelMap, with its camera and the party's land and sea markers, a path
+	// along each travel route (named as the route, from its start town to its end) and a town at each end, ready for clicks.
+	static void Map() {
+		GameObject go = new GameObject("travelmap2d") { tag = "TravelMap" };
+		MapView mv = go.AddComponent<MapView>();
+		mv.mapCam = Add<Camera>("MapCam", go.transform);
+		mv.landChar = Node("LandChar", go.transform);
+		mv.seaChar = Node("SeaChar", go.transform);
+		mv.mappaths = TravelRoute.repo.Values.Select(r => {
+			MapPathView p = Add<MapPathView>(r.name, go.transform);
+			p.townFrom = r.fromTown;
+			p.townTo = r.toTown;
+			p.type = r.type;
+			p.gameObject.AddComponent<iTweenPath>().nodes = new List<Vector3> { Vector3.zero, Vector3.forward * r.distance };
+			return p;
+		}).ToArray();
+		foreach (string town in mv.mappaths.SelectMany(p => new[] { p.townFrom, p.townTo }).Distinct()) {
+			MapTownView t = Add<MapTownView>("tv_" + town, go.transform);
+			t.mv = mv;
+			t.intname = town;
+			t.isReady = true;
+			t.selLight = Add<Light>("Light", t.transform).gameObject;
+		}
 	}
 
 	// A battle character's prefab, its art missing: its behaviour (which brings its controller, highlight and accessories) and
