@@ -19,6 +19,8 @@ public static class TestGame {
 		MCPIF.getCurrentParty = () => MCP.cp;
 		MCPIF.getCurrentTime = () => MCP.currentTime;
 		MCPIF.getCurrentTimeL = () => MCP.currentTimeL;
+		// Each test begins with no window open.
+		WindowManager.ForceCloseAllWindows();
 		if (Dialog._i)
 			return;
 		Dialog d = Add<Dialog>("Dialog");

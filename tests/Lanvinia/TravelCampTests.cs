@@ -36,6 +36,8 @@ public class TravelCampTests {
 		// The party waits in town until eight in the morning, then opens the map and picks serske.
 		MCP.cp.advanceCurrentTime((int)((DSATime.oneDay + 8 * DSATime.oneHourLong - MCP.currentTimeL % DSATime.oneDay) % DSATime.oneDay));
 		MainUIView ui = MainUIView.mInst;
+		// The bar shows the town's actions, as on arriving there.
+		MCP.mInst.currentLocation.UpdateMainUIView();
 		ui.OnIconClick(ui.icLeftButton3.gameObject);
 		Until(() => MCP.mInst.map.mv != null);
 		GameObject.Find("tv_serske").SendMessage("OnClick", null);
