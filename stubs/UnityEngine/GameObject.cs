@@ -61,6 +61,7 @@ namespace UnityEngine {
 			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) {
 			bool got = false;
 			foreach (Transform t in GetComponentsInChildren<Transform>()) got |= Engine.Send(t.gameObject, methodName, parameter);

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using PRIVIVAN.Model;
+using UnityEngine;
+using Xunit;
+
+public class PartyBarTests {
+	static CharacterView Portrait(PlayerCharacter pc) { return DDCharacters.charViewList.Find(v => v.basechar == pc); }
+
+	[Fact]
+	public void ThePartySplitsSwitchesUnitesReordersAndTakesLootOnAHero() {
+		TestGame.Start();
+		WindowManager.ForceCloseAllWindows();
+		MCP mcp = MCP.mInst;
+		// A second hero from the shipped starting game, added as the game adds a loaded hero, and a party bar slot for him.
+		GameObject slot = NGUITools.AddChild(mcp.UIChars.gameObject, mcp.UIChars.GetComponentInChildren<CharacterView>().gameObject);
+		mcp.UIChars.connectPartyToUI(MCP.cp);
+		PlayerCharacter a = MCP.cp.ap.character[0];
+		PlayerCharacter b = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", DateTime.Now).loadGame().ap.character[0];
+		b.doLoad();
+		DDCharacters.AddCharacter(b);
+		// A dungeon with its party markers, the bottom bar, the choice box and the loot window, as the scene gives them.
+		LocationView loc = mcp.currentLocation;
+		MultiPartyHandling mph = mcp.mph;
+		MainUIView ui = MainUIView.mInst;
+		DungeonView dungeon = new GameObject("dngship").AddComponent<DungeonView>();
+		mcp.currentLocation = dungeon;
+		mcp.mph = Widgets.Add<MultiPartyHandling>(dungeon);
+		mcp.mph.otherPartyPrefab = Widgets.Add<OtherPartyBehaviour>(dungeon).gameObject;
+		MainUIView bar = Widgets.Fill(Widgets.Add<MainUIView>(dungeon));
+		CharChoiceBox box = Widgets.Fill(Widgets.Add<CharChoiceBox>(dungeon));
+		LootController loot = Widgets.Fill(Widgets.Add<LootController>(dungeon));
+		loot.pages = new[] { Widgets.Fill(Widgets.Add<CSUITable>(loot)).transform };
+		loot.chars = new[] { Widgets.Fill(Widgets.Add<DropCharView>(loot)) };
+		ItemLootView row = loot.itemPrefab.AddComponent<ItemLootView>();
+		row.lblCount = Widgets.Add<UILabel>(row);
+		row.texImage = Widgets.Add<UITexture>(row);
+		Engine.Frame();
+		// Arriving there, as the game finishes loading a location.
+		dungeon.setMPH(mcp.mph);
+		mcp.resetController(true);
+		dungeon.UpdateMainUIView();
+
+		// Divide: b is picked and walks on, a stays behind as the other part.
+		bar.OnIconClick(bar.icButton2.gameObject);
+		Portrait(b).OnClick();
+		box.confirmSelection();
+		Assert.Equal(2, MCP.cp.partypart.Count);
+		Assert.Equal(new[] { b }, MCP.cp.ap.character);
+		// Switch to a's part.
+		bar.OnIconClick(bar.icButton3.gameObject);
+		for (int i = 0; i < 6; i++) Engine.Frame();
+		Assert.Equal(new[] { a }, MCP.cp.ap.character);
+		// Unite: b joins a.
+		bar.OnIconClick(bar.icButton2.gameObject);
+		Assert.Single(MCP.cp.partypart);
+		Assert.Equal(new[] { a, b }, MCP.cp.ap.character);
+
+		// Dragging and dropping reports no engine errors.
+		TextWriter stderr = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		// Dragging a's portrait past b's puts a second.
+		CharacterView pa = Portrait(a);
+		pa.SendMessage("OnDrag", new Vector2(1f, 0f));
+		pa.SendMessage("OnDrag", new Vector2(150f, 0f));
+		pa.SendMessage("OnPress", false);
+		Assert.Equal(new[] { b, a }, MCP.cp.ap.character);
+		// Loot dropped on the first hero's card, b's now, goes into b's pack.
+		ItemSet found = new ItemSet();
+		found.AddItem(new Item(6), 1);
+		LootController.show(found);
+		ItemLootView icon = loot.pages[0].GetComponentInChildren<ItemLootView>();
+		icon.SendMessage("OnDrag", new Vector2(1f, 0f));
+		UICamera.lastHit.collider = loot.chars[0].gameObject.AddComponent<BoxCollider>();
+		icon.SendMessage("OnPress", false);
+		Console.SetError(stderr);
+		Assert.Equal(1, b.getItemCount(6));
+		Assert.Empty(LootController.remainder.entry);
+		Assert.Equal("", log.ToString());
+
+		MCP.cp.ap.removeCharacter(b);
+		UnityEngine.Object.DestroyImmediate(slot);
+		mcp.UIChars.connectPartyToUI(MCP.cp);
+		mcp.currentLocation = loc;
+		mcp.mph = mph;
+		MainUIView.mInst = ui;
+		UICamera.lastHit = new RaycastHit();
+		WindowManager.ForceCloseAllWindows();
+		UnityEngine.Object.Destroy(dungeon.gameObject);
+	}
+}

@@ -1,0 +1,53 @@
+using System.IO;
+using PRIVIVAN.Model;
+using UnityEngine;
+using Xunit;
+
+public class SaveLoadTests {
+	static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
+
+	[Fact]
+	public void TheCloudChoiceSavesUnderANameAndLoadingRestoresTheParty() {
+		TestGame.Start();
+		// The window under MCP's object, which a level load keeps, with its list, scroll bar, details and row.
+		SaveLoadControl w = Widgets.Fill(Widgets.Add<SaveLoadControl>(MCP.mInst));
+		Widgets.Fill(w.selGameInfo);
+		Widgets.Fill(w.action);
+		w.scrollContent.panel = w.content;
+		Widgets.Fill(w.scrollContent).gameObject.AddComponent<BoxCollider>();
+		w.scrollContent.slider.gameObject.AddComponent<BoxCollider>();
+		w.scrollContent.slider.thumb = Widgets.Add<BoxCollider>(w.scrollContent.slider).transform;
+		SaveGameEntry row = w.gamePrefab.AddComponent<SaveGameEntry>();
+		row.entryname = Widgets.Add<UILabel>(row);
+		row.entrytime = Widgets.Add<UILabel>(row);
+		row.selBg = Widgets.Add<UISprite>(row);
+		Frames(1);
+		string name = MCP.mInst.loadGameName, file = GlobalSettings.SteamCloudPath + "t14save.dsa1save";
+		File.Delete(file);
+		w.OnSteamcloudChange(true);
+		PlayerCharacter hero = MCP.cp.ap.character[0];
+		int money = hero.attr("Geld");
+
+		SaveLoadControl.showSave();
+		w.saveGameName.text = "t14save";
+		w.OnActionClick();
+		Frames(5);
+		Assert.True(File.Exists(file));
+		hero.attribs["Geld"].val = money + 77;
+
+		SaveLoadControl.showLoad();
+		foreach (SaveGameEntry e in w.content.GetComponentsInChildren<SaveGameEntry>())
+			if (e.entryname.text == "t14save") e.OnClick();
+		Assert.Equal(hero.shortname, w.selGameInfo.members.text);
+		w.OnActionClick();
+		Frames(20);
+		Assert.NotSame(hero, MCP.cp.ap.character[0]);
+		Assert.Equal(money, MCP.cp.ap.character[0].attr("Geld"));
+
+		w.OnSteamcloudChange(false);
+		File.Delete(file);
+		MCP.mInst.loadGameName = name;
+		WindowManager.ForceCloseAllWindows();
+		Object.Destroy(w.gameObject);
+	}
+}
