@@ -4,8 +4,7 @@ using Xunit;
 public class GameStartTests {
 	[Fact]
 	public void McpLoadsTheDataAndTheStartingParty() {
-		GameHost.Build();
-		Assert.True(GameHost.Run(3000));
+		TestGame.Start();
 		Assert.Equal("Alrik", MCP.cp.ap.character[0].shortname);
 		Assert.Equal("thorwal", MCP.cp.ap.loc.dungeon);
 		Assert.True(CharacterClass.repo.ContainsKey("viking"));
