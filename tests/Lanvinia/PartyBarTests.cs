@@ -25,16 +25,16 @@ public class PartyBarTests {
 		MainUIView ui = MainUIView.mInst;
 		DungeonView dungeon = new GameObject("dngship").AddComponent<DungeonView>();
 		mcp.currentLocation = dungeon;
-		mcp.mph = Widgets.Add<MultiPartyHandling>(dungeon);
-		mcp.mph.otherPartyPrefab = Widgets.Add<OtherPartyBehaviour>(dungeon).gameObject;
-		MainUIView bar = Widgets.Fill(Widgets.Add<MainUIView>(dungeon));
-		CharChoiceBox box = Widgets.Fill(Widgets.Add<CharChoiceBox>(dungeon));
-		LootController loot = Widgets.Fill(Widgets.Add<LootController>(dungeon));
-		loot.pages = new[] { Widgets.Fill(Widgets.Add<CSUITable>(loot)).transform };
-		loot.chars = new[] { Widgets.Fill(Widgets.Add<DropCharView>(loot)) };
+		mcp.mph = TestGame.Add<MultiPartyHandling>(dungeon);
+		mcp.mph.otherPartyPrefab = TestGame.Add<OtherPartyBehaviour>(dungeon).gameObject;
+		MainUIView bar = TestGame.Fill(TestGame.Add<MainUIView>(dungeon));
+		CharChoiceBox box = TestGame.Fill(TestGame.Add<CharChoiceBox>(dungeon));
+		LootController loot = TestGame.Fill(TestGame.Add<LootController>(dungeon));
+		loot.pages = new[] { TestGame.Fill(TestGame.Add<CSUITable>(loot)).transform };
+		loot.chars = new[] { TestGame.Fill(TestGame.Add<DropCharView>(loot)) };
 		ItemLootView row = loot.itemPrefab.AddComponent<ItemLootView>();
-		row.lblCount = Widgets.Add<UILabel>(row);
-		row.texImage = Widgets.Add<UITexture>(row);
+		row.lblCount = TestGame.Add<UILabel>(row);
+		row.texImage = TestGame.Add<UITexture>(row);
 		Engine.Frame();
 		// Arriving there, as the game finishes loading a location.
 		dungeon.setMPH(mcp.mph);

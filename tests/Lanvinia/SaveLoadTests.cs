@@ -10,17 +10,17 @@ public class SaveLoadTests {
 	public void TheCloudChoiceSavesUnderANameAndLoadingRestoresTheParty() {
 		TestGame.Start();
 		// The window under MCP's object, which a level load keeps, with its list, scroll bar, details and row.
-		SaveLoadControl w = Widgets.Fill(Widgets.Add<SaveLoadControl>(MCP.mInst));
-		Widgets.Fill(w.selGameInfo);
-		Widgets.Fill(w.action);
+		SaveLoadControl w = TestGame.Fill(TestGame.Add<SaveLoadControl>(MCP.mInst));
+		TestGame.Fill(w.selGameInfo);
+		TestGame.Fill(w.action);
 		w.scrollContent.panel = w.content;
-		Widgets.Fill(w.scrollContent).gameObject.AddComponent<BoxCollider>();
+		TestGame.Fill(w.scrollContent).gameObject.AddComponent<BoxCollider>();
 		w.scrollContent.slider.gameObject.AddComponent<BoxCollider>();
-		w.scrollContent.slider.thumb = Widgets.Add<BoxCollider>(w.scrollContent.slider).transform;
+		w.scrollContent.slider.thumb = TestGame.Add<BoxCollider>(w.scrollContent.slider).transform;
 		SaveGameEntry row = w.gamePrefab.AddComponent<SaveGameEntry>();
-		row.entryname = Widgets.Add<UILabel>(row);
-		row.entrytime = Widgets.Add<UILabel>(row);
-		row.selBg = Widgets.Add<UISprite>(row);
+		row.entryname = TestGame.Add<UILabel>(row);
+		row.entrytime = TestGame.Add<UILabel>(row);
+		row.selBg = TestGame.Add<UISprite>(row);
 		Frames(1);
 		string name = MCP.mInst.loadGameName, file = GlobalSettings.SteamCloudPath + "t14save.dsa1save";
 		File.Delete(file);

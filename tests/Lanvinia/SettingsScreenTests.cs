@@ -12,7 +12,7 @@ public class SettingsScreenTests {
 		BattleController battle = MCP.mInst.battle;
 		CraftyInputController cic = CraftyInputController.cic;
 		TownView town = new GameObject("thorwal").AddComponent<TownView>();
-		town.usws = Widgets.Fill(town.gameObject.AddComponent<UniStormWeatherSystem>());
+		town.usws = TestGame.Fill(town.gameObject.AddComponent<UniStormWeatherSystem>());
 		MCP.mInst.currentLocation = town;
 		MCP.mInst.battle = town.gameObject.AddComponent<BattleController>();
 		GameObject rig = new GameObject("Rig");
@@ -21,7 +21,7 @@ public class SettingsScreenTests {
 
 		GameObject root = new GameObject("Settings");
 		root.SetActive(false);
-		SettingsScreen s = Widgets.Fill(root.AddComponent<SettingsScreen>());
+		SettingsScreen s = TestGame.Fill(root.AddComponent<SettingsScreen>());
 		s.graphic.ddQuality.items = new List<string> { "text_qualityauto", "text_quality1", "text_quality2", "text_quality3", "text_quality4" };
 		// The other lists are read by index.
 		foreach (UICraftyPopupList dd in new[] { s.graphic2.ddWaterReflection, s.gameplay.ddHealthOwn, s.gameplay.ddHealthOpp, s.gameplay.ddBattleSpeed, s.gameplay.ddBattleSpeedAuto, s.gameplay.ddWeaponDamageDisp })

@@ -1,12 +1,38 @@
+using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// The game started as examples/GameHost starts it, with the dialog window that talk shows its texts and choices in; the tests after the first go on in it.
+/// The game started as examples/GameHost starts it, with the dialog window that talk shows its texts and choices in (the tests after
+/// the first go on in it), and the parts that a scene gives a screen.
 public static class TestGame {
 	public static T Add<T>(string name, Transform parent = null) where T : Component {
 		GameObject go = new GameObject(name);
 		go.transform.parent = parent;
 		return go.AddComponent<T>();
+	}
+
+	/// A screen's part as its scene gives it, a child of the screen.
+	public static T Add<T>(Component under) where T : Component { return NGUITools.AddChild(under.gameObject).AddComponent<T>(); }
+
+	/// Every unset public field that holds an object, a component or a page declared in the screen gets a new child object of its kind
+	/// (a slider sits on its UISlider), under the screen's own object unless told otherwise; an unset array is empty, as Unity's serializer leaves it.
+	public static T Fill<T>(T screen, Transform under = null) {
+		under = under ?? ((Component)(object)screen).transform;
+		foreach (FieldInfo f in screen.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+			Type t = f.FieldType;
+			bool part = typeof(Component).IsAssignableFrom(t), page = t.DeclaringType == screen.GetType();
+			if (f.GetValue(screen) != null || !(part || page || t == typeof(GameObject) || t.IsArray)) continue;
+			if (t.IsArray) {
+				f.SetValue(screen, Array.CreateInstance(t.GetElementType(), 0));
+				continue;
+			}
+			GameObject go = new GameObject(f.Name);
+			go.transform.parent = under;
+			if (t == typeof(CraftySlider)) go.AddComponent<UISlider>();
+			f.SetValue(screen, part ? go.AddComponent(t) : page ? Fill(Activator.CreateInstance(t), go.transform) : (object)go);
+		}
+		return screen;
 	}
 
 	public static void Start() {
