@@ -1,5 +1,5 @@
-// The engine's part for the game, a host: builds MCP's object with what its fields hold, and what a loaded town's scene and a battle
-// character's prefab hold, then runs frames until the game has started.
+// The engine's part for the game, a host: builds MCP's object with what its fields hold and the dialog window, and what a loaded
+// town's, dungeon's or travel map's scene and a battle character's prefab hold, then runs frames until the game has started.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,6 +55,7 @@ public static class GameHost {
 	// with its weather system and the signpost where the party enters; its serialized list is empty, not null.
 	static void Scene(string level) {
 		if (level == "travelmap2d") Map();
+		if (Dungeondefinition.repo.ContainsKey(level)) Dungeon(level);
 		if (!TravelRoute.repo.Values.Any(r => r.fromTown == level || r.toTown == level)) return;
 		GameObject go = new GameObject(level) { tag = "TownDungeon" };
 		TownView town = go.AddComponent<TownView>();
@@ -66,6 +67,15 @@ public static class GameHost {
 		Signpost entry = Add<Signpost>("Entry", go.transform);
 		entry.triggertyp = PRIVIVAN.TriggerType.wegweiser;
 		Add<KGFMapIcon>("Icon", entry.transform);
+	}
+
+	// A dungeon's scene: its view on an object tagged TownDungeon, a floor object per level of its definition and the entrance where
+	// the party comes in.
+	static void Dungeon(string level) {
+		GameObject go = new GameObject(level) { tag = "TownDungeon" };
+		go.AddComponent<DungeonView>().intname = level;
+		foreach (int floor in Dungeondefinition.repo[level].level.Keys) Node("floor " + floor, go.transform);
+		Add<Entrance>("Entrance", go.transform);
 	}
 
 	// The travel map's scene: its view on an object tagged TravelMap, with its camera and the party's land and sea markers, a path
@@ -118,7 +128,7 @@ public static class GameHost {
 		mcp.currentParty.AddComponent<CharacterController>();
 		mcp.partycam = Add<Camera>("TownCam", mcp.currentParty.transform);
 		mcp.partycam.gameObject.AddComponent<UICamera>();
-		Add<Camera>("DungeonCam", mcp.currentParty.transform).gameObject.SetActive(false);
+		Add<Camera>("DungeonCam", mcp.currentParty.transform).gameObject.AddComponent<UICamera>().gameObject.SetActive(false);
 		mcp.mapsys = new GameObject("Minimap").AddComponent<KGFMapSystem>();
 		mcp.lblVersion = Add<UILabel>("Version");
 		mcp.devPanel = Node("DevPanel", null, false).AddComponent<UIPanel>();
@@ -164,6 +174,23 @@ public static class GameHost {
 		box = Add<Messagebox>("Messagebox");
 		box.window = Add<UIPanel>("Window", box.transform);
 		box.text = Add<UILabel>("Text", box.transform);
+		// The dialog window that talk, and a dungeon's hint, show their texts and choices in.
+		Dialog d = Add<Dialog>("Dialog");
+		Transform t = d.transform;
+		d.window = Add<UIPanel>("Window", t);
+		d._text = Add<UILabel>("Text", t);
+		d._headline = Add<UILabel>("Headline", t);
+		d._image = Add<UITexture>("Image", t);
+		d._imagebg = Add<UITexture>("ImageBg", t);
+		d.pnlMain = Add<UISprite>("Main", t);
+		d.pnlaMain = Add<UIAnchor>("Anchor", t);
+		d.btChoice = new UICraftyImageButton[7];
+		d.btChoiceText = new UILabel[7];
+		for (int i = 0; i < 7; i++) {
+			d.btChoice[i] = Add<UICraftyImageButton>("choice" + (i + 1), t);
+			d.btChoice[i].target = Add<UISprite>("Background", d.btChoice[i].transform);
+			d.btChoiceText[i] = Add<UILabel>("Caption", d.btChoice[i].transform);
+		}
 		main.SetActive(true);
 		return mcp;
 	}

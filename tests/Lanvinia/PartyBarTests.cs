@@ -7,11 +7,22 @@ using Xunit;
 public class PartyBarTests {
 	static CharacterView Portrait(PlayerCharacter pc) { return DDCharacters.charViewList.Find(v => v.basechar == pc); }
 
+	// Loads a level as the game does, then runs frames until its loading screen is gone.
+	static void Load(string level) {
+		MCP.mInst.LoadLocation(level);
+		for (int i = 0; i < 300 && (MCP.mInst.currentLocation.intname != level || MCP.mInst.loadingScreen.gameObject.activeSelf); i++) Engine.Frame();
+	}
+
 	[Fact]
 	public void ThePartySplitsSwitchesUnitesReordersAndTakesLootOnAHero() {
 		TestGame.Start();
 		WindowManager.ForceCloseAllWindows();
 		MCP mcp = MCP.mInst;
+		// Into the host's dungeon, its hint read.
+		Load("dngship");
+		DungeonView dungeon = Assert.IsType<DungeonView>(mcp.currentLocation);
+		Assert.True(MCP.DungeonCam.gameObject.activeSelf);
+		Dialog._i.closeDialog(0);
 		// A second hero from the shipped starting game, added as the game adds a loaded hero, and a party bar slot for him.
 		GameObject slot = NGUITools.AddChild(mcp.UIChars.gameObject, mcp.UIChars.GetComponentInChildren<CharacterView>().gameObject);
 		mcp.UIChars.connectPartyToUI(MCP.cp);
@@ -19,15 +30,9 @@ public class PartyBarTests {
 		PlayerCharacter b = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", DateTime.Now).loadGame().ap.character[0];
 		b.doLoad();
 		DDCharacters.AddCharacter(b);
-		// A dungeon with its party markers, the bottom bar, the choice box and the loot window, as the scene gives them.
-		LocationView loc = mcp.currentLocation;
-		MultiPartyHandling mph = mcp.mph;
-		MainUIView ui = MainUIView.mInst;
-		DungeonView dungeon = new GameObject("dngship").AddComponent<DungeonView>();
-		mcp.currentLocation = dungeon;
-		mcp.mph = TestGame.Add<MultiPartyHandling>(dungeon);
+		// The other party's marker, the choice box and the loot window, as the scene gives them.
 		mcp.mph.otherPartyPrefab = TestGame.Add<OtherPartyBehaviour>(dungeon).gameObject;
-		MainUIView bar = TestGame.Fill(TestGame.Add<MainUIView>(dungeon));
+		MainUIView bar = MainUIView.mInst;
 		CharChoiceBox box = TestGame.Fill(TestGame.Add<CharChoiceBox>(dungeon));
 		LootController loot = TestGame.Fill(TestGame.Add<LootController>(dungeon));
 		loot.pages = new[] { TestGame.Fill(TestGame.Add<CSUITable>(loot)).transform };
@@ -36,10 +41,6 @@ public class PartyBarTests {
 		row.lblCount = TestGame.Add<UILabel>(row);
 		row.texImage = TestGame.Add<UITexture>(row);
 		Engine.Frame();
-		// Arriving there, as the game finishes loading a location.
-		dungeon.setMPH(mcp.mph);
-		mcp.resetController(true);
-		dungeon.UpdateMainUIView();
 
 		// Divide: b is picked and walks on, a stays behind as the other part.
 		bar.OnIconClick(bar.icButton2.gameObject);
@@ -82,11 +83,9 @@ public class PartyBarTests {
 		MCP.cp.ap.removeCharacter(b);
 		UnityEngine.Object.DestroyImmediate(slot);
 		mcp.UIChars.connectPartyToUI(MCP.cp);
-		mcp.currentLocation = loc;
-		mcp.mph = mph;
-		MainUIView.mInst = ui;
 		UICamera.lastHit = new RaycastHit();
 		WindowManager.ForceCloseAllWindows();
-		UnityEngine.Object.Destroy(dungeon.gameObject);
+		Load("thorwal");
+		Assert.IsType<TownView>(mcp.currentLocation);
 	}
 }

@@ -47,7 +47,7 @@ namespace PRIVIVAN.Model
     {
         public static Dictionary<string, Dungeondefinition> repo;
         public string intname;
-        public Dictionary<int, Dungeonlevel> level;               // levels (dlevel 1..n)
+        public Dictionary<int, Dungeonlevel> level;               // levels (dlevel 0..n)
         public SerializableStringDictionary<ItemSet> itemset;
         public string script;
         public LocationState exitloc;
