@@ -16,12 +16,22 @@ public class LevelupTests {
 		return bar;
 	}
 
-	// A list of skills or spells with its headline.
-	static CraftyListingGroup Group(Transform parent) {
+	// A list of skills or spells with its headline and the line that it copies for each.
+	static CraftyListingGroup Group(Transform parent, GameObject line) {
 		CraftyListingGroup g = Add<CraftyListingGroup>(parent);
 		g.headline = Add<CraftyLocalize>(g.transform).gameObject.AddComponent<UILabel>();
 		g.lineParent = g.gameObject;
+		g.oneLinePrefab = line;
 		return g;
+	}
+
+	static WeaponSkillView Weapon(Transform parent, string id) {
+		WeaponSkillView w = Add<WeaponSkillView>(parent);
+		w.dataID = w.locaID = id;
+		w.atbase = w.atcval = w.atdelta = w.pabase = w.pacval = w.padelta = w.caption = Add<UILabel>(w.transform);
+		w.atperc = w.paperc = Bar(w.transform);
+		w.atLevelup = w.paLevelup = Add<UISprite>(w.transform).gameObject;
+		return w;
 	}
 
 	static CraftyScroll Scroll(Transform parent) {
@@ -63,24 +73,20 @@ public class LevelupTests {
 		cs.basevals.baseVals = new AttributeView[0];
 		cs.fightvals = Add<CharScreenFightvals>(t);
 		cs.fightvals.calcAttack = cs.fightvals.calcParry = cs.fightvals.calcRanged = Add<UILabel>(t);
-		WeaponSkillView w = Add<WeaponSkillView>(t);
-		w.dataID = w.locaID = "schwerter";
-		w.atbase = w.atcval = w.atdelta = w.pabase = w.pacval = w.padelta = w.caption = Add<UILabel>(w.transform);
-		w.atperc = w.paperc = Bar(w.transform);
-		w.atLevelup = w.paLevelup = Add<UISprite>(w.transform).gameObject;
-		cs.fightvals.wskills = new[] { w };
+		cs.fightvals.wskills = new[] { Weapon(t, "schwerter"), Weapon(t, "waffenlos") };
+		GameObject line = TestGame.Fill(Add<OneListingLine>(t)).gameObject;
 		cs.skills = Add<CharScreenSkills>(t);
 		cs.skills.scrollPanel = Add<UIPanel>(t);
 		cs.skills.lblTries = cs.skills.shortname = cs.skills.val = cs.skills.description = Add<UILabel>(t);
 		cs.skills.scrollControl = Scroll(t);
-		cs.skills.group1 = Enumerable.Range(0, 3).Select(i => Group(t)).ToArray();
-		cs.skills.group2 = Enumerable.Range(0, 3).Select(i => Group(t)).ToArray();
+		cs.skills.group1 = Enumerable.Range(0, 3).Select(i => Group(t, line)).ToArray();
+		cs.skills.group2 = Enumerable.Range(0, 3).Select(i => Group(t, line)).ToArray();
 		cs.spells = Add<CharScreenSpells>(t);
 		cs.spells.scrollPanel = Add<UIPanel>(t);
 		cs.spells.desc = cs.spells.desc2 = cs.spells.shortname = cs.spells.val = cs.spells.lblTries = cs.spells.valRange = Add<UILabel>(t);
 		cs.spells.scrollControl = Scroll(t);
-		cs.spells.group1 = Enumerable.Range(0, 6).Select(i => Group(t)).ToArray();
-		cs.spells.group2 = Enumerable.Range(0, 6).Select(i => Group(t)).ToArray();
+		cs.spells.group1 = Enumerable.Range(0, 6).Select(i => Group(t, line)).ToArray();
+		cs.spells.group2 = Enumerable.Range(0, 6).Select(i => Group(t, line)).ToArray();
 		cs.stats = Add<CharScreenStatusvals>(t);
 		cs.stats.levelxp = cs.stats.sizeheight = Add<UILabel>(t);
 		cs.stats.pbHunger = cs.stats.pbThirst = Bar(t);
@@ -138,12 +144,24 @@ public class LevelupTests {
 		Answer(-1); // on to the skills
 		Assert.Equal(level + 1, pc.level);
 		Assert.True(pc.attribs["LE"].val > le);
+		OneListingLine[] lines = cs.skills.group1[1].GetComponentsInChildren<OneListingLine>();
+		Assert.Equal(new[] { "wildnisleben", "orientierung", "zechen" }, lines.Select(l => l.skill.skillname));
 		cs.fightvals.wskills[0].OnATLevelup();
 		Assert.Equal(pc.klasse.skillUps - 1, lu.levelupinfo.skillUps);
+		// A skill at 0 rises at each try, twice at most: the rest of the points go two to each skill.
+		cs.fightvals.wskills[0].OnPALevelup();
+		cs.fightvals.wskills[1].OnATLevelup();
+		cs.fightvals.wskills[1].OnPALevelup();
+		foreach (OneListingLine l in lines) {
+			l.doLevelup();
+			l.doLevelup();
+		}
+		Engine.Frame(2f);
+		Assert.False(cs.inLevelupMode);
+		Assert.Equal(2, pc.skills["zechen"].val);
 
 		WindowManager.CloseTopmostWindow(); // Escape
 		Engine.Frame();
-		Assert.False(cs.inLevelupMode);
 		Assert.False(cs.isVisible);
 		Object.Destroy(scene);
 	}
