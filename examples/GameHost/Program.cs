@@ -126,8 +126,11 @@ public static class GameHost {
 		main.AddComponent<LanveLio>();
 		mcp.currentParty = Node("Party");
 		mcp.currentParty.AddComponent<CharacterController>();
+		mcp.currentParty.AddComponent<CraftyMouseLook>();
+		mcp.currentParty.AddComponent<CraftyInputController>();
 		mcp.partycam = Add<Camera>("TownCam", mcp.currentParty.transform);
 		mcp.partycam.gameObject.AddComponent<UICamera>();
+		mcp.partycam.gameObject.AddComponent<CraftyMouseLook>();
 		Add<Camera>("DungeonCam", mcp.currentParty.transform).gameObject.AddComponent<UICamera>().gameObject.SetActive(false);
 		mcp.mapsys = new GameObject("Minimap").AddComponent<KGFMapSystem>();
 		mcp.lblVersion = Add<UILabel>("Version");

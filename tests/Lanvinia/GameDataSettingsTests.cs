@@ -18,14 +18,11 @@ public class GameDataSettingsTests {
 		return go.AddComponent<T>();
 	}
 
-	// A house in the host's thorwal, with the party's input controller (whose mouselook a building's controller turns off).
-	// LeaveTown takes it away, leaving the game as it started.
+	// A house in the host's thorwal. LeaveTown takes it away, leaving the game as it started.
 	static BuildingData Town() {
 		BuildingData house = Add<BuildingData>(MCP.mInst.currentLocation);
 		house.gameObject.AddComponent<BoxCollider>();
 		house.ut1 = house.ut2 = "1";
-		Add<CraftyMouseLook>(house).gameObject.AddComponent<CraftyInputController>();
-		if (!MCP.mInst.partycam.GetComponent<CraftyMouseLook>()) MCP.mInst.partycam.gameObject.AddComponent<CraftyMouseLook>();
 		Engine.Frame();
 		return house;
 	}

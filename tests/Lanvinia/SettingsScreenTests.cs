@@ -7,17 +7,13 @@ public class SettingsScreenTests {
 	[Fact]
 	public void AChangedVolumeAndRuleAreStoredAndAppliedOnOk() {
 		TestGame.Start();
-		// The running game's location with its weather, its battle and the party's movement, as the scene gives them.
+		// The running game's location with its weather and its battle, as the scene gives them.
 		LocationView loc = MCP.mInst.currentLocation;
 		BattleController battle = MCP.mInst.battle;
-		CraftyInputController cic = CraftyInputController.cic;
 		TownView town = new GameObject("thorwal").AddComponent<TownView>();
 		town.usws = TestGame.Fill(town.gameObject.AddComponent<UniStormWeatherSystem>());
 		MCP.mInst.currentLocation = town;
 		MCP.mInst.battle = town.gameObject.AddComponent<BattleController>();
-		GameObject rig = new GameObject("Rig");
-		rig.SetActive(false);
-		CraftyInputController.cic = rig.AddComponent<CraftyInputController>();
 
 		GameObject root = new GameObject("Settings");
 		root.SetActive(false);
@@ -46,9 +42,7 @@ public class SettingsScreenTests {
 		s.SendMessage("OnButtonClick", ok);
 		MCP.mInst.currentLocation = loc;
 		MCP.mInst.battle = battle;
-		CraftyInputController.cic = cic;
 		Object.Destroy(town.gameObject);
-		Object.Destroy(rig);
 		Object.Destroy(root);
 	}
 }

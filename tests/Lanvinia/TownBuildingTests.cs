@@ -38,10 +38,8 @@ public class TownBuildingTests {
 		return town;
 	}
 
-	// The party's input controller (whose mouselook a building's controller turns off) and the boxes that the menus ask in, as the scene holds them.
+	// The boxes that the menus ask in, as the scene holds them.
 	internal static CraftySlider Boxes(Transform under) {
-		TestGame.Add<CraftyMouseLook>("Party", under).gameObject.AddComponent<CraftyInputController>();
-		if (!MCP.mInst.partycam.GetComponent<CraftyMouseLook>()) MCP.mInst.partycam.gameObject.AddComponent<CraftyMouseLook>();
 		confirm = TestGame.Add<Confirmbox>("Confirmbox", under);
 		confirm.window = TestGame.Add<UIPanel>("Window", confirm.transform);
 		confirm.text = TestGame.Add<UILabel>("Text", confirm.transform);

@@ -16,9 +16,6 @@ public class TravelCampTests {
 	public void AJourneyFromTheTownsMapButtonCampsSleepsMeetsItsRouteEventAndArrives() {
 		TestGame.Start();
 		Until(() => !MCP.mInst.loadingGame);
-		// The party's input controller and mouselooks, which the map turns off.
-		if (!CraftyInputController.cic) MCP.mInst.currentParty.AddComponent<CraftyMouseLook>().gameObject.AddComponent<CraftyInputController>();
-		if (!MCP.mInst.partycam.GetComponent<CraftyMouseLook>()) MCP.mInst.partycam.gameObject.AddComponent<CraftyMouseLook>();
 		// The camp's controller, its scene, the box that asks for the hours and the saves that the camp writes.
 		CampController camp = TestGame.Add<CampController>("CampControl");
 		List<InsideSceneController> houses = MCP.mInst.houseControl;
