@@ -12,15 +12,9 @@ public class GameDataSettingsTests {
 		return MCP.cp.ap.character[0];
 	}
 
-	static T Add<T>(Component parent = null) where T : Component {
-		GameObject go = new GameObject(typeof(T).Name);
-		if (parent != null) go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
-	}
-
 	// A house in the host's thorwal. LeaveTown takes it away, leaving the game as it started.
 	static BuildingData Town() {
-		BuildingData house = Add<BuildingData>(MCP.mInst.currentLocation);
+		BuildingData house = TestGame.Add<BuildingData>(MCP.mInst.currentLocation);
 		house.gameObject.AddComponent<BoxCollider>();
 		house.ut1 = house.ut2 = "1";
 		Engine.Frame();
@@ -33,7 +27,7 @@ public class GameDataSettingsTests {
 	}
 
 	static T Enter<T>(BuildingData house) where T : InsideSceneController {
-		T c = Add<T>(house);
+		T c = TestGame.Add<T>(house);
 		c.house = house.gameObject;
 		c.setMenu();
 		c.initController();
@@ -42,13 +36,13 @@ public class GameDataSettingsTests {
 
 	// The choice box with its row prefab, as the scene holds it.
 	static MultiChoiceBox ChoiceBox() {
-		MultiChoiceBox box = Add<MultiChoiceBox>();
-		box.window = Add<UIPanel>();
-		box.lblHeadline = box.lblText = Add<UILabel>();
-		box.spBackground = Add<UISprite>();
+		MultiChoiceBox box = TestGame.Add<MultiChoiceBox>("MultiChoiceBox");
+		box.window = TestGame.Add<UIPanel>("UIPanel");
+		box.lblHeadline = box.lblText = TestGame.Add<UILabel>("UILabel");
+		box.spBackground = TestGame.Add<UISprite>("UISprite");
 		box.btBack = box.choiceGrid = new GameObject("Grid");
-		MultiChoiceBoxChoice row = Add<MultiChoiceBoxChoice>();
-		row.lblCaption = row.lblValue = Add<UILabel>();
+		MultiChoiceBoxChoice row = TestGame.Add<MultiChoiceBoxChoice>("MultiChoiceBoxChoice");
+		row.lblCaption = row.lblValue = TestGame.Add<UILabel>("UILabel");
 		box.prefabSinglechoice = row.gameObject;
 		Engine.Frame();
 		return box;
@@ -87,11 +81,11 @@ public class GameDataSettingsTests {
 	[Fact]
 	public void RolledValuesKeepToTheGenerationLimitsAndEveryGodGivesItsGift() {
 		Game();
-		oneEntry e = Add<oneEntry>();
-		e.val = Add<UILabel>();
-		e.caption = Add<UILabel>();
-		e.min = Add<UILabel>();
-		e.hoverBg = Add<UIPanel>();
+		oneEntry e = TestGame.Add<oneEntry>("oneEntry");
+		e.val = TestGame.Add<UILabel>("UILabel");
+		e.caption = TestGame.Add<UILabel>("UILabel");
+		e.min = TestGame.Add<UILabel>("UILabel");
+		e.hoverBg = TestGame.Add<UIPanel>("UIPanel");
 		e.isPositive = true;
 		Engine.Frame();
 		e.cVal = 7;
@@ -142,7 +136,7 @@ public class GameDataSettingsTests {
 		box.OnClick(2);
 		Assert.True(pc.attr("Geld") < purse);
 		Assert.Equal(2, MCP.cp.getBuildingState("thorwal", "hostel_1").val1);
-		CampController camp = Add<CampController>(house);
+		CampController camp = TestGame.Add<CampController>(house);
 		for (int i = 0; i < 3; i++) {
 			camp.tp = CampController.Type.room_1 + i;
 			camp.initController();
