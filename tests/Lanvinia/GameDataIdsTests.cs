@@ -6,16 +6,6 @@ using UnityEngine;
 using Xunit;
 
 public class GameDataIdsTests {
-	static TownView Thorwal() {
-		TownView town = TestGame.Add<TownView>("thorwal");
-		town.intname = "thorwal";
-		town.usws = TestGame.Add<UniStormWeatherSystem>("Weather", town.transform);
-		town.cp = MCP.cp;
-		town.initState(new TownState());
-		MCP.mInst.currentLocation = town;
-		return town;
-	}
-
 	[Fact]
 	public void AJourneySavedOnEachRouteFindsItsPathOnTheTravelMap() {
 		MCP.LoadXML<TravelRouteLoader>();
@@ -45,7 +35,7 @@ public class GameDataIdsTests {
 	[Fact]
 	public void LeavingTheTavernStartsTheQuestOfItsTriggerAndLeavesOnceTheMessageCloses() {
 		TestGame.Start();
-		Thorwal();
+		TestGame.Thorwal();
 		MCP.mInst.devInfoLabel = TestGame.Add<UILabel>("DevInfo");
 		MCP.mInst.locationLabel = TestGame.Add<UILabel>("Location");
 		QuestbookControl.mInst = TestGame.Add<QuestbookControl>("Questbook");
@@ -68,7 +58,7 @@ public class GameDataIdsTests {
 	public void TheTavernTalkServesAMealAndARoundThatMakesTheDrinkersTipsyThenLeaves() {
 		TestGame.Start();
 		string result = null;
-		new TavernDialog(MCP.cp.ap, a => result = a, Thorwal()).start();
+		new TavernDialog(MCP.cp.ap, a => result = a, TestGame.Thorwal()).start();
 		Dialog._i.closeDialog(0);
 		Assert.Equal(0, MCP.cp.ap.character[0].attr("hunger"));
 		Dialog._i.closeDialog(0);
@@ -96,7 +86,7 @@ public class GameDataIdsTests {
 	public void TheCampTalkAndTheEffectsThatHealerCampAndBattleGiveAreKnown() {
 		TestGame.Start();
 		string result = null;
-		new GeneralDialog("lagerpalaver", MCP.cp.ap, a => result = a, Thorwal()).start("1");
+		new GeneralDialog("lagerpalaver", MCP.cp.ap, a => result = a, TestGame.Thorwal()).start("1");
 		Dialog._i.closeDialog(0);
 		Assert.Equal("0", result);
 		PlayerCharacter pc = new PlayerCharacter("Alrik", "Alrik");

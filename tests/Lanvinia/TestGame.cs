@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +34,20 @@ public static class TestGame {
 			f.SetValue(screen, part ? go.AddComponent(t) : page ? Fill(Activator.CreateInstance(t), go.transform) : (object)go);
 		}
 		return screen;
+	}
+
+	// Thorwal as its level brings it, with its weather, made current (the host's may have been swapped by the tests before).
+	public static TownView Thorwal(Transform under = null) {
+		TownView town = Add<TownView>("thorwal", under);
+		town.intname = "thorwal";
+		town.usws = Add<UniStormWeatherSystem>("Weather", town.transform);
+		town.cp = MCP.cp;
+		town.partiesInRange = new List<string>();
+		town.initState(new TownState());
+		Engine.Frame();
+		town.readTraders();
+		MCP.mInst.currentLocation = town;
+		return town;
 	}
 
 	public static void Start() {

@@ -25,19 +25,6 @@ public class TownBuildingTests {
 		return c;
 	}
 
-	// Thorwal as its level brings it, made current (the host's may have been swapped by the tests before).
-	internal static TownView Thorwal(Transform under) {
-		TownView town = TestGame.Add<TownView>("thorwal", under);
-		town.intname = "thorwal";
-		town.cp = MCP.cp;
-		town.partiesInRange = new List<string>();
-		town.initState(new TownState());
-		Engine.Frame();
-		town.readTraders();
-		MCP.mInst.currentLocation = town;
-		return town;
-	}
-
 	// The boxes that the menus ask in, as the scene holds them.
 	internal static CraftySlider Boxes(Transform under) {
 		confirm = TestGame.Add<Confirmbox>("Confirmbox", under);
@@ -63,7 +50,7 @@ public class TownBuildingTests {
 		TestGame.Start();
 		street = new GameObject("Street");
 		LocationView before = MCP.mInst.currentLocation;
-		TownView town = Thorwal(street.transform);
+		TownView town = TestGame.Thorwal(street.transform);
 		CraftySlider amount = Boxes(street.transform);
 		List<InsideSceneController> controllers = MCP.mInst.houseControl;
 		MCP.mInst.houseControl = new List<InsideSceneController>();

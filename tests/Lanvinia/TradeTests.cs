@@ -31,7 +31,7 @@ public class TradeTests {
 		TestGame.Start();
 		GameObject shop = new GameObject("Shop");
 		LocationView before = MCP.mInst.currentLocation;
-		TownBuildingTests.Thorwal(shop.transform);
+		TestGame.Thorwal(shop.transform);
 		CraftySlider amount = TownBuildingTests.Boxes(shop.transform);
 		LootController loot = TestGame.Add<LootController>("Loot", shop.transform);
 		loot.window = TestGame.Add<UIPanel>("Window", loot.transform);
