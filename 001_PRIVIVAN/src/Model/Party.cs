@@ -152,11 +152,6 @@ namespace PRIVIVAN.Model
         /// </summary>
         public void doLoad()
         {
-            // An id no longer in the data becomes 0, which PlayerCharacter.doLoad drops and counts.
-            foreach (PartyPart pp in partypart)
-                foreach (PlayerCharacter pc in pp.character)
-                    foreach (Item i in pc.inventory.Values)
-                        if (i != null && !ItemDefinition.repo.ContainsKey(i.itemid)) i.itemid = 0;
             foreach (PartyPart pp in partypart) pp.doLoad();
             if (bs != null) bs.doLoad();
             QuestDefinition.initGlobalTriggers();

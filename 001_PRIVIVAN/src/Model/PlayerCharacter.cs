@@ -420,6 +420,12 @@ namespace PRIVIVAN.Model
         deff.pc = this;
         deff.doLoad();
       }
+      // An id no longer in the data becomes 0, which is dropped and counted below; sanitycheck
+      // would not find it.
+      foreach( Item i in inventory.Values )
+      {
+        if( i != null && !ItemDefinition.repo.ContainsKey( i.itemid ) ) i.itemid = 0;
+      }
       // inventoryChanged has to run after the durable effects get their pc back, because
       // sanitycheck reads them.
       inventoryChanged();
