@@ -132,4 +132,27 @@ public class TownBuildingTests {
 		MCP.mInst.houseControl = controllers;
 		MCP.mInst.currentLocation = before;
 	}
+
+	static void Advance(int hours) {
+		TimeController.advanceTime(hours * DSATime.oneHour);
+		for (int i = 0; i < 100 && TimeController.advancingTime; i++) Engine.Frame(1f);
+		Engine.Frame();
+	}
+
+	// A building follows the clock through TimeController's hour change, which only the physics step raises.
+	[Fact]
+	public void ABuildingClosedAtTheStartHourOpensOnceTheClockHasPassedItsOpeningHour() {
+		TestGame.Start();
+		street = new GameObject("Street");
+		LocationView before = MCP.mInst.currentLocation;
+		TestGame.Thorwal(street.transform);
+		Advance((30 - MCP.cp.ctime.hour) % 24); // 06:00; the trader opens from 8 to 20
+		BuildingData trader = House<BuildingData>(TriggerType.handel_waffen);
+		Engine.Frame();
+		Assert.False(trader.IsOpen);
+		Advance(4);
+		Assert.True(trader.IsOpen);
+		Object.DestroyImmediate(street);
+		MCP.mInst.currentLocation = before;
+	}
 }
