@@ -91,6 +91,7 @@ public static class GameHost {
 			p.townFrom = r.fromTown;
 			p.townTo = r.toTown;
 			p.type = r.type;
+			p.gameObject.AddComponent<StrudeMeshCreate>();
 			p.gameObject.AddComponent<iTweenPath>().nodes = new List<Vector3> { Vector3.zero, Vector3.forward * r.distance };
 			return p;
 		}).ToArray();
@@ -100,6 +101,7 @@ public static class GameHost {
 			t.intname = town;
 			t.isReady = true;
 			t.selLight = Add<Light>("Light", t.transform).gameObject;
+			t.questMarkerPrefab = new GameObject("QuestMarker");
 		}
 	}
 

@@ -8,7 +8,7 @@ public class PartyBarTests {
 	static CharacterView Portrait(PlayerCharacter pc) { return DDCharacters.charViewList.Find(v => v.basechar == pc); }
 
 	// Loads a level as the game does, then runs frames until its loading screen is gone.
-	static void Load(string level) {
+	internal static void Load(string level) {
 		MCP.mInst.LoadLocation(level);
 		for (int i = 0; i < 300 && (MCP.mInst.currentLocation.intname != level || MCP.mInst.loadingScreen.gameObject.activeSelf); i++) Engine.Frame();
 	}

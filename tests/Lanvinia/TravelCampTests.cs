@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using PRIVIVAN;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
@@ -66,5 +68,48 @@ public class TravelCampTests {
 
 		MCP.mInst.LoadLocation("thorwal");
 		Until(() => MCP.mInst.currentLocation.intname == "thorwal" && !MCP.lockMovementScene);
+	}
+
+	[Fact]
+	public void TheHarbourAsksAboutThePassageToPremRefusesItWithoutMoneyAndWithItThePaidShipSailsThere() {
+		TestGame.Start();
+		Until(() => !MCP.mInst.loadingGame);
+		GameObject street = new GameObject("Street");
+		TownBuildingTests.Boxes(street.transform);
+		Confirmbox confirm = street.GetComponentInChildren<Confirmbox>();
+		int[] purses = MCP.cp.ap.character.Select(c => c.attribs["Geld"].val).ToArray();
+		BuildingData harbour = TestGame.Add<BuildingData>("hafen", street.transform);
+		harbour.triggertyp = TriggerType.hafen;
+		harbour.trigger = string.Empty;
+		((TownView)MCP.mInst.currentLocation).enteredTrigger(harbour);
+		Until(() => MCP.mInst.map.mv != null);
+		Assert.Equal("searoutes", MCP.mInst.map.mapmode);
+
+		// With empty purses the passage is refused and nothing is paid.
+		foreach (PlayerCharacter pc in MCP.cp.ap.character) pc.attribs["Geld"].val = 0;
+		GameObject.Find("tv_prem").SendMessage("OnClick", null);
+		Assert.True(confirm.isVisible);
+		confirm.confirmOk();
+		string refused = GameHost.box.text.text;
+		GameHost.box.closeMessageBox();
+		Assert.Equal(0, MCP.cp.ap.totalWealth);
+		Assert.Null(MCP.cp.journey);
+
+		// With money the price is paid and the ship sails to prem.
+		for (int i = 0; i < purses.Length; i++) MCP.cp.ap.character[i].attribs["Geld"].val = purses[i];
+		int purse = MCP.cp.ap.totalWealth;
+		GameObject.Find("tv_prem").SendMessage("OnClick", null);
+		confirm.confirmOk();
+		int price = purse - MCP.cp.ap.totalWealth;
+		Assert.True(price > 0);
+		Assert.Equal(LanveLio.Loca("text_notenoughmoney", LanveLio.LocaPrice(price, false), LanveLio.LocaPrice(0, false)), refused);
+		Assert.Equal("movingSea", MCP.mInst.map.mapmode);
+		Until(() => MCP.mInst.currentLocation is TownView && !MCP.mInst.loadingScreen.gameObject.activeSelf);
+		Assert.Equal("prem", MCP.mInst.currentLocation.intname);
+
+		MCP.cp.removeBuildingState("thorwal", "harbor_booked_thorwal-prem");
+		for (int i = 0; i < purses.Length; i++) MCP.cp.ap.character[i].attribs["Geld"].val = purses[i];
+		UnityEngine.Object.DestroyImmediate(street);
+		PartyBarTests.Load("thorwal");
 	}
 }
