@@ -53,6 +53,8 @@ public class CharacterGeneratorTests {
 		cg.OnLocalize(); // as the language's broadcast reaches it
 		CharacterGenerator.show();
 		cg.classDD.selectionIndex = cg.classDD.items.Count - 1; // a click on the last class
+		cg.regenName(); // the name button
+		Assert.DoesNotContain("name_", cg.longName.text);
 
 		cg.OnRoll();
 		foreach (oneEntry e in cg.positiveVals.Concat(cg.negativeVals)) e.OnClick();

@@ -112,6 +112,17 @@ public class LevelupTests {
 			Dialog._i.closeDialog(Dialog._i.btChoice[choice].gameObject);
 	}
 
+	// The party's first hero as a hero file holds him, so that the party's own stays as it is, with the XP of the next level.
+	static PlayerCharacter Hero() {
+		XmlSerializer ser = new XmlSerializer(typeof(PlayerCharacter));
+		StringWriter file = new StringWriter();
+		ser.Serialize(file, MCP.cp.ap.character[0]);
+		PlayerCharacter pc = (PlayerCharacter)ser.Deserialize(new StringReader(file.ToString()));
+		pc.doLoad();
+		pc.attribs["XP"].val = BaseSettings.getNextLevelXP(pc.level);
+		return pc;
+	}
+
 	[Fact]
 	public void WithEnoughXPTheLevelupRunsOnTheCharacterScreenAndLevelAndLifeRise() {
 		TestGame.Start();
@@ -120,13 +131,7 @@ public class LevelupTests {
 		CharacterScreen cs = Screen(scene.transform);
 		scene.SetActive(true);
 		Engine.Frame();
-		// The party's first hero as a hero file holds him, so that the party's own stays as it is.
-		XmlSerializer ser = new XmlSerializer(typeof(PlayerCharacter));
-		StringWriter file = new StringWriter();
-		ser.Serialize(file, MCP.cp.ap.character[0]);
-		PlayerCharacter pc = (PlayerCharacter)ser.Deserialize(new StringReader(file.ToString()));
-		pc.doLoad();
-		pc.attribs["XP"].val = BaseSettings.getNextLevelXP(pc.level);
+		PlayerCharacter pc = Hero();
 		int level = pc.level;
 		int le = pc.attribs["LE"].val;
 		CharScreenLevelup lu = cs.GetComponent<CharScreenLevelup>();
@@ -163,6 +168,35 @@ public class LevelupTests {
 		WindowManager.CloseTopmostWindow(); // Escape
 		Engine.Frame();
 		Assert.False(cs.isVisible);
+		Object.Destroy(scene);
+	}
+
+	[Fact]
+	public void AnsweredYesTheAutomaticLevelupSpendsEveryUpOnTheClassListsOfAMage() {
+		TestGame.Start();
+		GameObject scene = new GameObject("CharScreen");
+		scene.SetActive(false);
+		CharacterScreen cs = Screen(scene.transform);
+		scene.SetActive(true);
+		Engine.Frame();
+		PlayerCharacter pc = Hero();
+		pc.klasse = CharacterClass.repo["magier"];
+		CharScreenLevelup lu = cs.GetComponent<CharScreenLevelup>();
+
+		MCP.ShowCharacter(pc);
+		cs.startLevelup();
+		Answer(0); // the automatic level-up
+		Engine.Frame(2f); // on to the spells
+		Engine.Frame(2f); // and to the end
+		Assert.False(Dialog._i.isVisible);
+		Assert.False(cs.inLevelupMode);
+		Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { lu.levelupinfo.posUps, lu.levelupinfo.negUps, lu.levelupinfo.skillUps, lu.levelupinfo.spellUps });
+		// The mage's first attributes, as all of the hero's are alike.
+		Assert.Contains("Positive Attribute Improvement: KL,", CraftyConsole.inst.consoleout.text);
+		Assert.Contains("Negative Attribute Improvement: TA,", CraftyConsole.inst.consoleout.text);
+
+		WindowManager.CloseTopmostWindow();
+		Engine.Frame();
 		Object.Destroy(scene);
 	}
 }
