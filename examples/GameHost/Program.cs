@@ -69,12 +69,33 @@ public static class GameHost {
 		Add<KGFMapIcon>("Icon", entry.transform);
 	}
 
-	// A dungeon's scene: its view on an object tagged TownDungeon, a floor object per level of its definition and the entrance where
-	// the party comes in.
+	// A dungeon's scene: its view on an object tagged TownDungeon, a floor object per level of its definition with its doors and chests
+	// (their animations and the parts that a chest's layouts show) and the entrance where the party comes in.
 	static void Dungeon(string level) {
 		GameObject go = new GameObject(level) { tag = "TownDungeon" };
 		go.AddComponent<DungeonView>().intname = level;
-		foreach (int floor in Dungeondefinition.repo[level].level.Keys) Node("floor " + floor, go.transform);
+		foreach (Dungeonlevel dl in Dungeondefinition.repo[level].level.Values) {
+			Transform floor = Node("floor " + dl.level, go.transform).transform;
+			foreach (int id in dl.door.Keys) {
+				GameObject d = Node("Door", floor, false);
+				DungeonDoor door = d.AddComponent<DungeonDoor>();
+				door.doorid = id;
+				door.anim = d.AddComponent<Animation>();
+				door.toopen = door.toclose = door.tocrash = new AnimationClip { name = "door" };
+				d.SetActive(true);
+			}
+			foreach (int id in dl.chest.Keys) {
+				Chest chest = Add<Chest>("Chest", floor);
+				chest.chestid = id;
+				chest.gameObject.AddComponent<Animation>();
+				chest.chestMaterials = new List<Material> { new Material() };
+				Transform hinge = Node("cp_lid_hinge", chest.transform).transform;
+				for (int i = 1; i <= 5; i++) {
+					Add<MeshRenderer>("cp_chest_0" + i, chest.transform);
+					Add<MeshRenderer>("cp_chest_0" + i + "_lid", hinge);
+				}
+			}
+		}
 		Add<Entrance>("Entrance", go.transform);
 	}
 

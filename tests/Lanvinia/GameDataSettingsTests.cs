@@ -35,14 +35,16 @@ public class GameDataSettingsTests {
 	}
 
 	// The choice box with its row prefab, as the scene holds it.
-	static MultiChoiceBox ChoiceBox() {
+	internal static MultiChoiceBox ChoiceBox() {
 		MultiChoiceBox box = TestGame.Add<MultiChoiceBox>("MultiChoiceBox");
-		box.window = TestGame.Add<UIPanel>("UIPanel");
-		box.lblHeadline = box.lblText = TestGame.Add<UILabel>("UILabel");
-		box.spBackground = TestGame.Add<UISprite>("UISprite");
+		Transform t = box.transform;
+		box.window = TestGame.Add<UIPanel>("UIPanel", t);
+		box.lblHeadline = box.lblText = TestGame.Add<UILabel>("UILabel", t);
+		box.spBackground = TestGame.Add<UISprite>("UISprite", t);
 		box.btBack = box.choiceGrid = new GameObject("Grid");
-		MultiChoiceBoxChoice row = TestGame.Add<MultiChoiceBoxChoice>("MultiChoiceBoxChoice");
-		row.lblCaption = row.lblValue = TestGame.Add<UILabel>("UILabel");
+		box.choiceGrid.transform.parent = t;
+		MultiChoiceBoxChoice row = TestGame.Add<MultiChoiceBoxChoice>("MultiChoiceBoxChoice", t);
+		row.lblCaption = row.lblValue = TestGame.Add<UILabel>("UILabel", t);
 		box.prefabSinglechoice = row.gameObject;
 		Engine.Frame();
 		return box;

@@ -88,4 +88,32 @@ public class PartyBarTests {
 		Load("thorwal");
 		Assert.IsType<TownView>(mcp.currentLocation);
 	}
+
+	[Fact]
+	public void TheMagicButtonOutsideBattleOffersRuhekoerperWhoseCastSpendsAEAndRestsTheCaster() {
+		TestGame.Start();
+		GameObject boxes = new GameObject("Boxes");
+		CraftySlider amount = TownBuildingTests.Boxes(boxes.transform);
+		MultiChoiceBox spells = GameDataSettingsTests.ChoiceBox();
+		PlayerCharacter m = DungeonTests.Magier();
+		MainUIView bar = MainUIView.mInst;
+		MCP.mInst.currentLocation.UpdateMainUIView();
+		bar.OnIconClick(bar.icButton1.gameObject);
+		CharChoiceBox.toggleSelection(m);
+		Assert.Equal(1, spells.choiceGrid.transform.childCount);
+		spells.OnClick(0);
+		CharChoiceBox.toggleSelection(m); // its target
+		amount.OnSubmit("1"); // its strength
+		// A failed cast asks to try again.
+		for (int i = 0; i < 20 && !m.hasDurableEffect("ruhekoerper"); i++) {
+			Assert.Equal(LanveLio.Loca("text_spellfailed_again"), TownBuildingTests.confirm.text.text);
+			TownBuildingTests.confirm.confirmOk();
+		}
+		Assert.True(m.hasDurableEffect("ruhekoerper"));
+		Assert.True(m.attr("cAE") < 30);
+		MCP.cp.ap.removeCharacter(m);
+		WindowManager.ForceCloseAllWindows();
+		UnityEngine.Object.DestroyImmediate(boxes);
+		UnityEngine.Object.DestroyImmediate(spells.gameObject);
+	}
 }

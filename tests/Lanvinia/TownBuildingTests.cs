@@ -8,7 +8,7 @@ using Xunit;
 // Thorwal: walking into a building's trigger opens its controller, whose menu serves the party.
 public class TownBuildingTests {
 	static GameObject street;
-	static Confirmbox confirm;
+	internal static Confirmbox confirm;
 
 	static BuildingData House<T>(TriggerType tt) where T : BuildingData {
 		BuildingData bd = TestGame.Add<T>(tt.ToString(), street.transform);

@@ -26,14 +26,9 @@ public class TradeTests {
 		prefab = piece.gameObject;
 	}
 
-	[Fact]
-	public void GoodsAreBoughtIntoThePacksAndSoldFromThemAndTooLittleMoneyIsRefused() {
-		TestGame.Start();
-		GameObject shop = new GameObject("Shop");
-		LocationView before = MCP.mInst.currentLocation;
-		TestGame.Thorwal(shop.transform);
-		CraftySlider amount = TownBuildingTests.Boxes(shop.transform);
-		LootController loot = TestGame.Add<LootController>("Loot", shop.transform);
+	// The loot window that bought goods, or found ones, are handed out from, as the scene holds it.
+	internal static LootController Loot(Transform under) {
+		LootController loot = TestGame.Add<LootController>("Loot", under);
 		loot.window = TestGame.Add<UIPanel>("Window", loot.transform);
 		loot.itemParent = TestGame.Add<UIPanel>("Goods", loot.window.transform).gameObject.AddComponent<CraftyDraggablePanel>();
 		loot.pages = new[] { Page(loot.itemParent) };
@@ -42,6 +37,17 @@ public class TradeTests {
 		lp.texImage = TestGame.Add<UITexture>("Picture", lp.transform);
 		lp.lblCount = TestGame.Add<UILabel>("Count", lp.transform);
 		loot.itemPrefab = lp.gameObject;
+		return loot;
+	}
+
+	[Fact]
+	public void GoodsAreBoughtIntoThePacksAndSoldFromThemAndTooLittleMoneyIsRefused() {
+		TestGame.Start();
+		GameObject shop = new GameObject("Shop");
+		LocationView before = MCP.mInst.currentLocation;
+		TestGame.Thorwal(shop.transform);
+		CraftySlider amount = TownBuildingTests.Boxes(shop.transform);
+		LootController loot = Loot(shop.transform);
 
 		Trader trader = TestGame.Add<Trader>("Trader", shop.transform);
 		Window(trader, out trader.tradeWindow, out trader.itemParent, out trader.itemPrefab, out trader.pages);

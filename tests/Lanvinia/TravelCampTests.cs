@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using PRIVIVAN;
 using PRIVIVAN.Model;
 using UnityEngine;
@@ -12,6 +13,14 @@ public class TravelCampTests {
 	static void Until(Func<bool> done) {
 		for (int i = 0; i < 300 && !done(); i++) Engine.Frame(1f);
 		Assert.True(done());
+	}
+
+	// The saves that a camp writes before the party sleeps.
+	static void Saves() {
+		if (SaveLoadControl.i) return;
+		SaveLoadControl saves = TestGame.Add<SaveLoadControl>("SaveLoad");
+		saves.cbSteamCloud = TestGame.Add<UICheckbox>("SteamCloud", saves.transform);
+		saves.steamCloudObject = saves.cbSteamCloud.gameObject;
 	}
 
 	[Fact]
@@ -27,11 +36,7 @@ public class TravelCampTests {
 		hours.window = TestGame.Add<UIPanel>("Window", hours.transform);
 		hours.message = TestGame.Add<UILabel>("Message", hours.transform);
 		hours.slider = TestGame.Add<UISlider>("Slider", hours.transform).gameObject.AddComponent<CraftySlider>();
-		if (!SaveLoadControl.i) {
-			SaveLoadControl saves = TestGame.Add<SaveLoadControl>("SaveLoad");
-			saves.cbSteamCloud = TestGame.Add<UICheckbox>("SteamCloud", saves.transform);
-			saves.steamCloudObject = saves.cbSteamCloud.gameObject;
-		}
+		Saves();
 		// The party waits in town until eight in the morning, then opens the map and picks serske.
 		MCP.cp.advanceCurrentTime((int)((DSATime.oneDay + 8 * DSATime.oneHourLong - MCP.currentTimeL % DSATime.oneDay) % DSATime.oneDay));
 		MainUIView ui = MainUIView.mInst;
@@ -111,5 +116,78 @@ public class TravelCampTests {
 		for (int i = 0; i < purses.Length; i++) MCP.cp.ap.character[i].attribs["Geld"].val = purses[i];
 		UnityEngine.Object.DestroyImmediate(street);
 		PartyBarTests.Load("thorwal");
+	}
+
+	[Fact]
+	public void InATownCampHuntingHerbsAWoundAndTheGuardOfAnAttackedSleepRollTheirSkills() {
+		TestGame.Start();
+		GameObject street = new GameObject("Street");
+		LocationView before = MCP.mInst.currentLocation;
+		TestGame.Thorwal(street.transform);
+		TradeTests.Loot(street.transform); // for rations left over
+		CraftySlider amount = TownBuildingTests.Boxes(street.transform);
+		MultiChoiceBox choice = GameDataSettingsTests.ChoiceBox();
+		Saves();
+		CampController camp = TestGame.Add<CampController>("CampControl", street.transform);
+		List<InsideSceneController> houses = MCP.mInst.houseControl;
+		MCP.mInst.houseControl = new List<InsideSceneController> { camp };
+		MCP.mInst.insideScenes["rest_town"] = TestGame.Add<InsideScene>("rest_town", street.transform).gameObject;
+		// A second hero of the starting game treats the first one's wound.
+		PlayerCharacter a = MCP.cp.ap.character[0];
+		string[] kept = { "hunger", "thirst", "cLE" };
+		int[] was = Array.ConvertAll(kept, k => a.attribs[k].val);
+		int[] guards = (int[])MCP.cp.guardlist.Clone();
+		PlayerCharacter b = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", DateTime.Now).loadGame().ap.character[0];
+		b.doLoad();
+		b.id = a.id + 1;
+		DDCharacters.AddCharacter(b);
+		MCP.ActivateInsideSceneNoco("rest_town");
+		Until(() => MCP.mInst.currentControl == camp && !TimeController.advancingTime);
+
+		// Each check ends in a message of its result.
+		Action<string, Action> act = (menu, pick) => {
+			camp.handleMenuClick(menu);
+			pick();
+			Until(() => GameHost.box.isVisible);
+			GameHost.box.closeMessageBox();
+			Until(() => !TimeController.advancingTime);
+			MCP.cp.resetBusy();
+		};
+		act("hunt", () => CharChoiceBox.toggleSelection(a));
+		act("herbs", () => { CharChoiceBox.toggleSelection(a); amount.OnSubmit("2"); });
+		a.attribs["cLE"].val -= 5;
+		act("skill", () => { CharChoiceBox.toggleSelection(b); choice.OnClick(0); CharChoiceBox.toggleSelection(a); });
+
+		// Sleeping with rest battles on and sure odds, the camp is attacked and its guard's watch is rolled before the battle.
+		camp.handleMenuClick("guard");
+		for (int i = 0; i < 3; i++) CharChoiceBox.toggleSelection(a);
+		MCP.cp.diff.RestBattle = true;
+		PropertyInfo odds = typeof(GlobalSettings.CampSettings).GetProperty("attackProb");
+		int prob = GlobalSettings.camp.attackProb;
+		odds.SetValue(GlobalSettings.camp, 100, null);
+		BattleController battle = MCP.mInst.battle;
+		MCP.mInst.battle = street.AddComponent<BattleController>();
+		FightDefinition attack = GlobalFight.repo["camp_town"];
+		attack.forceawake = string.Empty;
+		camp.handleMenuClick("sleep");
+		amount.OnSubmit("2");
+		Until(() => attack.forceawake == a.uniqueid);
+		// The battle's arena, which has no scene here, fails to load in the next frame.
+		Engine.Frame();
+
+		MCP.cp.diff.RestBattle = false;
+		odds.SetValue(GlobalSettings.camp, prob, null);
+		MCP.mInst.battle = battle;
+		MCP.hideLoadingScreen();
+		MCP.lockMovementScene = false;
+		camp.LeaveNow();
+		MCP.cp.ap.removeCharacter(b);
+		for (int i = 0; i < kept.Length; i++) a.attribs[kept[i]].val = was[i];
+		MCP.cp.guardlist = guards;
+		WindowManager.ForceCloseAllWindows();
+		MCP.mInst.houseControl = houses;
+		UnityEngine.Object.DestroyImmediate(street);
+		UnityEngine.Object.DestroyImmediate(choice.gameObject);
+		MCP.mInst.currentLocation = before;
 	}
 }

@@ -1,0 +1,110 @@
+using PRIVIVAN.Model;
+using UnityEngine;
+using Xunit;
+
+// dngship's shut door and chest on its floor 0, opened by a lock pick and by Foramen.
+public class DungeonTests {
+	static DungeonDoor door;
+	static Chest chest;
+	static DungeonState before;
+	static bool hint;
+
+	// Into dngship as on a first visit, with the boxes that its menus ask in (under the object returned).
+	static GameObject Enter() {
+		TestGame.Start();
+		MCP.cp.dungeonstate.TryGetValue("dngship", out before);
+		MCP.cp.dungeonstate.Remove("dngship");
+		hint = MCP.cp.dungeonhint;
+		PartyBarTests.Load("dngship");
+		door = GameObject.Find("dngship").GetComponentInChildren<DungeonDoor>();
+		chest = GameObject.Find("dngship").GetComponentInChildren<Chest>();
+		Dialog._i.closeDialog(0);
+		GameObject under = new GameObject("Boxes");
+		TownBuildingTests.Boxes(under.transform);
+		under.SetActive(false);
+		RadialMenu menu = TestGame.Fill(TestGame.Add<RadialMenu>("RadialMenu", under.transform));
+		menu.prefabIcon.AddComponent<RadialMenuIcon>();
+		under.SetActive(true);
+		return under;
+	}
+
+	// A magier as the generator makes him, from the starting game's hero, in the party with his AE.
+	internal static PlayerCharacter Magier() {
+		PlayerCharacter m = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", System.DateTime.Now).loadGame().ap.character[0];
+		m.klasse.cclass = "magier";
+		m.doLoad();
+		CharacterClass.repo["magier"].initSkillsAndSpells(m);
+		m.attribs["AE"].val = m.attribs["cAE"].val = 30;
+		m.id = MCP.cp.ap.character[0].id + 1;
+		DDCharacters.AddCharacter(m);
+		return m;
+	}
+
+	static void Leave(GameObject under) {
+		WindowManager.ForceCloseAllWindows();
+		Object.DestroyImmediate(under);
+		PartyBarTests.Load("thorwal");
+		MCP.cp.dungeonstate.Remove("dngship");
+		if (before != null) MCP.cp.dungeonstate.Add("dngship", before);
+		MCP.cp.dungeonhint = hint;
+	}
+
+	[Fact]
+	public void AHeroWithALockPickPicksTheShutDoorsLockOrIsToldHeFailed() {
+		GameObject boxes = Enter();
+		DungeonView dungeon = (DungeonView)MCP.mInst.currentLocation;
+		PlayerCharacter pc = MCP.cp.ap.character[0];
+		Item pick = new Item(7);
+		pc.addToInventory(pick);
+		int skill = pc.skills["schloesser"].val;
+		pc.skills["schloesser"].val = 10;
+		Assert.Equal(LockableState.closed, door.lockstate);
+		// A failure is told and may break the pick, which is mended for the next try.
+		for (int i = 0; i < 20 && door.lockstate != LockableState.open; i++) {
+			pick.isBroken = false;
+			pc.sanitycheck();
+			dungeon.doorClicked(door);
+			dungeon.handleMenuClick("pick");
+			CharChoiceBox.toggleSelection(pc);
+			if (door.lockstate != LockableState.open) {
+				Assert.Contains(GameHost.box.text.text, new[] { LanveLio.Loca("text_lockpickfail", pc.shortname), LanveLio.Loca("text_lockpickbreakfail", pc.shortname) });
+				GameHost.box.closeMessageBox();
+			}
+		}
+		Assert.Equal(LockableState.open, door.lockstate);
+		pc.removeItemFromInventory(7, 1, false);
+		pc.skills["schloesser"].val = skill;
+		Leave(boxes);
+	}
+
+	[Fact]
+	public void AMagierOpensTheChestByForamenAndItsItemsGoIntoThePacksThroughTheLootWindow() {
+		GameObject boxes = Enter();
+		DungeonView dungeon = (DungeonView)MCP.mInst.currentLocation;
+		LootController loot = TradeTests.Loot(boxes.transform);
+		PlayerCharacter m = Magier();
+		PartyPart party = MCP.cp.ap;
+		int potions = party.getItemCount(4), flasks = party.getItemCount(6);
+		Assert.Equal(LockableState.closed, chest.lockstate);
+		for (int i = 0; i < 20 && chest.lockstate != LockableState.open; i++) {
+			m.attribs["cAE"].val = 30;
+			dungeon.chestClicked(chest);
+			dungeon.handleMenuClick("foramen");
+			CharChoiceBox.toggleSelection(m);
+			if (chest.lockstate != LockableState.open) {
+				Assert.Contains(GameHost.box.text.text, new[] { LanveLio.Loca("text_foramenfail", m.shortname), LanveLio.Loca("text_foramenbadfail", m.shortname) });
+				GameHost.box.closeMessageBox();
+			}
+		}
+		Assert.Equal(LockableState.open, chest.lockstate);
+		for (int i = 0; i < 5 && !loot.isVisible; i++) Engine.Frame(1f);
+		loot.autoLoot();
+		Assert.Equal(potions + 2, party.getItemCount(4));
+		Assert.Equal(flasks + 1, party.getItemCount(6));
+		Assert.Empty(MCP.cp.dungeonstate["dngship"].itemset["chest_0_1"].entry);
+		party.removeInventoryItem(4, 2);
+		party.removeInventoryItem(6, 1);
+		party.removeCharacter(m);
+		Leave(boxes);
+	}
+}
