@@ -49,8 +49,11 @@ public class LevelupTests {
 		return a;
 	}
 
-	// The character screen's window with its pages and its level-up part, as its scene holds them.
-	static CharacterScreen Screen(Transform t) {
+	// The character screen's window with its pages and its level-up part, as its scene holds them, the scene loaded (its object is the screen's parent).
+	static CharacterScreen Screen() {
+		GameObject scene = new GameObject("CharScreen");
+		scene.SetActive(false);
+		Transform t = scene.transform;
 		CharacterScreen cs = Add<CharacterScreen>(t);
 		cs.window = Add<UIPanel>(t);
 		cs.tabs = Enumerable.Range(0, 6).Select(i => Add<UIPanel>(t)).ToArray();
@@ -100,6 +103,8 @@ public class LevelupTests {
 		lu.levelupAvailable = Add<UISprite>(t).gameObject;
 		lu.levelupTextObject = lu.levelupText.gameObject;
 		Add<ContainerItemWindow>(t);
+		scene.SetActive(true);
+		Engine.Frame();
 		return cs;
 	}
 
@@ -126,11 +131,7 @@ public class LevelupTests {
 	[Fact]
 	public void WithEnoughXPTheLevelupRunsOnTheCharacterScreenAndLevelAndLifeRise() {
 		TestGame.Start();
-		GameObject scene = new GameObject("CharScreen");
-		scene.SetActive(false);
-		CharacterScreen cs = Screen(scene.transform);
-		scene.SetActive(true);
-		Engine.Frame();
+		CharacterScreen cs = Screen();
 		PlayerCharacter pc = Hero();
 		int level = pc.level;
 		int le = pc.attribs["LE"].val;
@@ -168,17 +169,13 @@ public class LevelupTests {
 		WindowManager.CloseTopmostWindow(); // Escape
 		Engine.Frame();
 		Assert.False(cs.isVisible);
-		Object.Destroy(scene);
+		Object.Destroy(cs.transform.parent.gameObject);
 	}
 
 	[Fact]
 	public void AnsweredYesTheAutomaticLevelupSpendsEveryUpOnTheClassListsOfAMage() {
 		TestGame.Start();
-		GameObject scene = new GameObject("CharScreen");
-		scene.SetActive(false);
-		CharacterScreen cs = Screen(scene.transform);
-		scene.SetActive(true);
-		Engine.Frame();
+		CharacterScreen cs = Screen();
 		PlayerCharacter pc = Hero();
 		pc.klasse = CharacterClass.repo["magier"];
 		CharScreenLevelup lu = cs.GetComponent<CharScreenLevelup>();
@@ -197,6 +194,6 @@ public class LevelupTests {
 
 		WindowManager.CloseTopmostWindow();
 		Engine.Frame();
-		Object.Destroy(scene);
+		Object.Destroy(cs.transform.parent.gameObject);
 	}
 }
