@@ -479,13 +479,17 @@ namespace PRIVIVAN.Model
         /// </summary>
         public GeneralState getGeneralState(string which)
         {
-            GeneralState gs;
-            if (!generalstate.TryGetValue(which, out gs))
-            {
-                gs = new GeneralState();
-                generalstate.Add(which, gs);
-            }
-            return gs;
+            return getOrAdd(generalstate, which);
+        }
+
+        /// <summary>
+        /// The state kept under key; one not asked for before is made and kept.
+        /// </summary>
+        static T getOrAdd<T>(SerializableStringDictionary<T> states, string key) where T : new()
+        {
+            T state;
+            if (!states.TryGetValue(key, out state)) states.Add(key, state = new T());
+            return state;
         }
 
         public bool hasGeneralState(string which)
@@ -495,13 +499,7 @@ namespace PRIVIVAN.Model
 
         public GeneralState getGodState(GodChoice god)
         {
-            GeneralState gs;
-            if (!godstate.TryGetValue(god.ToString(), out gs))
-            {
-                gs = new GeneralState();
-                godstate.Add(god.ToString(), gs);
-            }
-            return gs;
+            return getOrAdd(godstate, god.ToString());
         }
 
         public void modifyGodState(GodChoice god, int delta)
@@ -516,13 +514,7 @@ namespace PRIVIVAN.Model
 
         public TownState getTownState(string town)
         {
-            TownState ts;
-            if (!townstate.TryGetValue(town, out ts))
-            {
-                ts = new TownState();
-                townstate.Add(town, ts);
-            }
-            return ts;
+            return getOrAdd(townstate, town);
         }
 
         /// <summary>
