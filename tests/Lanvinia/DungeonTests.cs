@@ -1,3 +1,4 @@
+using System.Linq;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
@@ -30,7 +31,7 @@ public class DungeonTests {
 
 	// A magier as the generator makes him, from the starting game's hero, in the party with his AE.
 	internal static PlayerCharacter Magier() {
-		PlayerCharacter m = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", System.DateTime.Now).loadGame().ap.character[0];
+		PlayerCharacter m = TestGame.StartingHero();
 		m.klasse.cclass = "magier";
 		m.doLoad();
 		CharacterClass.repo["magier"].initSkillsAndSpells(m);
@@ -49,6 +50,21 @@ public class DungeonTests {
 		MCP.cp.dungeonhint = hint;
 	}
 
+	// Up to 20 tries: the object clicked, its menu's entry chosen for the hero; until it opens, each try's failure is told by one of the failure texts.
+	static void Open(DungeonInteractionObject obj, System.Action click, string entry, PlayerCharacter who, System.Action beforeTry, params string[] failures) {
+		for (int i = 0; i < 20 && obj.lockstate != LockableState.open; i++) {
+			beforeTry();
+			click();
+			((DungeonView)MCP.mInst.currentLocation).handleMenuClick(entry);
+			CharChoiceBox.toggleSelection(who);
+			if (obj.lockstate != LockableState.open) {
+				Assert.Contains(GameHost.box.text.text, failures.Select(f => LanveLio.Loca(f, who.shortname)));
+				GameHost.box.closeMessageBox();
+			}
+		}
+		Assert.Equal(LockableState.open, obj.lockstate);
+	}
+
 	[Fact]
 	public void AHeroWithALockPickPicksTheShutDoorsLockOrIsToldHeFailed() {
 		GameObject boxes = Enter();
@@ -59,19 +75,8 @@ public class DungeonTests {
 		int skill = pc.skills["schloesser"].val;
 		pc.skills["schloesser"].val = 10;
 		Assert.Equal(LockableState.closed, door.lockstate);
-		// A failure is told and may break the pick, which is mended for the next try.
-		for (int i = 0; i < 20 && door.lockstate != LockableState.open; i++) {
-			pick.isBroken = false;
-			pc.sanitycheck();
-			dungeon.doorClicked(door);
-			dungeon.handleMenuClick("pick");
-			CharChoiceBox.toggleSelection(pc);
-			if (door.lockstate != LockableState.open) {
-				Assert.Contains(GameHost.box.text.text, new[] { LanveLio.Loca("text_lockpickfail", pc.shortname), LanveLio.Loca("text_lockpickbreakfail", pc.shortname) });
-				GameHost.box.closeMessageBox();
-			}
-		}
-		Assert.Equal(LockableState.open, door.lockstate);
+		// A failure may break the pick, which is mended for the next try.
+		Open(door, () => dungeon.doorClicked(door), "pick", pc, () => { pick.isBroken = false; pc.sanitycheck(); }, "text_lockpickfail", "text_lockpickbreakfail");
 		pc.removeItemFromInventory(7, 1, false);
 		pc.skills["schloesser"].val = skill;
 		Leave(boxes);
@@ -86,17 +91,7 @@ public class DungeonTests {
 		PartyPart party = MCP.cp.ap;
 		int potions = party.getItemCount(4), flasks = party.getItemCount(6);
 		Assert.Equal(LockableState.closed, chest.lockstate);
-		for (int i = 0; i < 20 && chest.lockstate != LockableState.open; i++) {
-			m.attribs["cAE"].val = 30;
-			dungeon.chestClicked(chest);
-			dungeon.handleMenuClick("foramen");
-			CharChoiceBox.toggleSelection(m);
-			if (chest.lockstate != LockableState.open) {
-				Assert.Contains(GameHost.box.text.text, new[] { LanveLio.Loca("text_foramenfail", m.shortname), LanveLio.Loca("text_foramenbadfail", m.shortname) });
-				GameHost.box.closeMessageBox();
-			}
-		}
-		Assert.Equal(LockableState.open, chest.lockstate);
+		Open(chest, () => dungeon.chestClicked(chest), "foramen", m, () => m.attribs["cAE"].val = 30, "text_foramenfail", "text_foramenbadfail");
 		for (int i = 0; i < 5 && !loot.isVisible; i++) Engine.Frame(1f);
 		loot.autoLoot();
 		Assert.Equal(potions + 2, party.getItemCount(4));

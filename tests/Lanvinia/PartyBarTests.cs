@@ -27,7 +27,7 @@ public class PartyBarTests {
 		GameObject slot = NGUITools.AddChild(mcp.UIChars.gameObject, mcp.UIChars.GetComponentInChildren<CharacterView>().gameObject);
 		mcp.UIChars.connectPartyToUI(MCP.cp);
 		PlayerCharacter a = MCP.cp.ap.character[0];
-		PlayerCharacter b = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", DateTime.Now).loadGame().ap.character[0];
+		PlayerCharacter b = TestGame.StartingHero();
 		b.doLoad();
 		DDCharacters.AddCharacter(b);
 		// The other party's marker, the choice box and the loot window, as the scene gives them.

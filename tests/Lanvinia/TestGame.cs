@@ -50,6 +50,11 @@ public static class TestGame {
 		return town;
 	}
 
+	/// The hero of the shipped starting game, read anew from its file, not yet set up (doLoad).
+	public static PlayerCharacter StartingHero() {
+		return new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", DateTime.Now).loadGame().ap.character[0];
+	}
+
 	public static void Start() {
 		if (MCP.mInst == null || !GameHost.Started) {
 			GameHost.Build();

@@ -137,7 +137,7 @@ public class TravelCampTests {
 		string[] kept = { "hunger", "thirst", "cLE" };
 		int[] was = Array.ConvertAll(kept, k => a.attribs[k].val);
 		int[] guards = (int[])MCP.cp.guardlist.Clone();
-		PlayerCharacter b = new SaveLoadControl.Game("game", GlobalSettings.GetDataPath(ContentType.Core) + "game.dsa1save", DateTime.Now).loadGame().ap.character[0];
+		PlayerCharacter b = TestGame.StartingHero();
 		b.doLoad();
 		b.id = a.id + 1;
 		DDCharacters.AddCharacter(b);
