@@ -10,7 +10,7 @@ public class TraderWindow : MonoBehaviour {
 	void changeItemCount(GameObject sender) { ctgt.changeItemCount(sender); }
 	void flipPage(GameObject sender) { ctgt.flipPage(sender); }
 	void changeBarterer(GameObject sender) { ctgt.changeBarterer(sender); }
-	void startBarter() { ctgt.startBarter(); }
+	void startBarter() { ctgt.initiateBarter(); }
 	void OnInputChanged(UIInput sender) { ctgt.OnInputChanged(sender); }
 	void itemSetCountStr(string inputtext) { ctgt.itemSetCountStr(inputtext); }
 }

@@ -102,6 +102,32 @@ public class TradeTests {
 		Assert.Equal(LanveLio.Loca("text_notenoughmoney_short"), GameHost.box.text.text);
 		Assert.Equal(0, party.totalWealth);
 		Assert.Equal(had, party.getItemCount(id));
+
+		// With money, a haggle whose roll fails is offered again (the box's OK asks anew) until the third in a row ends the trade, and the
+		// next haggle from the window counts anew. Two ones still win a roll: that cart is paid, and the next haggle starts from the window.
+		party.character[0].attribs["Geld"].val = 1000;
+		int talk = party.character[0].skills["ueberreden"].val, count = 0, ends = 0;
+		party.character[0].skills["ueberreden"].val = -40;
+		for (int percent = 40; ends == 0 || count == 0; percent -= 5) {
+			if (count == 0) {
+				trader.handleMenuClick("buy");
+				piece = trader.pages[0].GetComponentInChildren<ItemTradeView>();
+				piece.OnClick();
+				piece.OnClick();
+				trader.tradeWindow.SendMessage("startBarter");
+			} else GameHost.box.closeMessageBox();
+			amount.OnSubmit(percent.ToString());
+			if (GameHost.box.text.text == LanveLio.Loca("text_okbarter_buy")) {
+				count = 0;
+				continue;
+			}
+			Assert.Equal(LanveLio.Loca(++count < GlobalSettings.trader.maxBarterRetry ? "text_failbarter_buy" : "text_failbarterend_buy"), GameHost.box.text.text);
+			if (count == GlobalSettings.trader.maxBarterRetry) {
+				ends++;
+				count = 0;
+			}
+		}
+		party.character[0].skills["ueberreden"].val = talk;
 		trader.handleMenuClick("leave");
 		for (int i = 0; i < purses.Length; i++) party.character[i].attribs["Geld"].val = purses[i];
 		WindowManager.ForceCloseAllWindows();
