@@ -1,5 +1,6 @@
-// The engine's part for the game, a host: builds MCP's object with what its fields hold and the dialog window, and what a loaded
-// town's, dungeon's or travel map's scene and a battle character's prefab hold, then runs frames until the game has started.
+// The engine's part for the game, a host: builds what a loaded level's scene holds (the game level's MCP object with what its fields
+// hold and the dialog window, the main menu, the intro, a town, dungeon or travel map) and a battle character's prefab, loads the game
+// level and runs frames until the game has started.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,6 +52,15 @@ public static class GameHost {
 		return m;
 	}
 
+	// A loaded level's scene, which has no file here: the game level holds MCP's object, the main menu its menu and the intro its
+	// control; the other levels are places, which need the game's data.
+	static void Level(string level) {
+		if (level == "game") Build();
+		else if (level == "mainmenu") Menu();
+		else if (level == "intro") Intro();
+		else Scene(level);
+	}
+
 	// A level's scene, which has no file here: a town (an end of a travel route) holds its view on an object tagged TownDungeon,
 	// with its weather system and the signpost where the party enters; its serialized list is empty, not null.
 	static void Scene(string level) {
@@ -67,6 +77,20 @@ public static class GameHost {
 		Signpost entry = Add<Signpost>("Entry", go.transform);
 		entry.triggertyp = PRIVIVAN.TriggerType.wegweiser;
 		Add<KGFMapIcon>("Icon", entry.transform);
+	}
+
+	// The main menu's scene: the menu on its object (the load screen beside it is built by the run) and the object tagged
+	// LoadGameComm, which hands a chosen save on to the game level.
+	static void Menu() {
+		new GameObject("MainMenu").AddComponent<MainMenuControl>();
+		new GameObject("LoadGameComm") { tag = "LoadGameComm" }.AddComponent<LoadGameComm>();
+	}
+
+	// The intro's scene: its control with the source that plays its tune, going on to the main menu.
+	static void Intro() {
+		IntroControl intro = new GameObject("Intro").AddComponent<IntroControl>();
+		intro.gameObject.AddComponent<AudioSource>();
+		intro.MusicUpdated = intro.MusicLegacy = new AudioClip { name = "intro", length = 60f };
 	}
 
 	// A dungeon's scene: its view on an object tagged TownDungeon, a floor object per level of its definition with its doors and chests
@@ -136,13 +160,18 @@ public static class GameHost {
 			if (f.GetValue(bca) == null && typeof(IList).IsAssignableFrom(f.FieldType)) f.SetValue(bca, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
 	}
 
+	// The host's start: each loaded level gets its scene and the battle prefabs their scripts; then the game level loads.
+	public static void Start() {
+		Engine.LevelLoaded += Level;
+		Resources.prefabs["battle/"] = BattleChar;
+		Application.LoadLevel("game");
+	}
+
 	// MCP's object stays inactive while its children are built and its fields set; activating it runs the Awakes.
 	public static MCP Build() {
 		GameObject main = new GameObject("MCP");
 		main.SetActive(false);
 		under = main.transform;
-		Engine.LevelLoaded += Scene;
-		Resources.prefabs["battle/"] = BattleChar;
 		Add<Camera>("UICamera");
 		MCP mcp = main.AddComponent<MCP>();
 		main.AddComponent<AudioListener>();
@@ -232,7 +261,7 @@ public static class GameHost {
 
 static class Program {
 	static int Main() {
-		GameHost.Build();
+		GameHost.Start();
 		bool started = GameHost.Run(3000);
 		Console.WriteLine("--- after " + Time.frameCount + " frames");
 		if (MCP.cp != null) {

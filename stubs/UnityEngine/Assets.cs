@@ -56,11 +56,12 @@ namespace UnityEngine {
 		public static RenderTexture active;
 	}
 
+	// A movie whose art is missing is blank and has no frames: its playback ends as soon as it starts.
 	public class MovieTexture : Texture {
 		public bool isReadyToPlay { get { return true; } }
-		public bool isPlaying { get; private set; }
+		public bool isPlaying { get { return false; } }
 		public AudioClip audioClip { get; set; }
-		public void Play() { isPlaying = true; }
+		public void Play() { }
 	}
 
 	public class Material : Object {

@@ -30,6 +30,7 @@ public class GameDataIdsTests {
 			mc.prepareJourney((Journey)x.Deserialize(new StringReader(saved.ToString())));
 			Assert.Same(r, mc.currentPath.route);
 		}
+		MCP.cp.journey = null;
 	}
 
 	[Fact]

@@ -57,7 +57,7 @@ public static class TestGame {
 
 	public static void Start() {
 		if (MCP.mInst == null || !GameHost.Started) {
-			GameHost.Build();
+			GameHost.Start();
 			Assert.True(GameHost.Run(3000));
 		}
 		// The rules' tests between stand in for the host themselves: the game's party, and MCP's view of it and of the time, come back.
