@@ -155,4 +155,46 @@ public class TownBuildingTests {
 		Object.DestroyImmediate(street);
 		MCP.mInst.currentLocation = before;
 	}
+
+	[Fact]
+	public void TheHealerCuresAPoisonedHeroForThePriceThatHeAsksOrFailsAtHalfIt() {
+		TestGame.Start();
+		street = new GameObject("Street");
+		LocationView before = MCP.mInst.currentLocation;
+		TownView town = TestGame.Thorwal(street.transform);
+		Boxes(street.transform);
+		List<InsideSceneController> controllers = MCP.mInst.houseControl;
+		MCP.mInst.houseControl = new List<InsideSceneController>();
+		PlayerCharacter pc = MCP.cp.ap.character[0];
+		int[] purses = MCP.cp.ap.character.Select(c => c.attribs["Geld"].val).ToArray();
+		pc.attribs["Geld"].val += 1000;
+		int purse = MCP.cp.ap.totalWealth;
+		DurableEffect poison = pc.addDurableEffect("schlangengift");
+
+		HealerController healer = Controller<HealerController>("healer");
+		town.enteredTrigger(House<BuildingData>(TriggerType.heiler));
+		healer.handleMenuClick("poison");
+		DDCharacters.charViewList[0].OnClick();
+		string asked = confirm.text.text;
+		confirm.confirmOk();
+		int paid = purse - MCP.cp.ap.totalWealth;
+		if (GameHost.box.text.text == LanveLio.Loca("text_healer_success", pc.shortname)) {
+			Assert.Equal(LanveLio.Loca("text_healer_costpoison", pc.shortname, LanveLio.LocaPrice(paid, false, " ")), asked);
+			Assert.DoesNotContain(poison, pc.durableEffect);
+		} else {
+			Assert.Equal(LanveLio.Loca("text_healer_failed"), GameHost.box.text.text);
+			Assert.Contains(asked, new[] { 2 * paid, 2 * paid + 1 }.Select(p => LanveLio.Loca("text_healer_costpoison", pc.shortname, LanveLio.LocaPrice(p, false, " "))));
+			Assert.Contains(poison, pc.durableEffect);
+		}
+		GameHost.box.closeMessageBox();
+		healer.handleMenuClick("leave");
+
+		pc.effect.Remove(poison);
+		pc.removeDurableEffect("healattempt_poison");
+		for (int i = 0; i < purses.Length; i++) MCP.cp.ap.character[i].attribs["Geld"].val = purses[i];
+		WindowManager.ForceCloseAllWindows();
+		Object.DestroyImmediate(street);
+		MCP.mInst.houseControl = controllers;
+		MCP.mInst.currentLocation = before;
+	}
 }

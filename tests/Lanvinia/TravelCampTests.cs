@@ -190,4 +190,66 @@ public class TravelCampTests {
 		UnityEngine.Object.DestroyImmediate(choice.gameObject);
 		MCP.mInst.currentLocation = before;
 	}
+
+	[Fact]
+	public void TheRecipeReadTeachesTheHealingPotionWhichAHeroWithTheAlchemySetBrewsInCampFromTwoHerbs() {
+		TestGame.Start();
+		GameObject street = new GameObject("Street");
+		LocationView before = MCP.mInst.currentLocation;
+		TestGame.Thorwal(street.transform);
+		TownBuildingTests.Boxes(street.transform);
+		MultiChoiceBox choice = GameDataSettingsTests.ChoiceBox();
+		Saves();
+		CampController camp = TestGame.Add<CampController>("CampControl", street.transform);
+		List<InsideSceneController> houses = MCP.mInst.houseControl;
+		MCP.mInst.houseControl = new List<InsideSceneController> { camp };
+		MCP.mInst.insideScenes["rest_town"] = TestGame.Add<InsideScene>("rest_town", street.transform).gameObject;
+		// A second hero of the starting game reads the recipe, twice.
+		PlayerCharacter b = TestGame.StartingHero();
+		b.doLoad();
+		b.id = MCP.cp.ap.character[0].id + 1;
+		DDCharacters.AddCharacter(b);
+		b.addToInventory(new Item(8));
+		string slot = b.findInventoryItemWithId(8);
+		ItemSet.ItemEntry recipe = new ItemSet.ItemEntry { item = b.inventory[slot], originslot = slot };
+		Assert.Equal(LanveLio.Loca("inv_reciperead", recipe.item.name), b.operateItem(recipe, "use"));
+		Assert.Equal(LanveLio.Loca("inv_recipeknown", recipe.item.name), b.operateItem(recipe, "use"));
+		MCP.ActivateInsideSceneNoco("rest_town");
+		Until(() => MCP.mInst.currentControl == camp && !TimeController.advancingTime);
+
+		// Without the alchemy set he is told so; with it and two herbs he brews, and the herbs are used up whatever the roll.
+		Action brew = () => {
+			camp.handleMenuClick("skill");
+			CharChoiceBox.toggleSelection(b);
+			choice.OnClick(3);
+		};
+		brew();
+		Assert.Equal(LanveLio.Loca("camp_noalchemyequip", b.shortname), GameHost.box.text.text);
+		GameHost.box.closeMessageBox();
+		b.addToInventory(new Item(9));
+		b.addToInventory(new Item(60) { count = 2 });
+		b.skills["alchimie"].val = 18;
+		int potions = b.getItemCount(4, true), le = b.attr("cLE");
+		GlobalSettings.AlchemySettings.Recipe potion = GlobalSettings.alchemy.recipe["heiltrank"];
+		brew();
+		choice.OnClick(0);
+		string said = GameHost.box.text.text;
+		if (said == LanveLio.Loca("camp_alchemysuccess", b.shortname, potion.locaname))
+			Assert.Equal(potions + 1, b.getItemCount(4, true));
+		else
+			Assert.Contains(said, new[] { LanveLio.Loca("camp_alchemyfailed", b.shortname, potion.locaname), LanveLio.Loca("camp_alchemybadfail", b.shortname, potion.locaname, le - b.attr("cLE")) });
+		Assert.Equal(0, b.getItemCount(60, true));
+		GameHost.box.closeMessageBox();
+		Until(() => !TimeController.advancingTime);
+
+		MCP.cp.resetBusy();
+		camp.LeaveNow();
+		MCP.cp.knownRecipes.Remove("heiltrank");
+		MCP.cp.ap.removeCharacter(b);
+		WindowManager.ForceCloseAllWindows();
+		MCP.mInst.houseControl = houses;
+		UnityEngine.Object.DestroyImmediate(street);
+		UnityEngine.Object.DestroyImmediate(choice.gameObject);
+		MCP.mInst.currentLocation = before;
+	}
 }

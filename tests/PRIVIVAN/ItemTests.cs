@@ -103,7 +103,7 @@ namespace Tests.PRIVIVAN
 		public void ItemDefinitionsAreFoundByTheirEffects()
 		{
 			LoadItems();
-			Assert.Equal(new[] { 1, 3, 5 }, ItemDefinition.getIdByOn("equip").ToArray());
+			Assert.Equal(new[] { 1, 3, 5, 10, 11, 12 }, ItemDefinition.getIdByOn("equip").ToArray());
 			Assert.Equal("checkbonus", ItemDefinition.repo[1].getSpecificEffect("equip", "checkbonus").type);
 			Assert.Null(ItemDefinition.repo[1].getSpecificEffect("use", "checkbonus"));
 			Assert.Equal("water", ItemDefinition.repo[6].hasStringData("usestype"));
