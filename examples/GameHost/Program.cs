@@ -1,11 +1,12 @@
 // The engine's part for the game, a host: builds what a loaded level's scene holds (the game level's MCP object with what its fields
-// hold and the dialog window, the main menu, the intro, a town, dungeon or travel map) and a battle character's prefab, loads the game
-// level and runs frames until the game has started.
+// hold and the dialog window, the main menu, the intro, a town, dungeon, travel map or fight's arena) and a battle character's prefab,
+// loads the game level and runs frames until the game has started.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Edelweiss.DecalSystem;
 using PRIVIVAN.Model;
 using UnityEngine;
 
@@ -65,6 +66,7 @@ public static class GameHost {
 	// with its weather system and the signpost where the party enters; its serialized list is empty, not null.
 	static void Scene(string level) {
 		if (level == "travelmap2d") Map();
+		Arena(level);
 		if (Dungeondefinition.repo.ContainsKey(level)) Dungeon(level);
 		if (!TravelRoute.repo.Values.Any(r => r.fromTown == level || r.toTown == level)) return;
 		GameObject go = new GameObject(level) { tag = "TownDungeon" };
@@ -150,12 +152,49 @@ public static class GameHost {
 		}
 	}
 
-	// A battle character's prefab, its art missing: its behaviour (which brings its controller, highlight and accessories) and
-	// animator; a prefab's serialized lists and arrays are empty, not null.
+	// A fight's arena (a level that a fight, global or a dungeon's, names): its view on an object tagged InsideScene, a grid of tiles at
+	// their grid points (named as the view looks them up, placed before they wake), two start zones, the escape fields, the path marker's
+	// parts, the terrain, the main camera under the point it looks at and the action camera. There is no arena art.
+	static void Arena(string level) {
+		IEnumerable<FightDefinition> fights = GlobalFight.repo.Values.Concat(Dungeondefinition.repo.Values.SelectMany(d => d.level.Values).SelectMany(l => l.fight.Values));
+		if (!fights.Any(f => f.arena.Split(',').Any(a => a.Trim() == level))) return;
+		GameObject go = new GameObject(level) { tag = "InsideScene" };
+		BattleArenaView bav = go.AddComponent<BattleArenaView>();
+		Transform t = go.transform;
+		bav.tileparent = Node("Tiles", t);
+		for (int x = 0; x < 8; x++)
+			for (int y = 0; y < 8; y++) {
+				GameObject tile = Node(string.Format("coll_{0:d2}_{1:d2}", x, y), bav.tileparent.transform, false);
+				tile.transform.localPosition = new Vector3(x, 0f, y);
+				tile.AddComponent<MiniTileView>().globalpos = new Vector2(x, y);
+				tile.SetActive(true);
+			}
+		bav.startZoneCenter = new[] { new Point(1, 1), new Point(6, 6) };
+		bav.startZoneSize = 1;
+		bav.escapeField = new[] { new Point(0, 7), new Point(7, 0) };
+		bav.charparent = Node("Characters", t);
+		bav.pathholder = Add<DS_Decals>("Path", t).transform;
+		bav.pathmarker = Node("PathMarker", t, false);
+		bav.pathmarker.AddComponent<DS_DecalProjector>();
+		bav.lineren = Add<LineRenderer>("Line", t);
+		bav.lineren.gameObject.AddComponent<HighlightableObject>();
+		Add<Terrain>("Terrain", t);
+		bav.maincamLookat = Node("LookAt", t).transform;
+		Add<Camera>("Camera", bav.maincamLookat).tag = "MainCamera";
+		Camera action = Add<Camera>("ActionCam", t);
+		action.tag = "ActionCam";
+		action.gameObject.AddComponent<SmoothFollowCS>();
+	}
+
+	// A battle character's prefab, its art missing: its behaviour (which brings its controller, highlight and accessories) with its
+	// sounds, its audio source and its animator with root motion; a prefab's serialized lists and arrays are empty, not null, but for
+	// the one skin that a hero's look is given.
 	static void BattleChar(GameObject go) {
-		go.AddComponent<BattleCharBehaviour>();
-		go.AddComponent<Animator>();
+		go.AddComponent<BattleCharBehaviour>().audioset = new BattleCharBehaviour.BCBAudioSettings();
+		go.AddComponent<AudioSource>();
+		go.AddComponent<Animator>().applyRootMotion = true;
 		BattleCharAccessory bca = go.GetComponent<BattleCharAccessory>();
+		bca.mainmats = new[] { new Material() };
 		foreach (FieldInfo f in typeof(BattleCharAccessory).GetFields())
 			if (f.GetValue(bca) == null && typeof(IList).IsAssignableFrom(f.FieldType)) f.SetValue(bca, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
 	}
@@ -165,6 +204,40 @@ public static class GameHost {
 		Engine.LevelLoaded += Level;
 		Resources.prefabs["battle/"] = BattleChar;
 		Application.LoadLevel("game");
+	}
+
+	// MCP's battle controller, its sounds, its initiative row with its slots, its buttons and BP label in the combat UI (the main UI's
+	// first right button is its auto battle toggle), the parent of the characters' heads-up displays, and their prefab with the prefabs
+	// of the messages it shows, kept out of the scene under an inactive object as prefabs are.
+	static void Battle(MCP mcp, MainUIView ui) {
+		BattleController bc = mcp.battle = Add<BattleController>("Battle");
+		bc.audioset = new BattleController.BCAudioSettings();
+		Transform t = mcp.UICombat.transform;
+		bc.iv = Add<InitiativeView>("Initiative", t);
+		bc.iv.iniview = new IniBattleCharView[4];
+		for (int i = 0; i < bc.iv.iniview.Length; i++) {
+			IniBattleCharView v = bc.iv.iniview[i] = Add<IniBattleCharView>("Slot" + i, bc.iv.transform);
+			v.cname = Add<UILabel>("Name", v.transform);
+			v.charimg = Add<UITexture>("Picture", v.transform);
+			v.health = Add<UIFilledSprite>("LE", v.transform);
+			v.magic = Add<UIFilledSprite>("AE", v.transform);
+			v.charfg = Add<UIPanel>("Foreground", v.transform);
+			v.charbg = Add<UIPanel>("Background", v.transform);
+		}
+		bc.buttonEnqueueCharacter = Add<UICraftyImageButton>("Secure", t);
+		bc.buttonRepeatAttack = Add<UICraftyImageButton>("Repeat", t);
+		bc.bplabel = Add<UILabel>("BP", t);
+		bc.buttonAutoBattle = ui.icButton1;
+		bc.charHUD = Node("HUD", t);
+		Transform prefabs = Node("Prefabs", bc.transform, false).transform;
+		BattleCharUI hud = Add<BattleCharUI>("CharHUD", prefabs);
+		hud.charname = Add<UILabel>("Name", hud.transform);
+		hud.lblCharHealth = Add<UILabel>("Health", hud.transform);
+		hud.barCharHealth = Add<UIFilledSprite>("Bar", hud.transform);
+		hud.AEmod = Add<UILabel>("AEmod", prefabs).gameObject;
+		hud.LEmod = Add<UILabel>("LEmod", prefabs).gameObject;
+		hud.Message = Add<UILabel>("Message", prefabs).gameObject;
+		bc.prefabHUD = hud.gameObject;
 	}
 
 	// MCP's object stays inactive while its children are built and its fields set; activating it runs the Awakes.
@@ -246,6 +319,7 @@ public static class GameHost {
 			d.btChoice[i].target = Add<UISprite>("Background", d.btChoice[i].transform);
 			d.btChoiceText[i] = Add<UILabel>("Caption", d.btChoice[i].transform);
 		}
+		Battle(mcp, ui);
 		main.SetActive(true);
 		return mcp;
 	}

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animation and Animator: they hold their states and parameters and animate nothing.
+// Stand-in for Unity's Animation and Animator: they hold their states and parameters and animate nothing (there are no clips); an Animator
+// with root motion moves its object by its Speed parameter, and tells its turn and idle states apart.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -48,12 +49,20 @@ namespace UnityEngine {
 		public float GetFloat(string name) { return Get<float>(name); }
 		public int GetInteger(string name) { return Get<int>(name); }
 		public bool GetBool(string name) { return Get<bool>(name); }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+		// The battle characters' controller (art that is missing) stands in its idle state and turns while its doTurn parameter is set.
+		static readonly int idle = StringToHash("Base Layer.BattleIdle"), turn = StringToHash("Base Layer.Turn");
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { nameHash = GetBool("doTurn") ? turn : idle }; }
+		// A physics step: the root motion of the walk, at Speed units a second forward, played at the animator's speed.
+		internal void Step() { if (applyRootMotion) transform.position += transform.forward * (GetFloat("Speed") * speed * Time.deltaTime); }
 		public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
 		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
 		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
 		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
-		public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime) { }
+		// No clip plays, so the match is reached at once, by the mask's weights.
+		public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime) {
+			transform.position += Vector3.Scale(matchPosition - transform.position, weightMask.positionXYZWeight);
+			transform.rotation = Quaternion.Slerp(transform.rotation, matchRotation, weightMask.rotationWeight);
+		}
 	}
 }

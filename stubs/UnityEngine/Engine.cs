@@ -22,7 +22,7 @@ namespace UnityEngine {
 		// Raised when a level has loaded, with its name (there are no scene files).
 		public static event Action<string> LevelLoaded;
 
-		// Advances Time by deltaTime seconds, then runs Start (first frame of a script), FixedUpdate (one physics step a frame), Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, Destroy and level loads.
+		// Advances Time by deltaTime seconds, then runs Start (first frame of a script), FixedUpdate (one physics step a frame, the animators' root motion after it), Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, Destroy and level loads.
 		public static void Frame(float deltaTime = 1f / 60f) {
 			Time.frameCount++;
 			Time.realtimeSinceStartup += deltaTime;
@@ -31,6 +31,7 @@ namespace UnityEngine {
 			MonoBehaviour[] live = behaviours.ToArray();
 			foreach (MonoBehaviour mb in live) if (mb.live && !mb.started) { mb.started = true; Message(mb, "Start"); }
 			foreach (MonoBehaviour mb in live) if (mb.live && mb.started) Message(mb, "FixedUpdate");
+			foreach (Object a in FindComponents(typeof(Animator))) if (((Animator)a).enabled) ((Animator)a).Step();
 			foreach (MonoBehaviour mb in live) if (mb.live && mb.started) Message(mb, "Update");
 			foreach (Invocation i in invokes.ToArray()) {
 				if (i.at > Time.time || !invokes.Contains(i)) continue;

@@ -165,21 +165,23 @@ public class TravelCampTests {
 		PropertyInfo odds = typeof(GlobalSettings.CampSettings).GetProperty("attackProb");
 		int prob = GlobalSettings.camp.attackProb;
 		odds.SetValue(GlobalSettings.camp, 100, null);
-		BattleController battle = MCP.mInst.battle;
-		MCP.mInst.battle = street.AddComponent<BattleController>();
 		FightDefinition attack = GlobalFight.repo["camp_town"];
 		attack.forceawake = string.Empty;
+		CraftyConsole.inst.consoleout.text = string.Empty;
 		camp.handleMenuClick("sleep");
 		amount.OnSubmit("2");
 		Until(() => attack.forceawake == a.uniqueid);
-		// The battle's arena, which has no scene here, fails to load in the next frame.
-		Engine.Frame();
+		// The battle's arena loads, the hero and the orc stand on tiles of their start zones and the initiative order is logged.
+		ArenaTests.Until(() => CraftyConsole.inst.consoleout.text.Contains("Initiative Order"));
+		BattleState bs = MCP.cp.bs;
+		Assert.All(bs.chars, c => Assert.Contains(bs.startposition, p => Math.Abs(c.position.X - p.X) <= bs.startposRadius && Math.Abs(c.position.Y - p.Y) <= bs.startposRadius
+			&& MCP.mInst.battle.forvisual[c.uniqueid].transform.localPosition.x == c.position.X));
+		// It is left at the first turn, as loading a game leaves it.
+		ArenaTests.Until(() => !MCP.mInst.battle.inputlocked || MCP.mInst.battle.IsAIRoundInProgress);
+		MCP.mInst.battle.endBattle(true);
 
 		MCP.cp.diff.RestBattle = false;
 		odds.SetValue(GlobalSettings.camp, prob, null);
-		MCP.mInst.battle = battle;
-		MCP.hideLoadingScreen();
-		MCP.lockMovementScene = false;
 		camp.LeaveNow();
 		MCP.cp.ap.removeCharacter(b);
 		for (int i = 0; i < kept.Length; i++) a.attribs[kept[i]].val = was[i];

@@ -61,6 +61,7 @@ namespace Tests.PRIVIVAN
 			for (int i = 0; i < heroes; i++)
 			{
 				PlayerCharacter pc = GameData.Hero();
+				pc.id = i;
 				pc.attribs["LE"].val = pc.attribs["cLE"].val = 30;
 				pc.addToInventory(new Item(1));
 				pc.moveInventoryItem("inventory01", "weapon");
