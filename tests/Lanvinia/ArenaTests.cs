@@ -117,4 +117,36 @@ public class ArenaTests {
 		back();
 		UnityEngine.Object.DestroyImmediate(under);
 	}
+
+	[Fact]
+	public void AHeroWithABowShootsAtTheOrcFromWhereHeStandsAndUsesUpAnArrow() {
+		TestGame.Start();
+		PlayerCharacter pc = MCP.cp.ap.character[0];
+		Action back = Keep(pc);
+		pc.attribs["ini"].val += 20;
+		Item hand = pc.inventory["weapon"], shield = pc.inventory["shield"];
+		pc.inventory["weapon"] = new Item(10);
+		pc.inventory["shield"] = new Item(11) { count = 5 };
+		pc.updateATPA();
+		BattleController battle = MCP.mInst.battle;
+		GameObject under = new GameObject("Windows");
+		Fight(under, "camp_town");
+
+		// On his first turn the orc stands across the arena: the click on it shoots, and he does not walk.
+		Until(() => !battle.inputlocked);
+		BattleState bs = MCP.cp.bs;
+		Point at = bs.curChar.position;
+		battle.OnCharacterClick(battle.forvisual[bs.chars.Single(c => c.isnpc).uniqueid]);
+		Until(() => pc.inventory["shield"].count < 5);
+		Assert.Equal(4, pc.inventory["shield"].count);
+		Assert.Equal(at, bs.chars.Single(c => !c.isnpc).position);
+		Until(() => !battle.inputlocked || battle.IsAIRoundInProgress);
+		battle.endBattle(true);
+
+		pc.inventory["weapon"] = hand;
+		pc.inventory["shield"] = shield;
+		pc.updateATPA();
+		back();
+		UnityEngine.Object.DestroyImmediate(under);
+	}
 }
