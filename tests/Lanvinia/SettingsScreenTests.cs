@@ -7,13 +7,11 @@ public class SettingsScreenTests {
 	[Fact]
 	public void AChangedVolumeAndRuleAreStoredAndAppliedOnOk() {
 		TestGame.Start();
-		// The running game's location with its weather and its battle, as the scene gives them.
+		// The running game's location with its weather, as the scene gives it.
 		LocationView loc = MCP.mInst.currentLocation;
-		BattleController battle = MCP.mInst.battle;
 		TownView town = new GameObject("thorwal").AddComponent<TownView>();
 		town.usws = TestGame.Fill(town.gameObject.AddComponent<UniStormWeatherSystem>());
 		MCP.mInst.currentLocation = town;
-		MCP.mInst.battle = town.gameObject.AddComponent<BattleController>();
 
 		GameObject root = new GameObject("Settings");
 		root.SetActive(false);
@@ -41,7 +39,6 @@ public class SettingsScreenTests {
 		s.diff.cbHunger.isChecked = false;
 		s.SendMessage("OnButtonClick", ok);
 		MCP.mInst.currentLocation = loc;
-		MCP.mInst.battle = battle;
 		Object.Destroy(town.gameObject);
 		Object.Destroy(root);
 	}

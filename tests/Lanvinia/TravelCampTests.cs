@@ -170,9 +170,11 @@ public class TravelCampTests {
 		CraftyConsole.inst.consoleout.text = string.Empty;
 		camp.handleMenuClick("sleep");
 		amount.OnSubmit("2");
-		Until(() => attack.forceawake == a.uniqueid);
-		// The battle's arena loads, the hero and the orc stand on tiles of their start zones and the initiative order is logged.
+		// The battle's arena loads, the hero and the orc stand on tiles of their start zones and the initiative order is logged. The guard
+		// is awake at its start unless his watch was a bad failure.
 		ArenaTests.Until(() => CraftyConsole.inst.consoleout.text.Contains("Initiative Order"));
+		string watch = CraftyConsole.inst.consoleout.text.Split('\n').Single(l => l.Contains("check MetaSkill Wache halten"));
+		Assert.Equal(watch.EndsWith("= autofailure") || watch.EndsWith("= criticalfailure") ? string.Empty : a.uniqueid, attack.forceawake);
 		BattleState bs = MCP.cp.bs;
 		Assert.All(bs.chars, c => Assert.Contains(bs.startposition, p => Math.Abs(c.position.X - p.X) <= bs.startposRadius && Math.Abs(c.position.Y - p.Y) <= bs.startposRadius
 			&& MCP.mInst.battle.forvisual[c.uniqueid].transform.localPosition.x == c.position.X));
