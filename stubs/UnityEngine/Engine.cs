@@ -9,6 +9,7 @@ namespace UnityEngine {
 	public static class Engine {
 		internal static readonly List<GameObject> gameObjects = new List<GameObject>();
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		static readonly List<Animator> animators = new List<Animator>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<Invocation> invokes = new List<Invocation>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -31,7 +32,7 @@ namespace UnityEngine {
 			MonoBehaviour[] live = behaviours.ToArray();
 			foreach (MonoBehaviour mb in live) if (mb.live && !mb.started) { mb.started = true; Message(mb, "Start"); }
 			foreach (MonoBehaviour mb in live) if (mb.live && mb.started) Message(mb, "FixedUpdate");
-			foreach (Object a in FindComponents(typeof(Animator))) if (((Animator)a).enabled) ((Animator)a).Step();
+			foreach (Animator a in animators.ToArray()) if (a.isActiveAndEnabled) a.Step();
 			foreach (MonoBehaviour mb in live) if (mb.live && mb.started) Message(mb, "Update");
 			foreach (Invocation i in invokes.ToArray()) {
 				if (i.at > Time.time || !invokes.Contains(i)) continue;
@@ -51,6 +52,7 @@ namespace UnityEngine {
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = go;
 			if (c is MonoBehaviour) behaviours.Add((MonoBehaviour)c);
+			if (c is Animator) animators.Add((Animator)c);
 			return c;
 		}
 		internal static void Added(Component c) { if (suspend == 0 && c is MonoBehaviour) Sync((MonoBehaviour)c); }
@@ -92,6 +94,7 @@ namespace UnityEngine {
 				CancelInvoke(mb, null);
 				behaviours.Remove(mb);
 			}
+			if (c is Animator) animators.Remove((Animator)c);
 			c.destroyed = true;
 		}
 
