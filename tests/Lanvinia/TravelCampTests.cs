@@ -118,31 +118,51 @@ public class TravelCampTests {
 		PartyBarTests.Load("thorwal");
 	}
 
-	[Fact]
-	public void InATownCampHuntingHerbsAWoundAndTheGuardOfAnAttackedSleepRollTheirSkills() {
-		TestGame.Start();
+	// A camp in thorwal, with the windows that it asks through and the loot window for rations left over, entered by the party with a
+	// second hero of the starting game. The action handed back leaves the camp and puts back what was changed for it.
+	static Action TownCamp(out CampController camp, out PlayerCharacter b, out CraftySlider amount, out MultiChoiceBox choice) {
 		GameObject street = new GameObject("Street");
 		LocationView before = MCP.mInst.currentLocation;
 		TestGame.Thorwal(street.transform);
-		TradeTests.Loot(street.transform); // for rations left over
-		CraftySlider amount = TownBuildingTests.Boxes(street.transform);
-		MultiChoiceBox choice = GameDataSettingsTests.ChoiceBox();
+		TradeTests.Loot(street.transform);
+		amount = TownBuildingTests.Boxes(street.transform);
+		MultiChoiceBox box = choice = GameDataSettingsTests.ChoiceBox();
 		Saves();
-		CampController camp = TestGame.Add<CampController>("CampControl", street.transform);
+		CampController c = camp = TestGame.Add<CampController>("CampControl", street.transform);
 		List<InsideSceneController> houses = MCP.mInst.houseControl;
 		MCP.mInst.houseControl = new List<InsideSceneController> { camp };
 		MCP.mInst.insideScenes["rest_town"] = TestGame.Add<InsideScene>("rest_town", street.transform).gameObject;
-		// A second hero of the starting game treats the first one's wound.
+		PlayerCharacter hero = b = TestGame.StartingHero();
+		hero.doLoad();
+		hero.id = MCP.cp.ap.character[0].id + 1;
+		DDCharacters.AddCharacter(hero);
+		MCP.ActivateInsideSceneNoco("rest_town");
+		Until(() => MCP.mInst.currentControl == c && !TimeController.advancingTime);
+		return () => {
+			MCP.cp.resetBusy();
+			c.LeaveNow();
+			MCP.cp.ap.removeCharacter(hero);
+			WindowManager.ForceCloseAllWindows();
+			MCP.mInst.houseControl = houses;
+			UnityEngine.Object.DestroyImmediate(street);
+			UnityEngine.Object.DestroyImmediate(box.gameObject);
+			MCP.mInst.currentLocation = before;
+		};
+	}
+
+	[Fact]
+	public void InATownCampHuntingHerbsAWoundAndTheGuardOfAnAttackedSleepRollTheirSkills() {
+		TestGame.Start();
+		CampController camp;
+		PlayerCharacter b;
+		CraftySlider amount;
+		MultiChoiceBox choice;
+		Action leave = TownCamp(out camp, out b, out amount, out choice);
+		// The second hero treats the first one's wound.
 		PlayerCharacter a = MCP.cp.ap.character[0];
 		string[] kept = { "hunger", "thirst", "cLE" };
 		int[] was = Array.ConvertAll(kept, k => a.attribs[k].val);
 		int[] guards = (int[])MCP.cp.guardlist.Clone();
-		PlayerCharacter b = TestGame.StartingHero();
-		b.doLoad();
-		b.id = a.id + 1;
-		DDCharacters.AddCharacter(b);
-		MCP.ActivateInsideSceneNoco("rest_town");
-		Until(() => MCP.mInst.currentControl == camp && !TimeController.advancingTime);
 
 		// Each check ends in a message of its result.
 		Action<string, Action> act = (menu, pick) => {
@@ -184,42 +204,25 @@ public class TravelCampTests {
 
 		MCP.cp.diff.RestBattle = false;
 		odds.SetValue(GlobalSettings.camp, prob, null);
-		camp.LeaveNow();
-		MCP.cp.ap.removeCharacter(b);
+		leave();
 		for (int i = 0; i < kept.Length; i++) a.attribs[kept[i]].val = was[i];
 		MCP.cp.guardlist = guards;
-		WindowManager.ForceCloseAllWindows();
-		MCP.mInst.houseControl = houses;
-		UnityEngine.Object.DestroyImmediate(street);
-		UnityEngine.Object.DestroyImmediate(choice.gameObject);
-		MCP.mInst.currentLocation = before;
 	}
 
 	[Fact]
 	public void TheRecipeReadTeachesTheHealingPotionWhichAHeroWithTheAlchemySetBrewsInCampFromTwoHerbs() {
 		TestGame.Start();
-		GameObject street = new GameObject("Street");
-		LocationView before = MCP.mInst.currentLocation;
-		TestGame.Thorwal(street.transform);
-		TownBuildingTests.Boxes(street.transform);
-		MultiChoiceBox choice = GameDataSettingsTests.ChoiceBox();
-		Saves();
-		CampController camp = TestGame.Add<CampController>("CampControl", street.transform);
-		List<InsideSceneController> houses = MCP.mInst.houseControl;
-		MCP.mInst.houseControl = new List<InsideSceneController> { camp };
-		MCP.mInst.insideScenes["rest_town"] = TestGame.Add<InsideScene>("rest_town", street.transform).gameObject;
-		// A second hero of the starting game reads the recipe, twice.
-		PlayerCharacter b = TestGame.StartingHero();
-		b.doLoad();
-		b.id = MCP.cp.ap.character[0].id + 1;
-		DDCharacters.AddCharacter(b);
+		CampController camp;
+		PlayerCharacter b;
+		CraftySlider amount;
+		MultiChoiceBox choice;
+		Action leave = TownCamp(out camp, out b, out amount, out choice);
+		// The second hero reads the recipe, twice.
 		b.addToInventory(new Item(8));
 		string slot = b.findInventoryItemWithId(8);
 		ItemSet.ItemEntry recipe = new ItemSet.ItemEntry { item = b.inventory[slot], originslot = slot };
 		Assert.Equal(LanveLio.Loca("inv_reciperead", recipe.item.name), b.operateItem(recipe, "use"));
 		Assert.Equal(LanveLio.Loca("inv_recipeknown", recipe.item.name), b.operateItem(recipe, "use"));
-		MCP.ActivateInsideSceneNoco("rest_town");
-		Until(() => MCP.mInst.currentControl == camp && !TimeController.advancingTime);
 
 		// Without the alchemy set he is told so; with it and two herbs he brews, and the herbs are used up whatever the roll.
 		Action brew = () => {
@@ -246,14 +249,7 @@ public class TravelCampTests {
 		GameHost.box.closeMessageBox();
 		Until(() => !TimeController.advancingTime);
 
-		MCP.cp.resetBusy();
-		camp.LeaveNow();
+		leave();
 		MCP.cp.knownRecipes.Remove("heiltrank");
-		MCP.cp.ap.removeCharacter(b);
-		WindowManager.ForceCloseAllWindows();
-		MCP.mInst.houseControl = houses;
-		UnityEngine.Object.DestroyImmediate(street);
-		UnityEngine.Object.DestroyImmediate(choice.gameObject);
-		MCP.mInst.currentLocation = before;
 	}
 }
