@@ -1170,6 +1170,26 @@ public class CampController : InsideSceneController {
 			Messagebox.show (LanveLio.Loca("camp_treatpoison_nonethere",patient.shortname));
 			return;
 		}
+		
+		DurableEffect poison=toheal[0];
+		
+		if (patient.getEffect("preventheal_poison")>0) {
+			Messagebox.show(LanveLio.Loca("camp_treat_toosoon",patient.shortname));
+			return;
+		}
+		
+		patient.addDurableEffect("healattempt_poison",false);
+		finalizeSkilluse();
+		TimeController.advanceTime(DSATime.oneHour*2);
+		Dice.SkillRoll a=selectedChar.checkSkill("heilengift",-poison.healdiff + getMod("skill"));
+		if (a.isSuccess) {
+			patient.removeDurableEffect(poison.intname);
+			Messagebox.show(LanveLio.Loca("camp_treatpoison_success",selectedChar.shortname,patient.shortname));
+		} else {
+			Messagebox.show(LanveLio.Loca("camp_treatpoison_fail",selectedChar.shortname,patient.shortname));
+		}
+		
+		DDCharacters.updateCharacterView();
 	}
 	
 	

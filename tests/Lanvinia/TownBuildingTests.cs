@@ -185,6 +185,11 @@ public class TownBuildingTests {
 			Assert.Equal(LanveLio.Loca("text_healer_failed"), GameHost.box.text.text);
 			Assert.Contains(asked, new[] { 2 * paid, 2 * paid + 1 }.Select(p => LanveLio.Loca("text_healer_costpoison", pc.shortname, LanveLio.LocaPrice(p, false, " "))));
 			Assert.Contains(poison, pc.durableEffect);
+			// Another try at once is refused as too soon.
+			GameHost.box.closeMessageBox();
+			healer.handleMenuClick("poison");
+			DDCharacters.charViewList[0].OnClick();
+			Assert.Equal(LanveLio.Loca("camp_treat_toosoon", pc.shortname), GameHost.box.text.text);
 		}
 		GameHost.box.closeMessageBox();
 		healer.handleMenuClick("leave");

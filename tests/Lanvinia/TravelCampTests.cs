@@ -178,6 +178,33 @@ public class TravelCampTests {
 		a.attribs["cLE"].val -= 5;
 		act("skill", () => { CharChoiceBox.toggleSelection(b); choice.OnClick(0); CharChoiceBox.toggleSelection(a); });
 
+		// He then treats the first one's poison: none at first; poisoned, heilengift is rolled and the poison is gone exactly when the roll
+		// succeeded. Another try in a new camp at once, with the poison back where it was cured, is refused as too soon.
+		Func<string> poison = () => {
+			camp.handleMenuClick("skill");
+			CharChoiceBox.toggleSelection(b);
+			choice.OnClick(1);
+			CharChoiceBox.toggleSelection(a);
+			Until(() => GameHost.box.isVisible);
+			string said = GameHost.box.text.text;
+			GameHost.box.closeMessageBox();
+			Until(() => !TimeController.advancingTime);
+			MCP.cp.resetBusy();
+			return said;
+		};
+		Assert.Equal(LanveLio.Loca("camp_treatpoison_nonethere", a.shortname), poison());
+		a.addDurableEffect("schlangengift");
+		CraftyConsole.inst.consoleout.text = string.Empty;
+		string said = poison();
+		bool cured = CraftyConsole.inst.consoleout.text.Split('\n').Single(l => l.Contains("check Skill heilengift")).Split('=').Last().Contains("success");
+		Assert.Equal(LanveLio.Loca(cured ? "camp_treatpoison_success" : "camp_treatpoison_fail", b.shortname, a.shortname), said);
+		Assert.Equal(!cured, a.hasDurableEffect("schlangengift"));
+		if (cured) a.addDurableEffect("schlangengift");
+		camp.initController();
+		Assert.Equal(LanveLio.Loca("camp_treat_toosoon", a.shortname), poison());
+		a.removeDurableEffect("schlangengift");
+		a.removeDurableEffect("healattempt_poison");
+
 		// Sleeping with rest battles on and sure odds, the camp is attacked and its guard's watch is rolled before the battle.
 		camp.handleMenuClick("guard");
 		for (int i = 0; i < 3; i++) CharChoiceBox.toggleSelection(a);
