@@ -281,8 +281,9 @@ public static class GameHost {
 		ui.icLeftButton1 = Add<UICraftyImageButton>("Left1", ui.transform);
 		ui.icLeftButton2 = Add<UICraftyImageButton>("Left2", ui.transform);
 		ui.icLeftButton3 = Add<UICraftyImageButton>("Left3", ui.transform);
+		// The party bar's portrait slots, as the scene holds them: room for six heroes and the spare slots kept for companions and hirelings.
 		mcp.UIChars = Add<DDCharacters>("UIChars");
-		Slot(mcp.UIChars.transform);
+		for (int i = 0; i < 7; i++) Slot(mcp.UIChars.transform);
 		mcp.map = Add<MapController>("Map");
 		mcp.mph = Add<MultiPartyHandling>("Parties");
 		mcp.weatherstuff = Node("Weather", null, false);

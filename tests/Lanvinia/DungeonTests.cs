@@ -36,7 +36,6 @@ public class DungeonTests {
 		m.doLoad();
 		CharacterClass.repo["magier"].initSkillsAndSpells(m);
 		m.attribs["AE"].val = m.attribs["cAE"].val = 30;
-		m.id = MCP.cp.ap.character[0].id + 1;
 		DDCharacters.AddCharacter(m);
 		return m;
 	}
@@ -100,6 +99,7 @@ public class DungeonTests {
 		party.removeInventoryItem(4, 2);
 		party.removeInventoryItem(6, 1);
 		party.removeCharacter(m);
+		DDCharacters.RemoveCharacter(m);
 		Leave(boxes);
 	}
 }

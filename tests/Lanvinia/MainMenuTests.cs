@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
@@ -15,6 +16,11 @@ public class MainMenuTests {
 		int money = hero.attr("Geld");
 		hero.attribs["Geld"].val = money + 77;
 		long time = MCP.currentTimeL;
+		// A second hero joins as the party manager adds one, and gets the bar's second slot.
+		PlayerCharacter second = TestGame.StartingHero();
+		second.doLoad();
+		DDCharacters.AddCharacter(second);
+		Assert.Same(second, DDCharacters.charViewList[1].basechar);
 		MCP.mInst.SaveGame("t24save");
 		hero.attribs["Geld"].val = money;
 
@@ -30,9 +36,15 @@ public class MainMenuTests {
 		Assert.Equal(money + 77, MCP.cp.ap.character[0].attr("Geld"));
 		Assert.Equal(time, MCP.currentTimeL);
 		Assert.Equal("thorwal", MCP.mInst.currentLocation.intname);
+		// Both heroes are back on the bar.
+		Assert.Equal(MCP.cp.ap.character, DDCharacters.charViewList.Take(2).Select(v => v.basechar));
+		Assert.Equal(2, MCP.cp.ap.character.Count);
 		Assert.Null(GameObject.FindGameObjectWithTag("LoadGameComm"));
 
 		MCP.cp.ap.character[0].attribs["Geld"].val = money;
+		second = MCP.cp.ap.character[1];
+		MCP.cp.ap.removeCharacter(second);
+		DDCharacters.RemoveCharacter(second);
 		MCP.mInst.loadGameName = name;
 		File.Delete(file);
 	}

@@ -23,9 +23,7 @@ public class PartyBarTests {
 		DungeonView dungeon = Assert.IsType<DungeonView>(mcp.currentLocation);
 		Assert.True(MCP.DungeonCam.gameObject.activeSelf);
 		Dialog._i.closeDialog(0);
-		// A second hero from the shipped starting game, added as the game adds a loaded hero, and a party bar slot for him.
-		GameObject slot = NGUITools.AddChild(mcp.UIChars.gameObject, mcp.UIChars.GetComponentInChildren<CharacterView>().gameObject);
-		mcp.UIChars.connectPartyToUI(MCP.cp);
+		// A second hero from the shipped starting game, added as the game adds a loaded hero.
 		PlayerCharacter a = MCP.cp.ap.character[0];
 		PlayerCharacter b = TestGame.StartingHero();
 		b.doLoad();
@@ -81,8 +79,7 @@ public class PartyBarTests {
 		Assert.Equal("", log.ToString());
 
 		MCP.cp.ap.removeCharacter(b);
-		UnityEngine.Object.DestroyImmediate(slot);
-		mcp.UIChars.connectPartyToUI(MCP.cp);
+		DDCharacters.RemoveCharacter(b);
 		UICamera.lastHit = new RaycastHit();
 		WindowManager.ForceCloseAllWindows();
 		Load("thorwal");
@@ -112,6 +109,7 @@ public class PartyBarTests {
 		Assert.True(m.hasDurableEffect("ruhekoerper"));
 		Assert.True(m.attr("cAE") < 30);
 		MCP.cp.ap.removeCharacter(m);
+		DDCharacters.RemoveCharacter(m);
 		WindowManager.ForceCloseAllWindows();
 		UnityEngine.Object.DestroyImmediate(boxes);
 		UnityEngine.Object.DestroyImmediate(spells.gameObject);

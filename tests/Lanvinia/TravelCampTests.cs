@@ -134,7 +134,6 @@ public class TravelCampTests {
 		MCP.mInst.insideScenes["rest_town"] = TestGame.Add<InsideScene>("rest_town", street.transform).gameObject;
 		PlayerCharacter hero = b = TestGame.StartingHero();
 		hero.doLoad();
-		hero.id = MCP.cp.ap.character[0].id + 1;
 		DDCharacters.AddCharacter(hero);
 		MCP.ActivateInsideSceneNoco("rest_town");
 		Until(() => MCP.mInst.currentControl == c && !TimeController.advancingTime);
@@ -142,6 +141,7 @@ public class TravelCampTests {
 			MCP.cp.resetBusy();
 			c.LeaveNow();
 			MCP.cp.ap.removeCharacter(hero);
+			DDCharacters.RemoveCharacter(hero);
 			WindowManager.ForceCloseAllWindows();
 			MCP.mInst.houseControl = houses;
 			UnityEngine.Object.DestroyImmediate(street);
