@@ -164,14 +164,16 @@ public class TravelCampTests {
 		int[] was = Array.ConvertAll(kept, k => a.attribs[k].val);
 		int[] guards = (int[])MCP.cp.guardlist.Clone();
 
-		// Each check ends in a message of its result.
-		Action<string, Action> act = (menu, pick) => {
+		// Each check ends in a message of its result, which is handed back.
+		Func<string, Action, string> act = (menu, pick) => {
 			camp.handleMenuClick(menu);
 			pick();
 			Until(() => GameHost.box.isVisible);
+			string message = GameHost.box.text.text;
 			GameHost.box.closeMessageBox();
 			Until(() => !TimeController.advancingTime);
 			MCP.cp.resetBusy();
+			return message;
 		};
 		act("hunt", () => CharChoiceBox.toggleSelection(a));
 		act("herbs", () => { CharChoiceBox.toggleSelection(a); amount.OnSubmit("2"); });
@@ -180,18 +182,7 @@ public class TravelCampTests {
 
 		// He then treats the first one's poison: none at first; poisoned, heilengift is rolled and the poison is gone exactly when the roll
 		// succeeded. Another try in a new camp at once, with the poison back where it was cured, is refused as too soon.
-		Func<string> poison = () => {
-			camp.handleMenuClick("skill");
-			CharChoiceBox.toggleSelection(b);
-			choice.OnClick(1);
-			CharChoiceBox.toggleSelection(a);
-			Until(() => GameHost.box.isVisible);
-			string said = GameHost.box.text.text;
-			GameHost.box.closeMessageBox();
-			Until(() => !TimeController.advancingTime);
-			MCP.cp.resetBusy();
-			return said;
-		};
+		Func<string> poison = () => act("skill", () => { CharChoiceBox.toggleSelection(b); choice.OnClick(1); CharChoiceBox.toggleSelection(a); });
 		Assert.Equal(LanveLio.Loca("camp_treatpoison_nonethere", a.shortname), poison());
 		a.addDurableEffect("schlangengift");
 		CraftyConsole.inst.consoleout.text = string.Empty;
