@@ -35,7 +35,7 @@ namespace UnityEngine {
 		}
 		public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
 			from = from.normalized; to = to.normalized; float d = Vector3.Dot(from, to);
-			if (d < -0.999999f) { Vector3 ax = Vector3.Cross(Vector3.right, from); if (ax.sqrMagnitude < 1E-06f) ax = Vector3.Cross(Vector3.up, from); return AngleAxis(180f, ax); }
+			if (d < -0.999999f) { Vector3 ax = Vector3.up - from * from.y; if (ax.sqrMagnitude < 1E-06f) ax = Vector3.Cross(Vector3.right, from); return AngleAxis(180f, ax); }
 			Vector3 c = Vector3.Cross(from, to); Quaternion q = new Quaternion(c.x, c.y, c.z, 1f + d);
 			float n = Mathf.Sqrt(Dot(q, q)); return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
 		}
