@@ -122,8 +122,10 @@ namespace DebugTools
             if (RecursionCount > 5)
             {
                 // Past five nested levels this pauses an attached debugger, and the dump then
-                // carries on.
+                // shows the object's ToString instead of descending further.
                 System.Diagnostics.Debugger.Break();
+                RecursionCount--;
+                return new Dictionary<string, string> { { baseName, o.ToString() } };
             }
 
             //dictionary of member : value pairs
@@ -196,6 +198,7 @@ namespace DebugTools
                                 ProcessMember(members, debugAttribute, Property.Name, Property.GetValue(o, null), baseName);
                             }
                             catch (TargetInvocationException) { }
+                            catch (TargetParameterCountException) { }
                         }
                     }
                 }
@@ -290,9 +293,9 @@ namespace DebugTools
         {
             RecursionCount = 0;
             var members = Enumerate(o, baseName);
-            // Keys are padded to the longest length plus one so the '=' signs line up. Max needs
-            // at least one entry, so an object yielding no members makes it throw.
-            var maxLength = members.Keys.Select(x => x.Length).Max();
+            // Keys are padded to the longest length plus one so the '=' signs line up. An object
+            // yielding no members gives an empty list.
+            var maxLength = members.Keys.Select(x => x.Length).DefaultIfEmpty(0).Max();
             return members.Select(x => string.Format("{0} = {1}", x.Key.PadRight(maxLength + 1), x.Value)).ToList();
         }
 
