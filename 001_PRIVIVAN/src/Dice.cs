@@ -442,7 +442,7 @@ namespace PRIVIVAN
 
 				//roll a second dice
 				results.confirm = d20.roll();
-				if(results.roll > basetgt + mod)
+				if(results.confirm > basetgt + mod)
 				{
 					//false assumption: criticalfailure had 'statistically' worse chances of succeeding. The second dice is rolled to confirm it was not an autofailure.
 					results.res = RollResult.criticalfailure;
@@ -455,7 +455,7 @@ namespace PRIVIVAN
 
 				//roll the second dice to check for critical success.
 				results.confirm = d20.roll();
-				if(results.roll <= basetgt+mod)
+				if(results.confirm <= basetgt+mod)
 				{
 					//false assumption: criticalsuccess had 'statistically' worse chances of failing. The second dice is rolled to confirm it was not an autosuccess.
 					results.res = RollResult.criticalsuccess;

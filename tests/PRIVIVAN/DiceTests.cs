@@ -33,6 +33,19 @@ namespace Tests.PRIVIVAN
 			}
 		}
 
+		[Fact]
+		public void AttributeRollConfirmsOneAndTwentyWithTheSecondDie()
+		{
+			for (int i = 0; i < 1000; i++)
+			{
+				Dice.SingleRoll r = Dice.rollAttribute(10);
+				if (r.roll == 20)
+					Assert.Equal(r.confirm > 10 ? Dice.RollResult.criticalfailure : Dice.RollResult.autofailure, r.res);
+				if (r.roll == 1)
+					Assert.Equal(r.confirm <= 10 ? Dice.RollResult.criticalsuccess : Dice.RollResult.autosuccess, r.res);
+			}
+		}
+
 		[Theory]
 		[InlineData(1, 1, 20, 0, Dice.RollResult.autosuccess)]
 		[InlineData(20, 20, 1, 18, Dice.RollResult.autofailure)]

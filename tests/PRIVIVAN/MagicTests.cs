@@ -64,7 +64,7 @@ namespace Tests.PRIVIVAN
 				+ " var r = rollCheck({ type: 'attribute', which: 'MU' }); return r.ok ? r.result : ''; }</script></effect>");
 			DurableEffect de = pc.addDurableEffect("omen");
 			string res;
-			do res = de.enginereturn<string>("roll"); while (res == "" || res == "success");
+			do res = de.enginereturn<string>("roll"); while (res == "" || res == "success" || res == "autosuccess");
 			Assert.Equal("criticalsuccess", res);
 		}
 
