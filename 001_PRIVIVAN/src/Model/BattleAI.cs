@@ -579,7 +579,7 @@ namespace PRIVIVAN.Model
                 //Ignore distance above maximum
                 if (a.dist > maxdist)
                 {
-                    return 1;
+                    return (b.dist > maxdist) ? 0 : 1;
                 }
                 if (b.dist > maxdist) return -1;
                 if (a.targetid == b.targetid) return a.dist.CompareTo(b.dist); //The Amount of LOS-Targets is the same, smaller distance wins. (= only out of range move)
@@ -711,12 +711,12 @@ namespace PRIVIVAN.Model
                             }
                             if (strictCheck)
                             {
-                                if (who.chara.hasDurableEffectOfType(DurableEffectBase.Type.possession))
+                                if (lt.chara.hasDurableEffectOfType(DurableEffectBase.Type.possession))
                                 {
                                     thinkLog(string.Format("  Target already has a possession effect, skipping for now"));
                                     continue;
                                 }
-                                if (who.chara.hasDurableEffectOfType(DurableEffectBase.Type.badspell))
+                                if (lt.chara.hasDurableEffectOfType(DurableEffectBase.Type.badspell))
                                 {
                                     thinkLog(string.Format("  Target already has a badspell effect, skipping for now"));
                                     continue;
