@@ -117,5 +117,17 @@ namespace Tests.PRIVIVAN
 			Assert.Equal(heroesStand ? 10 + bs.xp : 0, party.ap.character[0].attr("XP") + party.ap.character[1].attr("XP"));
 			MCPIF.getCurrentParty = null;
 		}
-	}
+
+		[Fact]
+		public void UnarmedFumbleOfNineFallsDown()
+		{
+			BattleState bs = NewBattle(new Party(), 1, 1);
+			BattleCharacter orc = bs.chars.Find(b => b.isnpc);
+			orc.npc.currentWeapon = cAttackType.unarmed;
+			orc.executeCritFail(bs, 9);
+			Assert.True(orc.chara.hasDurableEffect("fumble_falldown"));
+			MCPIF.getCurrentParty = null;
+		}
+
+}
 }

@@ -518,6 +518,7 @@ namespace PRIVIVAN.Model {
             MCPIF.LogDiceroll(string.Format("CritFail Rollres 2, Weapon of {0} destroyed, INI-4",chara.shortname ), ConsoleLogType.general);            
             UnityEngine.Debug.Log(string.Format("{0} broke weapon, wl {1}, wb {2}",chara.shortname, weaponLost,weaponBroken ));
             return; };
+          effres = re;
         }
         if ((effres>=9) && (effres<=10)) {
           re = critfail_loseWeapon(bs); 
@@ -525,6 +526,7 @@ namespace PRIVIVAN.Model {
             MCPIF.LogDiceroll(string.Format("CritFail Rollres {0}, Weapon of {1} lost, INI-2", effres, chara.shortname ), ConsoleLogType.general);            
             UnityEngine.Debug.Log(string.Format("{0} lost weapon, wl {1}, wb {2}",chara.shortname, weaponLost,weaponBroken ));
             return; };
+          effres = re;
         }
         if (effres <= 5) {
           chara.addDurableEffect("fumble_falldown");
