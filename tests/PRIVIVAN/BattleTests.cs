@@ -129,5 +129,20 @@ namespace Tests.PRIVIVAN
 			MCPIF.getCurrentParty = null;
 		}
 
-}
+		[Fact]
+		public void OneStartZoneHoldsBothSides()
+		{
+			PlayerCharacter pc = GameData.Hero();
+			BattleState bs = new BattleState();
+			bs.initializeBoard(new[] { new Tile(0, 0, true), new Tile(0, 1, true), new Tile(1, 0, true), new Tile(1, 1, true) });
+			bs.startposition = new List<Point> { new Point(0, 0) };
+			bs.startposRadius = 1;
+			bs.initializeChars(new List<PlayerCharacter> { pc });
+			System.Threading.Thread opps = new System.Threading.Thread(() => bs.initializeOpps(new List<FightMonster> { new FightMonster { monsterid = 1 } })) { IsBackground = true };
+			opps.Start();
+			Assert.True(opps.Join(5000), "the monsters get no start position");
+			Assert.Equal(2, bs.chars.Count);
+			MCPIF.getCurrentParty = null;
+		}
+	}
 }

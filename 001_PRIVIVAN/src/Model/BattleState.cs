@@ -173,7 +173,7 @@ namespace PRIVIVAN.Model
 			{
 				// The mirror rule for monsters. It reads startposPC without a null check, so
 				// initializeChars must have run first.
-				while(startposNPC == null || (startposNPC != null && startposPC.X == startposNPC.X && startposPC.Y == startposNPC.Y))
+				while(startposNPC == null || (startposNPC != null && startposition.Count > 1 && startposPC.X == startposNPC.X && startposPC.Y == startposNPC.Y))
 				{
 					startposNPC = startposition[UnityEngine.Random.Range(0,startposition.Count)];
 				}
