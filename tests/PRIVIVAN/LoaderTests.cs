@@ -56,6 +56,19 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void SavedHeroKeepsTheSchoolOfHisClass()
+		{
+			GameData.Load();
+			CharacterClass.repo["hexe"] = new CharacterClass(Node("<class><id>hexe</id><hasschool>true</hasschool><schools><school id=\"2\">b</school></schools></class>"));
+			System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(CharacterClass));
+			System.IO.StringWriter saved = new System.IO.StringWriter();
+			ser.Serialize(saved, new CharacterClass("hexe", 2));
+			CharacterClass loaded = (CharacterClass)ser.Deserialize(new System.IO.StringReader(saved.ToString()));
+			CharacterClass.repo.Remove("hexe");
+			Assert.Equal(2, loaded.school);
+		}
+
+		[Fact]
 		public void MonsterRollsItsAttributes()
 		{
 			GameData.Load();

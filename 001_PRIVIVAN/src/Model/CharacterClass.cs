@@ -19,10 +19,8 @@ namespace PRIVIVAN.Model {
           return 0;
       }
       set {
-        // only success for classes with schools
-        if (hasschool) {
-          _school = value;
-        }
+        // stored always, but only returned for classes with schools
+        _school = value;
       }
     }
 
@@ -251,7 +249,8 @@ namespace PRIVIVAN.Model {
       oldname = o.oldname;
       candomagic = o.candomagic;
       hasschool = o.hasschool;
-      school = o.school;
+      if (withschool)
+        school = o.school;
       hasanalues = o.hasanalues;
       magicritual = o.magicritual;
       grandmedi = o.grandmedi;
@@ -289,6 +288,8 @@ namespace PRIVIVAN.Model {
         XmlNode r = x.SelectSingleNode ("schools");
         if (r != null) {
           schooltext = XmlTools.tryGetChild (r, "choicetext", schooltext,true);
+          if (schools == null)
+            schools = new Dictionary<int, string> ();
           XmlNodeList schoolnames = r.SelectNodes ("school");
           foreach (XmlNode s in schoolnames) {
             int i = XmlTools.tryGetAttributeInt (s.Attributes ["id"], 0,true);
@@ -347,7 +348,11 @@ namespace PRIVIVAN.Model {
         }
       }
 
+      if (hasschool && startspellschool == null)
+        startspellschool = new Dictionary<string, int> (35);
       if (candomagic && musk != null) {
+        if (startspell == null)
+          startspell = new Dictionary<string, int> (35);
         sk = musk.SelectNodes ("startspell/spell");
         foreach (XmlNode spell in sk) {
           string val = XmlTools.tryGetAttribute (spell.Attributes ["id"], "");
@@ -363,7 +368,7 @@ namespace PRIVIVAN.Model {
             if (val != "") {
               if (startspellschool.ContainsKey (val) && k == -99)
                 startspellschool.Remove (val);
-              else
+              else if (k != -99)
                 startspellschool [val] = k;
             }
           }
