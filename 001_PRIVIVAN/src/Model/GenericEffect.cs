@@ -33,16 +33,20 @@ namespace PRIVIVAN.Model {
 				mods = new SerializableStringDictionary<int>();
 				// The first child is checked before moving on, so only "mod" siblings are
 				// collected after it.
+				bool onNext;
 				do {
+					onNext = false;
 					if (rd.Name == "mod") {
 						string key = rd.GetAttribute("key");
 						// A missing key attribute gives null, which passes this check and would be
 						// used as the dictionary key.
 						if (key != "") {
 							mods[key] = rd.ReadElementContentAsInt();
+							onNext = true;
 						}
 					}
-				} while (rd.ReadToNextSibling("mod"));
+				} while ((onNext && rd.NodeType == XmlNodeType.Element && rd.Name == "mod")
+					|| (!(onNext && rd.NodeType == XmlNodeType.EndElement) && rd.ReadToNextSibling("mod")));
 				rd.ReadEndElement();
 			}
 		}		
