@@ -191,8 +191,8 @@ namespace PRIVIVAN.Model
 
                 bool neither = false;
                 // A name without "_m" or "_w" goes to both genders. The test checks the whole
-                // name, so "_m" anywhere in it counts.
-                if (!onlyname.Contains("_m") && !onlyname.Contains("_w"))
+                // file name after the prefix, so "_m" anywhere in it counts.
+                if (!onlyname.Substring(5).Contains("_m") && !onlyname.Substring(5).Contains("_w"))
                 {
                     //images without gender tag are available for both genders
                     neither = true;
@@ -201,7 +201,7 @@ namespace PRIVIVAN.Model
                 Dictionary<string, byte[]> dic;
                 if (!neither)
                 {
-                    var g = onlyname.Contains("_m") ? Gender.m : Gender.w;
+                    var g = onlyname.Substring(5).Contains("_m") ? Gender.m : Gender.w;
                     dic = g == Gender.m ? loaderm : loaderw;
                 }
                 else
@@ -362,7 +362,7 @@ namespace PRIVIVAN.Model
             string combined;
             foreach (var s in dlist)
             {
-                combined = tag + s;
+                combined = tag + Path.ChangeExtension(s, null);
                 if (GlobalImgRepo.generalimg.ContainsKey(combined))
                 {
                     list.Add(s);
@@ -405,9 +405,9 @@ namespace PRIVIVAN.Model
             // Falls back to the general images under a gender folder, then to Resources.
             if(!GlobalImgRepo.Contains(name, g)) {
                 if(g == Gender.w) {
-                    return GlobalImgRepo.Get("charimgw/" + name);
+                    return GlobalImgRepo.Get("charimgw/" + Path.ChangeExtension(name, null));
                 } else {
-                    return GlobalImgRepo.Get("charimgm/" + name);
+                    return GlobalImgRepo.Get("charimgm/" + Path.ChangeExtension(name, null));
                 }
             } else {
                 if(g == Gender.w) {
