@@ -694,9 +694,9 @@ namespace PRIVIVAN.Model
                 randomLandRoll = new Dice(XmlTools.tryGetChild(x, "randomlandroll", "1W6"));
                 randomLandThres = XmlTools.tryGetChildInt(x, "randomlandthres", 5);
                 randomSeaRoll = new Dice(XmlTools.tryGetChild(x, "randomsearoll", "1W6"));
-                // The sea threshold reads the randomlandthres element, so only the fallback of 6
-                // separates it from the land value.
-                randomSeaThres = XmlTools.tryGetChildInt(x, "randomlandthres", 6);
+                // The sea threshold reads the randomseathres element; when it is missing, the
+                // randomlandthres element is used, with a fallback of 6.
+                randomSeaThres = XmlTools.tryGetChildInt(x, "randomseathres", XmlTools.tryGetChildInt(x, "randomlandthres", 6));
                 
                 XmlNode auu = x.SelectSingleNode("auusage");
                 // Without an auusage node the night value is 2, but with the node and no night
