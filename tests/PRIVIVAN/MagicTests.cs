@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using PRIVIVAN;
 using PRIVIVAN.Model;
+using PRIVIVAN.Model.MagicEffect;
 using Xunit;
 
 namespace Tests.PRIVIVAN
@@ -54,6 +55,15 @@ namespace Tests.PRIVIVAN
 			Assert.Equal(10 + 2 * strength, pc.attr("cLE"));
 			Assert.Equal(30 - 4 - 2 * strength, pc.attr("cAE"));
 			Assert.Equal("Alrik ist vergiftet (1)", de.enginereturn<string>("say"));
+		}
+
+		[Fact]
+		public void ArmatrutzChargesItsRestSkillDiscount()
+		{
+			PlayerCharacter pc = Mage();
+			Armatrutz spell = new Armatrutz(10, pc) { setting = 4 };
+			spell.applyEffect(new Dice.SkillRoll { restskill = 7 }, pc);
+			Assert.Equal(12, spell.effectiveCost);
 		}
 
 		[Fact]

@@ -43,11 +43,12 @@ namespace PRIVIVAN.Model.MagicEffect
             }
         }
         public override string settingsText { get { return "spelltxt_armatrutz"; } }
+        private int costSetting = -1;
         /// <summary>
-        /// Reading this always resets the stored value to setting squared, so the discount made in
-        /// applyEffect is not kept on a later read.
+        /// Reading this resets the stored value to setting squared unless a cost was set for the
+        /// current setting, so the discount made in applyEffect is kept on a later read.
         /// </summary>
-        public override int effectiveCost {get {base.effectiveCost = setting * setting; return base.effectiveCost;} protected set {base.effectiveCost = value;}}
+        public override int effectiveCost {get {if (costSetting != setting) base.effectiveCost = setting * setting; return base.effectiveCost;} protected set {costSetting = setting; base.effectiveCost = value;}}
 
         public override void applyEffect(Dice.SkillRoll res, Character chara)
         {
