@@ -18,7 +18,7 @@ namespace PRIVIVAN.Model.MagicEffect
 			
 			BattleState bs = MCPIF.cp.bs;
 			DurableEffect de = chara.addDurableEffect("horriphobus", false);
-			// Nothing here checks for a null effect or a missing battle, so any failure is caught
+			// The try block does not check for a null effect or a missing battle, so any failure is caught
 			// and only logged. The cost is still paid.
 			try
 			{
@@ -29,7 +29,7 @@ namespace PRIVIVAN.Model.MagicEffect
                 de.effectDuration = 999f;
 			} catch (Exception e)
 			{
-				MCPIF.LogDiceroll("Failed adding Horriphobus: e " + de + " (" + e.Message +")", ConsoleLogType.general); if (de.mods != null) {MCPIF.LogDiceroll("Failed adding Horriphobus: e.mods " + de.mods, ConsoleLogType.general); } else {MCPIF.LogDiceroll("Failed adding Horriphobus: e.mods is null ", ConsoleLogType.general);}
+				MCPIF.LogDiceroll("Failed adding Horriphobus: e " + de + " (" + e.Message +")", ConsoleLogType.general); if (de != null && de.mods != null) {MCPIF.LogDiceroll("Failed adding Horriphobus: e.mods " + de.mods, ConsoleLogType.general); } else {MCPIF.LogDiceroll("Failed adding Horriphobus: e.mods is null ", ConsoleLogType.general);}
 			}
         }
     }
