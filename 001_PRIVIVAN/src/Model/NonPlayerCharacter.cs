@@ -63,7 +63,7 @@ namespace PRIVIVAN.Model {
 					Item i = new Item(0);
 					if (i.baseitem is WeaponDefinition) {
 						WeaponDefinition iwd = (i.baseitem as WeaponDefinition);
-						d = iwd.damage;
+						d = new Dice(iwd.damage);
 						d.modifier += iwd.kkmod(attr("KK"));
 					} else {
 						d = new Dice("1W6");
