@@ -67,6 +67,16 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void HiddenEffectCountsOnceInASpellCheck()
+		{
+			PlayerCharacter pc = Mage();
+			DurableEffect.repo["omen"] = Effect("<effect intname='omen' hidden='true' duration='6'><mod key='ruhekoerper'>3</mod></effect>");
+			pc.addDurableEffect("omen");
+			Assert.Equal(7, pc.spellval("ruhekoerper"));
+			Assert.Equal(3, pc.getCheckModifier("ruhekoerper", new List<ItemEffect>()));
+		}
+
+		[Fact]
 		public void CriticalSuccessReachesTheScriptByItsDeclaredName()
 		{
 			PlayerCharacter pc = Mage();

@@ -820,7 +820,10 @@ namespace PRIVIVAN.Model
       {
         if( effect[ i ].effects.TryGetValue( key, out tmp ) )
         {
-          mod += tmp;
+          if( effect[ i ] as DurableEffect == null || ( effect[ i ] as DurableEffect ).hidden == false )
+          {
+            mod += tmp;
+          }
         }
       }
       return( refspell.val + mod );
