@@ -186,7 +186,7 @@ namespace PRIVIVAN.Model
             foreach (TipTrigger t in alltiptriggers)
             {
 
-                if (t.town == name)
+                if ((t.town == "any") || (t.town == name))
                 {
                     l.Add(t);
                 }
