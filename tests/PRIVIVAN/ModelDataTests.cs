@@ -29,6 +29,14 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void WeaponWithoutKKStepGivesNoKKBonus()
+		{
+			WeaponDefinition w = new WeaponDefinition();
+			w.load(Node("<item id='99' type='Weapon' slot='weapon'><weapon skill='schwerter' kkfrom='14' dietype='6' diecnt='1'/></item>"));
+			Assert.Equal(0, w.kkmod(15));
+		}
+
+		[Fact]
 		public void DurableEffectLoaderReadsEffects()
 		{
 			GameData.Load();

@@ -47,7 +47,7 @@ namespace PRIVIVAN.Model {
 
         public int kkmod(int kk) {
             int res = 0;
-            if (_kkfrom > 0 && kk >= _kkfrom)
+            if (_kkfrom > 0 && _kkevery > 0 && kk >= _kkfrom)
                 res = 1 + (kk - _kkfrom) / _kkevery;
             return res;
         }
