@@ -58,6 +58,18 @@ namespace Tests.PRIVIVAN
 		}
 
 		[Fact]
+		public void MagicWeaponWonderNeedsAWeaponItCanImbue()
+		{
+			ItemTests.LoadItems();
+			PlayerCharacter pc = GameData.Hero();
+			WonderDefinition w = new WonderDefinition(Node("<wonder id='9' god='Praios'><type>magicweapon</type></wonder>"));
+			pc.addToInventory(new Item(10));
+			Assert.False(w.checkPossible(MCPIF.cp.ap));
+			pc.addToInventory(new Item(1));
+			Assert.True(w.checkPossible(MCPIF.cp.ap));
+		}
+
+		[Fact]
 		public void RouteLoaderReadsRoutesAndTheirStretches()
 		{
 			GameData.Load();

@@ -252,7 +252,9 @@ namespace PRIVIVAN.Model
 					{
 						// A weapon qualifies only if it is neither magical nor broken, matching
 						// what createMagicWeapon can imbue.
-						if((i != null) && i.slot == Item.EquipType.weapon && !i.isMagical && !i.isBroken)
+						var wd = (i != null) ? i.baseitem as WeaponDefinition : null;
+						if((i != null) && i.slot == Item.EquipType.weapon && !i.isMagical && !i.isBroken
+							&& !(wd != null && (wd.skill == "schusswaffen" || wd.skill == "wurfwaffen")))
 						{
                             return true;
 						}
@@ -265,7 +267,7 @@ namespace PRIVIVAN.Model
 			{
 				foreach(PlayerCharacter pc in pp.character)
 				{
-                    if (pc.canDoMagic)
+                    if (pc.canDoMagic && (!unique || !pc.hadUniqueWonder(id)))
                     {
                         return true;
                     }
@@ -424,6 +426,7 @@ namespace PRIVIVAN.Model
 				ret = healSickness(p);
 				break;
 				case "repairWeapon":
+				case "repairweapon":
 				ret = repairWeapon(p);
 				break;
 				case "modifyskillrahja":
@@ -702,13 +705,13 @@ namespace PRIVIVAN.Model
                     }
 				}
 
-                // The first pick is a magic user. Retries draw from the whole party.
+                // The first pick is a magic user. Retries draw from the magic users as well.
                 PlayerCharacter chosenone = candidates[UnityEngine.Random.Range(0,candidates.Count)];
 
                 while(unique && chosenone.hadUniqueWonder(id))
                 {
                     //retry until a character is selected who either had none or has a full party
-                    chosenone = p.character[UnityEngine.Random.Range(0,p.character.Count)];
+                    chosenone = candidates[UnityEngine.Random.Range(0,candidates.Count)];
                 }
 
                 if(unique)//add to the already used wonders
