@@ -132,6 +132,7 @@ public class BattleArenaView : MonoBehaviour {
         maincamLookat.localRotation = origcamrot;
         Debug.Log("BAV Checkpoint 3");
         bc.fightcam.transform.localPosition = Vector3.back * zoom;
+        zpostarget = zoom;
         Debug.Log("BAV Checkpoint 4");
         wb = GetComponentsInChildren<WallBehaviour>();
         updateCamAngle();
