@@ -231,14 +231,17 @@ public class BattleCharAccessory : MonoBehaviour
                 while (u == i);
             }
         }
-        else if (cnt == AccessoryType.twoToOne)
+        else if (cnt == AccessoryType.twoToNone)
         {
             i = UnityEngine.Random.Range(-1, lst.Count);
-            do
+            if (lst.Count > 1)
             {
-                u = UnityEngine.Random.Range(-1, lst.Count);
+                do
+                {
+                    u = UnityEngine.Random.Range(-1, lst.Count);
+                }
+                while (u == i || u == -1);
             }
-            while (u == i || u == -1);
         }
 
         for (int j = 0; j < lst.Count; j++)
@@ -637,8 +640,11 @@ public class BattleCharAccessory : MonoBehaviour
         if (setup.acc.Count == 0)
         {
             this.generate();
-            this.chosenmaintex = UnityEngine.Random.Range(0, this.mainmats.Length);
-            this.setMatsTexture(this.mainmats[this.chosenmaintex], this.mainmatstag);
+            if (this.mainmats.Length > 0)
+            {
+                this.chosenmaintex = UnityEngine.Random.Range(0, this.mainmats.Length);
+                this.setMatsTexture(this.mainmats[this.chosenmaintex], this.mainmatstag);
+            }
             setup.copy(this.serializeSetup());
         }
         else
