@@ -281,6 +281,7 @@ public class BattleCharBehaviour : MonoBehaviour {
                 anim.SetBool("doTurn", false);
                 anim.SetFloat("Direction", 0f);
                 charState = nextstate;
+                tempDelta = 0;
                 log.AppendFormat("handleTurning {0}: customTurn done (Speed {1}), deltaF, switchting to charState {2}\n", 
                     Time.frameCount, customTurnSpeed, charState);
             } else {
@@ -604,6 +605,8 @@ public class BattleCharBehaviour : MonoBehaviour {
             go = MCP.findTagInChildren(anim.GetBoneTransform(HumanBodyBones.RightHand), "missile");
             if (go == null) {
                 effectOrigin = anim.GetBoneTransform(HumanBodyBones.RightHand);
+            } else {
+                effectOrigin = go.transform;
             }
         } else {
             go = MCP.findTagInChildren(this.transform, "missile");
