@@ -176,8 +176,8 @@ public class BuildingData : MonoBehaviour
 			icon.SetArrowUsage(true);
 			icon.SetVisibility(true);
 			// Saves the color before the quest tint is applied; once the icon already has the
-			// saved color, the tint is not applied again.
-			if (origColor != icon.GetColor())
+			// quest color, the tint is not applied again.
+			if (icon.GetColor() != MCP.mInst.questColor)
 			{
 				origColor = icon.GetColor();
 				icon.SetColor(MCP.mInst.questColor);
@@ -696,7 +696,7 @@ public class OpeningHours
 				// Week of the month counted from 0, e.g. day 16 gives 15/7 = 2, the third week.
 				// Day 30 gives -1, which matches no entry.
 				int dayLessMonths = (time.day % 30) - 1;
-				int monthWeek = dayLessMonths / 7;
+				int monthWeek = dayLessMonths < 0 ? -1 : dayLessMonths / 7;
 				foreach (Weekday wd in Days)
 				{
 					int dayOfWeek = wd.DayOfWeek;
