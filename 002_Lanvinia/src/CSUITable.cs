@@ -132,7 +132,7 @@ public class CSUITable : MyUITable {
 			else
 			{
 				pos.y = y + b.extents.y - b.center.y;
-				pos.y += ((b.max.y-b.min.y)-(br.max.y-br.min.y))*0.5f-padding.y;
+				pos.y += ((br.max.y-br.min.y)-(b.max.y-b.min.y))*0.5f+padding.y;
 			}
 			// The next column starts after this column's width, padding.x and either
 			// columnPadRight[i] or padding.x again; width 100 with padding 5 and no override
