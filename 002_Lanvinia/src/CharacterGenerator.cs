@@ -168,6 +168,8 @@ public class CharacterGenerator : WindowControl
 			regenName();
 		
 		updateClass(false);
+		if (pc != null)
+			pc.geschlecht = cGen;
 	}
 	
 	public void OnClassChange() {
@@ -231,7 +233,10 @@ public class CharacterGenerator : WindowControl
 			}
 			charImage.mainTexture = pc.charpicTex;
 		} else {
-			charImage.mainTexture = GlobalImgRepo.Get(availCharPic[imageIndex], cGen);
+			if (imageIndex == -1)
+				charImage.mainTexture = GlobalImgRepo.Get("images/dummy_" + ((cGen == Gender.w) ? "fe" : string.Empty) + "male", false);
+			else
+				charImage.mainTexture = GlobalImgRepo.Get(availCharPic[imageIndex], cGen);
 		}
 		return true;
 	}
@@ -459,7 +464,7 @@ public class CharacterGenerator : WindowControl
 		    && pc.attribs["IN"].val > 0 && pc.attribs["AG"].val > 0)
 			pc.attribs["MR"].val = pc.calculateMR();
 		pc.geschlecht = cGen;
-		pc.charpic = availCharPic[imageIndex];
+		pc.charpic = (imageIndex == -1) ? "dummy" : availCharPic[imageIndex];
 		pc.attribs["Level"].val = 0;
 		// Saving needs every attribute assigned and valid, no roll in progress and no exchange in
 		// progress.
