@@ -458,6 +458,7 @@ public class CharacterScreen : WindowControl
         log.DebugJG("oldpos = " + oldposori + ", newpos = " + newposori);
 
         bool battleok = true;
+        bool moved = false;
 
         if (MCP.cp.inBattle)
         {
@@ -501,7 +502,7 @@ public class CharacterScreen : WindowControl
                 // moved into the source container to mirror it.
                 target.switchParent(iconts[oldpos].transform);
             }
-
+            moved = battleok;
         }
         catch (RPGException e)
         {
@@ -542,11 +543,15 @@ public class CharacterScreen : WindowControl
         updateCharData();
 
         // In battle an equipment change uses up the move and the battle view is redrawn.
-        if (MCP.cp.inBattle)
+        if (MCP.cp.inBattle && moved)
         {
             MCP.mInst.battle.externalLastMove = "equip";
             MCP.mInst.battle.bav.UpdateCharacterEquip(pc.bc);
             MCP.mInst.battle.VisualMoveDone(false);
+        }
+        else if (MCP.cp.inBattle && battleok)
+        {
+            MCP.cp.bs.curChar.currBP += 2;
         }
         return move;
     }
@@ -635,6 +640,7 @@ public class CharacterScreen : WindowControl
                             }
                             catch (Exception e)
                             {
+                                obj.itm.count += itm.count;
                                 if (e is RPGException)
                                 {
                                     HandleAddinventoryException(e as RPGException, pc, obj.itm);

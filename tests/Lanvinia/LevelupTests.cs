@@ -196,4 +196,30 @@ public class LevelupTests {
 		Engine.Frame();
 		Object.Destroy(cs.transform.parent.gameObject);
 	}
+
+	[Fact]
+	public void AStackTakenFromAChestThatIsTooHeavyForTheHeroStaysInTheChest() {
+		TestGame.Start();
+		CharacterScreen cs = Screen();
+		CraftySlider amount = TownBuildingTests.Boxes(cs.transform.parent);
+		ContainerItemWindow.inst.limits = Add<UILabel>(cs.transform.parent);
+		PlayerCharacter pc = Hero();
+		pc.attribs["KK"].val = 0; // he can carry nothing more
+		MCP.ShowCharacter(pc);
+		CraftyDDContainer chest = Add<CraftyDDContainer>(cs.transform.parent), slot = Add<CraftyDDContainer>(cs.transform.parent);
+		chest.name = "container0";
+		slot.name = pc.inventory.Keys.First(k => k.StartsWith("inventory") && pc.inventory[k] == null);
+		CraftyDDItem arrows = Add<CraftyDDItem>(chest.transform);
+		arrows.itm = new Item(11) { count = 5 };
+
+		cs.UpdateItemPosition(chest, slot, arrows);
+		amount.OnSubmit("5");
+		Assert.Equal(5, arrows.itm.count);
+		Assert.Null(pc.inventory[slot.name]);
+		GameHost.box.closeMessageBox(); // too heavy for him
+
+		WindowManager.CloseTopmostWindow();
+		Engine.Frame();
+		Object.Destroy(cs.transform.parent.gameObject);
+	}
 }
