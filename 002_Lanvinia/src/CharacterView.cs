@@ -287,11 +287,12 @@ public class CharacterView : CSDragDropItem
 				}
 	
 				// j counts filled icon slots; level-up, overload and weapon icons follow the
-				// effect icons, and j must stay below statDisplay.Length, otherwise an index
-				// exception lands in the catch below.
+				// effect icons, and icons beyond statDisplay.Length are not shown.
 				int j = 0;
 				foreach(var i in effectTracker.Keys)
 				{
+					if (j >= statDisplay.Length)
+						break;
 
 					toShow["statdis" + j] = true;
 					statDisplay[j].spriteName = string.Format("state_{0}", i.ToString());
@@ -316,7 +317,7 @@ public class CharacterView : CSDragDropItem
 				}
 				
 				// man kann noch stufen aufsteigen. dies job am ende.
-				if (basechar.levelupAvailable)
+				if (basechar.levelupAvailable && j < statDisplay.Length)
 				{
 					statTooltip[j] = LanveLio.Loca("chartext_levelup", basechar.shortname);
 					statDisplay[j].spriteName = "state_levelup";
@@ -330,25 +331,28 @@ public class CharacterView : CSDragDropItem
 					if (basechar.attr("BP") < 3)
 						MCP.mInst.StatsController.SetAchievementUnlocked("ACH_OVERLOAD");
 
-					statTooltip[j] = LanveLio.Loca("chartext_overload", basechar.shortname);
-					statDisplay[j].spriteName = "state_overload";
-					toShow["statdis" + j] = true;
-					j++;
+					if (j < statDisplay.Length)
+					{
+						statTooltip[j] = LanveLio.Loca("chartext_overload", basechar.shortname);
+						statDisplay[j].spriteName = "state_overload";
+						toShow["statdis" + j] = true;
+						j++;
+					}
 				}
 							
 				// Waffenloser Zustand... nur für waffenbasierte kämpfe.
 				Item wpnItem = basechar.inventory["weapon"];
 
-				if (wpnItem == null)
+				if (wpnItem == null && j < statDisplay.Length)
 				{
 					statTooltip[j] = LanveLio.Loca("chartext_noweapon", basechar.shortname);
 					statDisplay[j].spriteName = "state_noweapon";
 					toShow["statdis" + j] = true;
 					j++;
 				}
-				else
+				else if (wpnItem != null)
 				{
-					if (wpnItem.isBroken)
+					if (wpnItem.isBroken && j < statDisplay.Length)
 					{
 						statTooltip[j] = LanveLio.Loca("chartext_weaponbroken", basechar.shortname);
 						statDisplay[j].spriteName = "state_weaponbroken";

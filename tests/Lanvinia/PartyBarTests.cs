@@ -114,4 +114,25 @@ public class PartyBarTests {
 		UnityEngine.Object.DestroyImmediate(boxes);
 		UnityEngine.Object.DestroyImmediate(spells.gameObject);
 	}
+
+	[Fact]
+	public void AFallenHeroWithMoreStatesThanIconPlacesKeepsHisPortrait() {
+		TestGame.Start();
+		PlayerCharacter pc = MCP.cp.ap.character[0];
+		Action back = ArenaTests.Keep(pc);
+		Item hand = pc.inventory["weapon"];
+		// Four kinds of state, a level-up, an overload and no weapon: seven icons for six places.
+		foreach (string e in new[] { "betrunken", "schlangengift", "unconscious", "dead" }) pc.addDurableEffect(e);
+		pc.attribs["XP"].val = BaseSettings.getNextLevelXP(pc.level);
+		pc.attribs["BP"].val = 4;
+		pc.inventory["weapon"] = null;
+		CharacterView view = Portrait(pc);
+		view.updateView();
+		bool kept = view.basechar == pc;
+		pc.inventory["weapon"] = hand;
+		back();
+		view.basechar = pc;
+		view.updateView();
+		Assert.True(kept);
+	}
 }
