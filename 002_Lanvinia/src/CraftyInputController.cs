@@ -60,6 +60,7 @@ public class CraftyInputController : MonoBehaviour
 
 	void OnEnable()
 	{
+		mtrans = transform;
 		// Restarted on every enable, since disabling the behaviour stops its coroutines.
 		StartCoroutine(UpdatePartyPosition());
 	}
