@@ -65,13 +65,12 @@ public class CraftyMenuButton : MonoBehaviour {
         // UV y counts from the bottom, so the offset is measured down from the top edge.
         offset.y = 1-((grank*buttonSize.y*3)/textureSize.y)-bSizeY;
         if(cstate!=-1 && this.gameObject.activeSelf && state!=0) {
-            offset.y+=cstate*-bSizeY;
             state = cstate;
         } else {
             state = 0;
             cstate = 0;
         }
-        buttonSprite.uvRect = new Rect(offset.x,offset.y,buttonSize.x/textureSize.x,bSizeY);
+        buttonSprite.uvRect = new Rect(offset.x,offset.y+cstate*-bSizeY,buttonSize.x/textureSize.x,bSizeY);
     }
 
     void Update() {
