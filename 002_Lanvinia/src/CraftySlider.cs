@@ -85,7 +85,7 @@ public class CraftySlider : IgnoreTimeScale {
     public void OnButtonPress(GameObject sender) {
         buttonDown = sender.name=="ButtonDown" ? -1 : 1;
 
-        // A button press moves by step, but held repeats in FixedUpdate move by 1.
+        // A button press moves by step, as do held repeats in FixedUpdate.
         slider.sliderValue = inputToSlider(sliderToInput(slider.sliderValue)+buttonDown*step);
         nextDown = downButtonDelay;
     }
@@ -117,6 +117,8 @@ public class CraftySlider : IgnoreTimeScale {
             // feedback.
             ignoreNextUpdate = true;
             slider.sliderValue = inputToSlider(newval);
+            ignoreNextUpdate = false;
+            doNotify();
             input.label.text = sliderToInput(slider.sliderValue).ToString();
         }
     }
@@ -129,7 +131,7 @@ public class CraftySlider : IgnoreTimeScale {
             // Real time is used, so the repeat keeps working when the time scale is 0.
             nextDown -= realTimeDelta;
             if(nextDown<=0) {
-                slider.sliderValue = inputToSlider(sliderToInput(slider.sliderValue)+buttonDown);
+                slider.sliderValue = inputToSlider(sliderToInput(slider.sliderValue)+buttonDown*step);
                 doNotify();
                 nextDown = downButtonTick;
             }
