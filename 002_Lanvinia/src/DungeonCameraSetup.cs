@@ -236,9 +236,9 @@ public class DungeonCameraSetup : MonoBehaviour
             Skybox sb = targetCamera.GetComponent<Skybox>();
             if (sb != null && useSkybox)
             {
-                // In this preview path the material is read from the camera into the field, the
-                // opposite direction of the other settings.
-                skyboxMaterial = sb.material;
+                // In this preview path the material is pushed from the field to the camera, like
+                // the other settings.
+                sb.material = skyboxMaterial;
             }
         }
     }
