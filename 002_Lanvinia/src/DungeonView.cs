@@ -270,9 +270,9 @@ public class DungeonView : LocationView {
         // only reported.
         if (!_inbattle && !MCP.debugging)
         {
-            _inbattle = true;
             if (currentLevelData.fight.ContainsKey(fightid))
             {
+                _inbattle = true;
                 FightDefinition fd = currentLevelData.fight[fightid];
                 if (arena == string.Empty)
                     arena = fd.getArena();

@@ -102,4 +102,17 @@ public class DungeonTests {
 		DDCharacters.RemoveCharacter(m);
 		Leave(boxes);
 	}
+
+	[Fact]
+	public void AFightKnownNowhereIsRefusedAndTheFloorsTriggersStillFire() {
+		GameObject boxes = Enter();
+		DungeonView dungeon = (DungeonView)MCP.mInst.currentLocation;
+		string last = MCP.cp.ap.lastTrigger;
+		Assert.Throws<RPGException>(() => dungeon.startBattle("nofight"));
+		dungeon.triggerEntered("0_nowhere");
+		string fired = MCP.cp.ap.lastTrigger;
+		MCP.cp.ap.lastTrigger = last;
+		Leave(boxes);
+		Assert.Equal("0_nowhere", fired);
+	}
 }
