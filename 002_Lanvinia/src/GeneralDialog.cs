@@ -207,10 +207,14 @@ public class GeneralDialog {
             return;
         }
 
-        executionloop++;
         // Loops through "255" (random) and empty entries, following their reactions, until an
         // entry with text is shown, the dialog closes, or "tobecontinued" is reached.
         while (true) {
+            executionloop++;
+            if (executionloop > maxexec) {
+                MCP.LogError("Maximum execution Depth of " + maxexec.ToString() + " reached, cancelling");
+                return;
+            }
             Debug.Log("Executing " + dlg.id + " [" + currentid + "]");
             if (currentid == "tobecontinued") {
                 return;

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -46,5 +48,21 @@ public class DialogQuestTests {
 		Assert.Equal(LanveLio.Loca("quest_rats"), listed[0].lbl.text);
 		WindowManager.ForceCloseAllWindows();
 		MCP.cp.queststate.Remove("q_rats");
+	}
+
+	[Fact]
+	public void EntriesThatOnlyForwardToEachOtherStopAtTheDepthCap() {
+		TestGame.Start();
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml("<d><partner><id>loop</id></partner><text><id>1</id><adddata>255</adddata><response1 goto='2'/></text>"
+			+ "<text><id>2</id><adddata>255</adddata><response1 goto='1'/></text></d>");
+		DialogPartner loop = new DialogPartner(doc.SelectSingleNode("d/partner"));
+		foreach (XmlNode n in doc.SelectNodes("d/text")) loop.data.Add(n["id"].InnerText, new DialogEntry(n));
+		GeneralDialog.dialog.Add("loop", loop);
+		Thread run = new Thread(() => new GeneralDialog("loop", MCP.cp.ap, null, null).start()) { IsBackground = true };
+		run.Start();
+		bool ended = run.Join(10000);
+		GeneralDialog.dialog.Remove("loop");
+		Assert.True(ended);
 	}
 }
