@@ -61,6 +61,8 @@ public class ItemInfo : MonoBehaviour
 	private ItemAction bt1act;
 	private ItemAction bt2act;
 	private ItemAction bt3act;
+	private int bt1eff;
+	private int bt2eff;
 	
 	private string[] useactions;
 	
@@ -201,6 +203,7 @@ public class ItemInfo : MonoBehaviour
         if (caller != null)
         {
             bool used = false;
+            var effs = itm.baseitem.getByCondition(useactions);
             // Only the first two use actions whose level prerequisite is met become buttons: the
             // first goes to bt1, the second to bt2. An action whose prerequisite is not met is
             // skipped and does not take a slot.
@@ -219,12 +222,14 @@ public class ItemInfo : MonoBehaviour
                     {
                         bt1.targetLabel.text = loca.Get(string.Format("inv_item{0}", act));
                         bt1act = ItemAction.use;
+                        bt1eff = effs.IndexOf(eff);
                         used = true;
                     }
                     else
                     {
                         bt2.targetLabel.text = loca.Get(string.Format("inv_item{0}", act));
                         bt2act = ItemAction.use;
+                        bt2eff = effs.IndexOf(eff);
                         break;
                     }
                 }
@@ -263,7 +268,7 @@ public class ItemInfo : MonoBehaviour
             NGUITools.SetActive(bt2.gameObject, bt2act != ItemAction.none);
             NGUITools.SetActiveChildren(bt2.gameObject, bt2act != ItemAction.none);
 
-            if (!itm.isPersonal && !itm.isPersonal)
+            if (!itm.isPersonal && !itm.isQuest)
             {
                 NGUITools.SetActive(bt3.gameObject, true);
                 bt3.targetLabel.text = loca.Get("inv_itemdelete");
@@ -370,9 +375,9 @@ public class ItemInfo : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Runs the action bound to the pressed button. The index in "which" (0, 1 or 2) follows the
-	/// button and is later used to pick the use effect. The popup is always hidden at the end, even
-	/// when no action ran.
+	/// Runs the action bound to the pressed button. For a use button, "which" is the index of its
+	/// effect among the item's use effects, which handleUseItem picks. The popup is always hidden
+	/// at the end, even when no action ran.
 	/// </summary>
 	public void ExecAction(GameObject sender) {
 		if (caller != null) {
@@ -382,10 +387,11 @@ public class ItemInfo : MonoBehaviour
 				switch (sender.name) {
 				case "btAction1":
 					action = bt1act;
+					which = bt1eff;
 					break;
 				case "btAction2":
 					action = bt2act;
-					which = 1;
+					which = bt2eff;
 					break;
 				case "btAction3":
 					action = bt3act;
