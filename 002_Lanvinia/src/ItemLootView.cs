@@ -115,7 +115,15 @@ public class ItemLootView : CraftyDDItem {
 						{
 							itemtoadd = new Item(itm);
 							itemtoadd.count = val;
-							container.addItemToPC(itemtoadd);
+							if(container.canAdd(1, itemtoadd.weight))
+							{
+								container.addItemToPC(itemtoadd);
+							}
+							else
+							{
+								val = 0;
+								container.ShowMaxcarryweightError();
+							}
 						}
 						
 						itm.count -= val;

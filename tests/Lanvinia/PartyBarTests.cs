@@ -116,6 +116,33 @@ public class PartyBarTests {
 	}
 
 	[Fact]
+	public void PartOfAFoundStackTooHeavyForTheHeroStaysInTheLoot() {
+		TestGame.Start();
+		GameObject boxes = new GameObject("Boxes");
+		CraftySlider amount = TownBuildingTests.Boxes(boxes.transform);
+		LootController loot = TradeTests.Loot(boxes.transform);
+		loot.chars = new[] { TestGame.Fill(TestGame.Add<DropCharView>(loot)) };
+		PlayerCharacter a = MCP.cp.ap.character[0];
+		int kk = a.attribs["KK"].val, had = a.getItemCount(45);
+		// Less is left to carry than one strength point gives, and less than 8 pieces weigh (160).
+		while (a.maxCarryWeight - a.invweight >= GlobalSettings.sys.maxCarryWeightMultiplier) a.attribs["KK"].val--;
+		ItemSet found = new ItemSet();
+		found.AddItem(new Item(45), 10);
+		LootController.show(found);
+		ItemLootView icon = loot.pages[0].GetComponentInChildren<ItemLootView>();
+		icon.SendMessage("OnDrag", new Vector2(1f, 0f));
+		UICamera.lastHit.collider = loot.chars[0].gameObject.AddComponent<BoxCollider>();
+		icon.SendMessage("OnPress", false);
+		amount.OnSubmit("8");
+		a.attribs["KK"].val = kk;
+		UICamera.lastHit = new RaycastHit();
+		Assert.Equal(10, LootController.remainder.entry[0].item.count);
+		Assert.Equal(had, a.getItemCount(45));
+		WindowManager.ForceCloseAllWindows();
+		UnityEngine.Object.DestroyImmediate(boxes);
+	}
+
+	[Fact]
 	public void AFallenHeroWithMoreStatesThanIconPlacesKeepsHisPortrait() {
 		TestGame.Start();
 		PlayerCharacter pc = MCP.cp.ap.character[0];
