@@ -798,7 +798,7 @@ public abstract partial class LocationView : MonoBehaviour {
           }
         }
       }
-      if (ep > -1 || callbackName.Contains("always"))
+      if (ep > -1 || always)
         enginecall(callbackName, ep);
     }, false, false, always);
   }

@@ -56,4 +56,16 @@ public class TownTriggerTests {
 		// Left open, the tavern would take the next inside scene that a later test loads.
 		MCP.mInst.currentControl = null;
 	}
+
+	[Fact]
+	public void AChoiceWhoseCallbackSaysAlwaysInCapitalsStillAnswersACancel() {
+		TownView town = Town();
+		GameObject boxes = new GameObject("Boxes");
+		TownBuildingTests.Boxes(boxes.transform);
+		town.engine.Execute("var picked = 9; function OnPickAlways(ep) { picked = ep; }");
+		town.chooseSingleCharacter("text_whoforamen", "OnPickAlways");
+		WindowManager.CloseTopmostWindow();
+		Object.DestroyImmediate(boxes);
+		Assert.Equal(-1, town.engine.Evaluate<int>("picked"));
+	}
 }
