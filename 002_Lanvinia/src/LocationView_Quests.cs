@@ -188,10 +188,10 @@ public partial class LocationView {
   /// gets an attribute of the character, the base value if usebase is 1
   public virtual int GetCharAttribute(string which, int who, int usebase) {
     int count = MCP.cp.ap.character.Count;
-    // Base values use who without wrapping.
+    // Base values use who wrapped by the party size as well.
     if (usebase != 1)
       return MCP.cp.ap.character[who % count].attr(which);
-    return MCP.cp.ap.character[who].attribs[which].val;
+    return MCP.cp.ap.character[who % count].attribs[which].val;
   }
   public virtual int getPartyLevel(string which) {
     int lvl = 0;
