@@ -135,7 +135,7 @@ public class LootController :  WindowControl {
 			ilp.ddReceiverparent=window.gameObject;
 			ilp.ddRoot=window.transform;
 			++i;
-			if(i%newpage==0){
+			if(i%newpage==0 && i<theitems.entry.Count){
 				// forcerepos next page
 				p.GetComponent<CSUITable>().Reposition();
 				if(newHero.GetComponent<UIPanel>() != null){

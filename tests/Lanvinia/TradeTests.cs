@@ -134,4 +134,17 @@ public class TradeTests {
 		Object.DestroyImmediate(shop);
 		MCP.mInst.currentLocation = before;
 	}
+
+	[Fact]
+	public void FourteenFoundPiecesFillTheLootWindowsOnlyPage() {
+		TestGame.Start();
+		GameObject under = new GameObject("Boxes");
+		LootController loot = Loot(under.transform);
+		ItemSet found = new ItemSet();
+		found.AddItem(new Item(1), 14);
+		LootController.show(found);
+		Assert.Equal(14, loot.pages[0].GetComponentsInChildren<ItemLootView>().Length);
+		WindowManager.ForceCloseAllWindows();
+		Object.DestroyImmediate(under);
+	}
 }
