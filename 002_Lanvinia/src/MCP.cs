@@ -1344,7 +1344,7 @@ public class MCP : MonoBehaviour {
                         stream.Close();
                     
                         usePartyLocationState = loadScene;
-                    } catch (FormatException fe) {
+                    } catch (Exception fe) {
                         Debug.LogException(fe);
                         Messagebox.showWarn("PANIC: Error loading Saved File:\n"+fe.Message);
                         yield break;
@@ -1405,9 +1405,9 @@ public class MCP : MonoBehaviour {
         //get current dungeon route
         GameObject go = GameObject.FindGameObjectWithTag("TownDungeon");
 
-        // On any exception the whole dungeon init is restarted as a fresh coroutine. A failure
-        // that keeps repeating therefore retries every frame without end, and finalizeLoading is
-        // started once per attempt.
+        // On any exception the whole dungeon init is restarted as a fresh coroutine, which places
+        // the party at the entrance. A failure that keeps repeating therefore retries every frame
+        // without end; finalizeLoading is started only by the attempt that succeeds.
         try {
             currentLocation = go.GetComponent<DungeonView>();
             locationLabel.text = currentLocation.displayname;
@@ -1471,7 +1471,9 @@ public class MCP : MonoBehaviour {
             }
         } catch(Exception e) {
             Debug.LogError("not init dungeon: " + e.Message + "/" + e.ToString());
+            usePartyLocationState = false;
             StartCoroutine(initDungeon(spectarget));
+            yield break;
         }
         usePartyLocationState = false;
         StartCoroutine(finalizeLoading());
@@ -1669,11 +1671,13 @@ public class MCP : MonoBehaviour {
             //set current weatherarea
             cp.area = currentTown.hasHarbor() ? WeatherForecast.Area.overWater : WeatherForecast.Area.continental;
             // Marks the party as already repositioned, so later loads trust the stored location.
-            cp.savedVersion = 131;//because if we are here, we loaded a savedversion which didn't reload ourTown
+            if(cp.savedVersion < 131) cp.savedVersion = 131;//because if we are here, we loaded a savedversion which didn't reload ourTown
             //and needs to reposition the group according to the trigger in an entrance sign
         } catch(Exception e) {
             Debug.LogError("Error initializing Town:\n"+e.ToString());
+            usePartyLocationState = false;
             StartCoroutine(initTown(spectarget));
+            yield break;
         }
         usePartyLocationState = false;
         StartCoroutine(finalizeLoading());
@@ -2541,6 +2545,9 @@ public class MCP : MonoBehaviour {
                 hideLoadingScreen();
                 Messagebox.showWarn("Error Loading StosfScene " + which);
                 lockMovementScene = false;
+                if(which == lastLoadingSubscene) {
+                    lastLoadingSubscene = string.Empty;
+                }
                 resetController();
                 GameObject.Destroy(go);
                 yield break;
@@ -2566,6 +2573,9 @@ public class MCP : MonoBehaviour {
             }
             Messagebox.showWarn("Error Loading InsideScene " + which);
             Debug.Log("Error Loading InsideScene " + which);
+            if(which == lastLoadingSubscene) {
+                lastLoadingSubscene = string.Empty;
+            }
             lockMovementScene = false;
             resetController();
         }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Xml.Serialization;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
@@ -49,5 +50,28 @@ public class SaveLoadTests {
 		MCP.mInst.loadGameName = name;
 		WindowManager.ForceCloseAllWindows();
 		Object.Destroy(w.gameObject);
+	}
+
+	[Fact]
+	public void AGameSavedOnAFloorTheDungeonLacksLoadsAtTheDungeonsEntrance() {
+		TestGame.Start();
+		bool known = MCP.cp.dungeonstate.ContainsKey("dngship");
+		// The running party as a save holds it, standing in dngship on a floor that the dungeon does not have.
+		XmlSerializer x = new XmlSerializer(typeof(Party));
+		StringWriter saved = new StringWriter();
+		MCP.cp.doSave();
+		x.Serialize(saved, MCP.cp);
+		Party p = (Party)x.Deserialize(new StringReader(saved.ToString()));
+		p.ap.loc.dungeon = "dngship";
+		p.ap.loc.dlevel = 5;
+		MCP.LoadGameStatic(p);
+		for (int i = 0; i < 300 && MCP.mInst.loadingScreen.gameObject.activeSelf; i++) Engine.Frame();
+		Assert.False(MCP.mInst.loadingScreen.gameObject.activeSelf);
+		Assert.Same(p, MCP.cp);
+		Assert.Equal(0, MCP.cp.ap.loc.dlevel);
+
+		Dialog._i.closeDialog(0);
+		PartyBarTests.Load("thorwal");
+		if (!known) MCP.cp.dungeonstate.Remove("dngship");
 	}
 }
