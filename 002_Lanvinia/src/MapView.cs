@@ -56,6 +56,7 @@ public class MapView : LocationView {
     private Vector3 targetwp;
     private Vector3 target;
     private Vector3 updateManipulation = Vector3.zero;
+    private bool axisManipulation;
     private bool tgtWaypoint;
     private float timetoreach;
     private float startedat;
@@ -461,9 +462,13 @@ public class MapView : LocationView {
     public void Update() {
         // Update manipulation basically allows the input axes to move the camera in this scene
         if (Input.GetAxis("Horizontal") != 0 || Input.GetAxis("Vertical") != 0) {
-            // Last non-zero axis input is kept; zero input does not clear it, only
-            // SetUpdateManipulation can.
+            // Axis input drives the manipulation while held; releasing the axes clears it, while a
+            // value set by SetUpdateManipulation is kept.
             updateManipulation = new Vector3(Input.GetAxis("Horizontal"), 0, Input.GetAxis("Vertical"));
+            axisManipulation = true;
+        } else if (axisManipulation) {
+            updateManipulation = Vector3.zero;
+            axisManipulation = false;
         }
 
         // Free camera control is available unless a directfly town approach is running.
