@@ -123,8 +123,10 @@ public class Messagebox : WindowControl {
         hideWindow();
 
         if (phonehome != null) {
+            Messagebox.Callback cb = phonehome;
+            phonehome = null;
             try {
-                phonehome();
+                cb();
             } catch (System.Exception ex) {
                 MCP.LogError("Error calling Messagebox Callback: "+ex.Message);
             }

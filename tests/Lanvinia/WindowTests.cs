@@ -34,6 +34,19 @@ public class WindowTests {
 		Assert.False(a.isVisible || b.isVisible);
 		Assert.False(MCP.lockMovement);
 	}
+
+	[Fact]
+	public void AMessagesCallbackRunsOnceWhenAMessageQueuedWhileItIsOpenFollows() {
+		TestGame.Start();
+		int calls = 0;
+		Messagebox.show("first", delegate { calls++; });
+		Messagebox.enqueueMessage("second");
+		GameHost.box.closeMessageBox();
+		Assert.Equal("second", GameHost.box.text.text);
+		GameHost.box.closeMessageBox();
+		Assert.False(GameHost.box.isVisible);
+		Assert.Equal(1, calls);
+	}
 }
 
 public class PopupListTests {
