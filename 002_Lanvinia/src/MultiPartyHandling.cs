@@ -16,8 +16,8 @@ public class MultiPartyHandling : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Rebuilds the partiesInRange list: every part except index 0 within 3 units of the active
-	/// part counts as in range. Index 0 is skipped even when it is not the active part.
+	/// Rebuilds the partiesInRange list: every part except the active part within 3 units of the
+	/// active part counts as in range.
 	/// </summary>
 	public void RecheckPartyDistances() {
 		mc.currentLocation.clearPIR();
@@ -25,7 +25,8 @@ public class MultiPartyHandling : MonoBehaviour {
 		if(party.partypart.Count>1) {
 			float maxDist = 3f;
 			Vector3 del; Vector3 cadel = party.ap.loc.coords;
-			for(int i=1;i<party.partypart.Count;i++) {
+			for(int i=0;i<party.partypart.Count;i++) {
+				if(i == party.activeParty) continue;
 				del = party.partypart[i].loc.coords - cadel;
 				if(del.magnitude <= maxDist) {
 					mc.currentLocation.partiesInRange.Add(party.partypart[i].guid);
