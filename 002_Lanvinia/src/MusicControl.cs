@@ -151,9 +151,8 @@ public class MusicControl : MonoBehaviour {
 	
     void Update() {
         if (playing) {
-			// Dividing by timeScale keeps the countdown in real time while the game is slowed;
-			// with timeScale 0 the result is infinite or NaN.
-			playNextSong -= Time.deltaTime / Time.timeScale;
+			// Unscaled time keeps the countdown in real time while the game is slowed or paused.
+			playNextSong -= Time.unscaledDeltaTime;
             if (playNextSong <= 0 || forceNextSong) {
 				forceNextSong = false;
 				last = current;

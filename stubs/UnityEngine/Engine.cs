@@ -27,6 +27,7 @@ namespace UnityEngine {
 		public static void Frame(float deltaTime = 1f / 60f) {
 			Time.frameCount++;
 			Time.realtimeSinceStartup += deltaTime;
+			Time.unscaledDeltaTime = deltaTime;
 			Time.deltaTime = deltaTime * Time.timeScale;
 			Time.time += Time.deltaTime;
 			MonoBehaviour[] live = behaviours.ToArray();
