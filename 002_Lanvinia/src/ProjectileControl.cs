@@ -43,7 +43,7 @@ public class ProjectileControl : EffectControl {
 		// dir is now a velocity in units per second, scaled by the visual time factor.
 		dir *= this.speed * timeFactor;
 		
-		float dur = lastdist / this.speed + impactDuration + 0.2f;
+		float dur = Mathf.Sqrt(lastdist) / (this.speed * timeFactor) + impactDuration + 0.2f;
 		Debug.Log("Destroying ProjectileEffect "+ this.name +" in "+ dur +"s");
 		// Backstop destroy in case Update never reaches the finishing state.
 		Destroy(gameObject, dur);
