@@ -39,6 +39,10 @@ public class IllusionWall : Door {
 				// First material slot gets TransparentMaterial, every further slot
 				// TransparentMaterial2.
 				MeshRenderer meshrend = it.GetComponent<MeshRenderer>(); // the parts should have the same transparent material for this to work.
+				if(meshrend == null) {
+					it.SetActive(false);
+					continue;
+				}
 				if(meshrend.materials.Length>1){
 					Material[] materials = new Material[meshrend.materials.Length];
 					

@@ -50,7 +50,10 @@ public class RemovableWall : Door {
 				}
 			}
 			// Hides all tiles when the last started tween finishes.
-			tween.onFinished = HideWallObjects;
+			if (tween != null)
+				tween.onFinished = HideWallObjects;
+			else
+				ChangeWallObjects(false);
 			} else {
 				ChangeWallObjects(false);
 			}
