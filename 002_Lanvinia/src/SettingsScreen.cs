@@ -251,7 +251,7 @@ public class SettingsScreen : MonoBehaviour {
             MCP.cp.damagedisplay = gameplay.ddWeaponDamageDisp.selectionIndex;
             if (MCP.mInst.battle.bav != null) MCP.mInst.battle.bav.updateQuality();
 
-            CraftyInputController.cic.adsiniMouselook = input.cbAdsini.isChecked;
+            if (input.cbAdsini != null) CraftyInputController.cic.adsiniMouselook = input.cbAdsini.isChecked;
             CraftyInputController.cic.runMotionBlur = graphic.cbrunblur.isChecked;
             MCP.mInst.battle.updateOptions(true);
             CraftyMouseLook.updateMultipliers();
