@@ -91,6 +91,11 @@ public class TimeController : MonoBehaviour
 	private DSATime timeLastUpdateFixed = new DSATime();
 
 	private int updateDevlabelInterval = 10;
+
+	/// <summary>
+	/// unrounded eased temperature, so small per-frame steps add up
+	/// </summary>
+	private float temperatureEased;
 	
 	/// <summary>
 	/// Raised when hour changed. 
@@ -120,9 +125,16 @@ public class TimeController : MonoBehaviour
 		wasPaused = timePaused;
 		timePaused = false;
 		// Days to whole seconds, rounded down; e.g. 0.25 becomes 21600. An amount under 1/86400
-		// day gives 0 and time stays unpaused without advancing.
+		// day gives 0; then the pause state is restored and the callback runs at once.
 		advanceTimeBySeconds = Mathf.FloorToInt(amount * 86400f);
 		cbAdvanceDone = cb;
+		if (advanceTimeBySeconds <= 0) {
+			timePaused = wasPaused;
+			cbAdvanceDone = null;
+			if (cb != null) {
+				cb();
+			}
+		}
 	}
 
 	/// <summary>
@@ -414,7 +426,11 @@ public class TimeController : MonoBehaviour
 				tv.usws.updateWS(200);
 				tv.usws.temperature = Mathf.RoundToInt(wf.getTempF(ctime.timeFraction));
 			} else {
-				tv.usws.temperature = Mathf.RoundToInt(Mathf.Lerp(tv.usws.temperature, wf.getTempF(ctime.timeFraction), Time.deltaTime));
+				if (Mathf.RoundToInt(temperatureEased) != tv.usws.temperature) {
+					temperatureEased = tv.usws.temperature;
+				}
+				temperatureEased = Mathf.Lerp(temperatureEased, wf.getTempF(ctime.timeFraction), Time.deltaTime);
+				tv.usws.temperature = Mathf.RoundToInt(temperatureEased);
 			}
 
 		}

@@ -63,6 +63,12 @@ public class GameDataSettingsTests {
 		for (int i = 0; i < 6; i++) Engine.Frame(1f);
 		Assert.True(done);
 		Assert.True(MCP.currentTimeL >= start + 3600);
+
+		// An advance of less than a second ends at once.
+		done = false;
+		TimeController.advanceTime(0f, () => done = true);
+		Engine.Frame(1f);
+		Assert.True(done);
 	}
 
 	[Fact]
