@@ -332,11 +332,11 @@ public class TownView : LocationView {
 			Debug.Log ("Result of call to Dialogue "+which+": " + act);
 			// handle action
 			if(act.Length > 3 && act.Substring(0,3) == "lh_") {
-				this.loadHouse(act.Substring(3), obj.gameObject);
+				this.loadHouse(act.Substring(3), obj != null ? obj.gameObject : null);
 			} else if (act.Length > 4 && act.Substring(0,4) == "sbt_") {
 				try {
 					TriggerType tt = (TriggerType)System.Enum.Parse(typeof(TriggerType), act.Substring(4));
-					this.startByTrigger(tt, obj.gameObject);
+					this.startByTrigger(tt, obj != null ? obj.gameObject : null);
 				} catch {
 					// nothing to do..
 				}
