@@ -194,6 +194,7 @@ public class Trader : InsideSceneController, ITrader
         if (IsInOffendedMood && bs.BanTimeEnd > float.Epsilon && MCP.cp.currentTime > bs.BanTimeEnd)
         {
             tt.TraderMood = ts.banMoodThreshold / 2;
+            bs.val1 = tt.TraderMood;
             Debug.Log("Resetting tradermood after offended mood time has run out. TraderMood = " + tt.TraderMood);
         }
 
@@ -736,22 +737,24 @@ public class Trader : InsideSceneController, ITrader
         try
         {
             // handle debts
+            var newCredit = bs.val2;
             if (bs.val2 > 0 && amount < 0)
             {
                 if (-amount > bs.val2)
                 {
                     amount += bs.val2;
-                    bs.val2 = 0;
+                    newCredit = 0;
                 }
                 else
                 {
-                    bs.val2 += amount;
+                    newCredit += amount;
                     amount = 0;
                 }
             }
 
             if (amount != 0) //don't trigger moneysound if nothing has been changed
                 MCP.cp.ap.changeWealth(amount);
+            bs.val2 = newCredit;
             return true;
         }
         catch (PRIVIVAN.Model.RPGException e)

@@ -103,6 +103,15 @@ public class TradeTests {
 		Assert.Equal(0, party.totalWealth);
 		Assert.Equal(had, party.getItemCount(id));
 
+		// Store credit short of the price stays when the rest can't be paid.
+		BuildingState state = house.GetBuildingState();
+		int credit = state.val2;
+		state.val2 = piece.price - 1;
+		trader.tradeWindow.SendMessage("startBarter");
+		amount.OnSubmit("0");
+		Assert.Equal(piece.price - 1, state.val2);
+		state.val2 = credit;
+
 		// With money, a haggle whose roll fails is offered again (the box's OK asks anew) until the third in a row ends the trade, and the
 		// next haggle from the window counts anew. Two ones still win a roll: that cart is paid, and the next haggle starts from the window.
 		party.character[0].attribs["Geld"].val = 1000;
