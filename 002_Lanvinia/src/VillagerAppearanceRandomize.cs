@@ -297,8 +297,8 @@ public class VillagerAppearanceRandomize : MonoBehaviour {
             hairNormal[whichhair].material = materialHair[whichhaircolor];
         }
 
-        EnableSet(clothset01, false);
-        EnableSet(clothset02, false);
+        EnableSet(clothset01, true);
+        EnableSet(clothset02, true);
         SetMaterial(clothset01, materialCloth01[whichcloth1]);
         SetMaterial(clothset02, materialCloth02[whichcloth2]);
 
