@@ -177,9 +177,12 @@ public class WeaponSkillView : MonoBehaviour {
 				|| !showParry
 			)
 			{
-				// Buttons are only switched on here; ones not offered keep their previous state
-				// until the mode turns off.
+				// Buttons are switched on when offered and switched off when no longer offered.
 				atLevelup.SetActive(true);
+			}
+			else
+			{
+				atLevelup.SetActive(false);
 			}
 
 			// Für: kein Fernkampf
@@ -192,6 +195,10 @@ public class WeaponSkillView : MonoBehaviour {
 			)
 			{
 				paLevelup.SetActive(true);
+			}
+			else
+			{
+				paLevelup.SetActive(false);
 			}
 		}
 		else
