@@ -102,6 +102,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APatchThatTheToolRefusesStopsTheUpdate()
+		{
+			string game = NewDir(), patch = NewDir();
+			Write(game + "data/a.dat", "old");
+			Write(patch + "data/a.dat_0.m2hsplit", "no patch");
+			Write(patch + "PATCHDATA.MINEVEL", "Edata\\a.dat_0.m2hsplit\r\n");
+			PatchAll pa = new PatchAll();
+			pa.PlacePatcher(patch, (byte[])new ResourceManager("EvtaTra.Properties.Resources", typeof(PatchAll).Assembly).GetObject("bspatch"));
+			// Closes the error box.
+			Timer close = new Timer { Interval = 100 };
+			close.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Close(); };
+			close.Start();
+			try
+			{
+				pa.ProcessUpdateData(patch, game);
+			}
+			finally
+			{
+				close.Dispose();
+			}
+			Assert.Equal("Konnte patch nicht anwenden", pa.errorText);
+		}
+
+		[Fact]
 		public void CheckMD5FindsChangedAndMissingFiles()
 		{
 			string game = NewDir(), list = NewDir() + "patchmd5.txt";

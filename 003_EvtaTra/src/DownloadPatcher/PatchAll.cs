@@ -192,25 +192,25 @@ namespace DownloadPatcher
 							realfilename = realfilename.Replace("\\","/");
 	
 							
+							string sp = sanitizePath(new DirectoryInfo(source_path).Parent.FullName);
+							string tp = sanitizePath(new DirectoryInfo(target_path).Parent.FullName);
+							
+							if(!IsInsideOutputFolder(patchfolder, source_path))
+							{
+								SetError("Kann Datei nicht außerhalb des Quellverzeichnisses bearbeiten! " + sp + " und " + patchfolder);
+								break;
+							}
+							if(!IsInsideOutputFolder(targetfolder, target_path))
+							{
+								SetError("Kann Datei nicht außerhalb des Zielverzeichnisses bearbeiten!" + tp + " und " + targetfolder );
+								break;
+							}
+							
 													//splitting files only once, not for every new file...
 							if(line.Substring(0,1) != "N" && line.Substring(0,1) != "C" && !splittedFiles.Contains(realfilename))
 							{
 								splittedFiles.Add(realfilename);
 								UtilsPatcher.SplitFile(targetfolder+realfilename);
-							}
-							
-							string sp = sanitizePath(new DirectoryInfo(source_path).Parent.FullName);
-							string tp = sanitizePath(new DirectoryInfo(target_path).Parent.FullName);
-							
-							if(!sp.Contains(patchfolder))
-							{
-								SetError("Kann Datei nicht außerhalb des Quellverzeichnisses bearbeiten! " + sp + " und " + patchfolder);
-								break;
-							}
-							if(!tp.Contains(targetfolder.Replace('\\','/')))
-							{
-								SetError("Kann Datei nicht außerhalb des Zielverzeichnisses bearbeiten!" + tp + " und " + targetfolder );
-								break;
 							}
 							if(line.Substring(0,1) == "C")
 							{
@@ -591,6 +591,11 @@ namespace DownloadPatcher
 				asr.UseShellExecute = false; 
 				System.Diagnostics.Process p = System.Diagnostics.Process.Start(asr);
 				p.WaitForExit();
+				if(p.ExitCode != 0)
+				{
+					AddProtocolLine("Patch tool exited with code " + p.ExitCode + ": " + bsper + " " + theargs);
+					return false;
+				}
 			}
 			catch(Exception ex)
 			{
