@@ -37,7 +37,7 @@ namespace PRIVIVAN
         /// </summary>
         public DataItem(SerializationInfo info, StreamingContext ctxt)
         {
-            Key = (String)info.GetString("Key");
+            Key = info.GetString("Key");
             Value = (Type)info.GetValue("Value", typeof(Type));
         }
 

@@ -612,7 +612,7 @@ public class BattleController : MonoBehaviour, IBattleController {
 		}
 		
 		Path<Tile> path;
-        path = bs.calculatePath (bs.curChar.position, tile.LocationStraight) as Path<Tile>;
+        path = bs.calculatePath (bs.curChar.position, tile.LocationStraight);
 		if (path == null) {
 			return false;
 		}
@@ -648,7 +648,7 @@ public class BattleController : MonoBehaviour, IBattleController {
 	}
 
     public bool execMoveCharacterTo(Tile tile, bool doescape = false) {
-        Path<Tile> path = bs.calculatePath(bs.curChar.position, tile.LocationStraight) as Path<Tile>;
+        Path<Tile> path = bs.calculatePath(bs.curChar.position, tile.LocationStraight);
 		if (path != null) {
 			// Shorten the path until the remaining BP suffice
 			while(path.TotalCost > bs.curChar.currBP) {
@@ -1180,7 +1180,7 @@ public class BattleController : MonoBehaviour, IBattleController {
 		if (isIn) {
 			Tile curTile = bs.board[bs.curChar.position];
             Path<Tile> path;
-		    path = bs.calculatePath (curTile.LocationStraight, tile.LocationStraight) as Path<Tile>;
+		    path = bs.calculatePath (curTile.LocationStraight, tile.LocationStraight);
             if (path != null) {
 				showBPCost(path.TotalCost);
                 peekchar = false;
@@ -1471,7 +1471,7 @@ public class BattleController : MonoBehaviour, IBattleController {
                 // draw LOS from the current character to the defender
                 Point defenderpos = who.position;
                 Path<Tile> losResult;
-                losResult = bs.calculateLOS(bs.curChar.position, defenderpos) as Path<Tile>;
+                losResult = bs.calculateLOS(bs.curChar.position, defenderpos);
                 // Line of sight counts as clear only if the traced path ends exactly on the
                 // defender's tile.
                 if (losResult.LastStep.LocationStraight.X == defenderpos.X && losResult.LastStep.LocationStraight.Y == defenderpos.Y) {
@@ -1894,7 +1894,7 @@ public class BattleController : MonoBehaviour, IBattleController {
             bav.undrawPath();
             Point defenderpos = defender.position;
             Path<Tile> losResult;
-		    losResult = bs.calculateLOS (attacker.position, defenderpos) as Path<Tile>;
+		    losResult = bs.calculateLOS (attacker.position, defenderpos);
             if ((losResult.LastStep.LocationStraight.X != defenderpos.X) || 
                 (losResult.LastStep.LocationStraight.Y != defenderpos.Y)) {
 				return false;

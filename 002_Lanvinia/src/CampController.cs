@@ -995,7 +995,7 @@ public class CampController : InsideSceneController {
 			if (e.Message=="blockeffect")
 				Messagebox.show(LanveLio.Loca("ritual_cannotrepeat",selectedChar.shortname));
 			else if (e.Message=="ritualitemmissing")
-				Messagebox.show(LanveLio.Loca("ritual_itemmissing",selectedChar.shortname,LanveLio.Loca("item_"+((object[])e.data)[0].ToString()+"_sin")));
+				Messagebox.show(LanveLio.Loca("ritual_itemmissing",selectedChar.shortname,LanveLio.Loca("item_"+e.data[0].ToString()+"_sin")));
 			else if (e.Message=="notenoughae")
 				Messagebox.show(LanveLio.Loca("ritual_notenoughae",l.cost,selectedChar.shortname,selectedChar.attr(Character.cAE)));
 			else {

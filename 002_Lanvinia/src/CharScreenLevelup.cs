@@ -137,8 +137,8 @@ public class CharScreenLevelup : MonoBehaviour
 
 			if (leaeInteractionNeeded) {
 				CraftyDistributeBox.ShowDistribute (LanveLio.Loca ("chartext_levelup_distribute_leae", new object[] { levelupinfo.ledelta }),
-					new CraftyDistributeBox.Info ("chartext_le", (int)pc.attribs ["LE"].val),
-					new CraftyDistributeBox.Info ("chartext_ae", (int)pc.attribs ["AE"].val),
+					new CraftyDistributeBox.Info ("chartext_le", pc.attribs ["LE"].val),
+					new CraftyDistributeBox.Info ("chartext_ae", pc.attribs ["AE"].val),
 					levelupinfo.ledelta, delegate(int val) {
 						pc.setAEDelta (val);
 						CheckStep1Done ();

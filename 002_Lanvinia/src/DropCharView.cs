@@ -87,7 +87,7 @@ public class DropCharView : MonoBehaviour
         else
         {
             // Passing null as the title hides the tooltip.
-            UICraftyTooltip.ShowText((string)null, string.Empty);
+            UICraftyTooltip.ShowText(null, string.Empty);
         }
     }
 }

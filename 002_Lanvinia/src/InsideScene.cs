@@ -189,11 +189,11 @@ public class InsideScene : MonoBehaviour
             return;
         }
 
-        SetCamEnabled<AntialiasingAsPostEffect>((graphic_effects &  (int)SettingsScreen.GraphicSettings2.fsaa) > 0);
-        SetCamEnabled<SSAOEffect>((graphic_effects &  (int)SettingsScreen.GraphicSettings2.ssao) > 0);
-        SetCamEnabled<DepthOfFieldScatter>((graphic_effects &  (int)SettingsScreen.GraphicSettings2.dof) > 0);
-        SetCamEnabled<Vignetting>((graphic_effects &  (int)SettingsScreen.GraphicSettings2.vig) > 0);
-        SetCamEnabled<Bloom>((graphic_effects &  (int)SettingsScreen.GraphicSettings2.bloom) > 0);
+        SetCamEnabled<AntialiasingAsPostEffect>((graphic_effects &  SettingsScreen.GraphicSettings2.fsaa) > 0);
+        SetCamEnabled<SSAOEffect>((graphic_effects &  SettingsScreen.GraphicSettings2.ssao) > 0);
+        SetCamEnabled<DepthOfFieldScatter>((graphic_effects &  SettingsScreen.GraphicSettings2.dof) > 0);
+        SetCamEnabled<Vignetting>((graphic_effects &  SettingsScreen.GraphicSettings2.vig) > 0);
+        SetCamEnabled<Bloom>((graphic_effects &  SettingsScreen.GraphicSettings2.bloom) > 0);
     }
 
     void OnGUI()

@@ -434,7 +434,7 @@ public class ItemInfo : MonoBehaviour
 	private void HandleOperateItemException(RPGException excomm, ref string script, ref string response, int which = 0) {
 		List<RPGException> exclist = new List<RPGException>();
 		if (excomm.Message == "multiplestuff") {
-			foreach (var exo in (object[])excomm.data) {
+			foreach (var exo in excomm.data) {
 				exclist.Add(exo as RPGException);
 			}
 		} else {
@@ -442,11 +442,11 @@ public class ItemInfo : MonoBehaviour
 		}
 		foreach (var ex in exclist) {
 			if (ex.Message == "nomoreuses") {
-				var IEff = (ItemEffect)(((object[])ex.data)[0]);
+				var IEff = (ItemEffect)ex.data[0];
 				string usestype = IEff.ofitem.baseitem.hasStringData("usestype");
 				response += LanveLio.Loca("itemuses_nomoreuses_"+usestype);
 			} else if (ex.Message == "executescript") {
-				script += (string)((object[])ex.data)[0];
+				script += (string)ex.data[0];
 			} else {
 				response += ex.Message;
 			}

@@ -90,7 +90,7 @@ public class MapTownView : MonoBehaviour {
 				UICraftyTooltip.ShowText(townname,LanveLio.Loca("maptext_"+intname), new Vector3(0f,0f,0f));
 		}
 		else
-			UICraftyTooltip.ShowText((string)null, string.Empty);
+			UICraftyTooltip.ShowText(null, string.Empty);
 	}
 
 

@@ -341,7 +341,7 @@ public class MapView : LocationView {
     void placeCharacter(Transform t) {
 
         // Clamped because percOnRoute may leave 0..1 at the route ends.
-        Vector3 pos = currentSpline.getPointOnPath(Mathf.Clamp01((float)journey.percOnRoute));
+        Vector3 pos = currentSpline.getPointOnPath(Mathf.Clamp01(journey.percOnRoute));
         float delta = 0.01f * journey.travelDir;
         Vector3 target;
         // Near an end the look-ahead point would fall off the spline, so the direction is

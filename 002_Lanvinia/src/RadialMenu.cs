@@ -128,7 +128,7 @@ public class RadialMenu : MonoBehaviour
 			Entry z = entries [v];
 
 			GameObject go = NGUITools.AddChild (iconParent.gameObject, prefabIcon);
-			RadialMenuIcon ri = (RadialMenuIcon)go.GetComponentInChildren<RadialMenuIcon> ();
+			RadialMenuIcon ri = go.GetComponentInChildren<RadialMenuIcon> ();
 			ri.icon = z.Icon;
 			// The id is the array index, which OnIconClicked uses to look up the entry in ic.
 			ri.id = v;

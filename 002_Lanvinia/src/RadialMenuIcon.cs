@@ -46,7 +46,7 @@ public class RadialMenuIcon : MonoBehaviour
 				UICraftyTooltip.ShowText(LanveLio.Loca(tt), String.Empty);
 			}
 			else {
-				UICraftyTooltip.ShowText((string) null, String.Empty);
+				UICraftyTooltip.ShowText(null, String.Empty);
 			}
 		}
 	}

@@ -183,7 +183,7 @@ public class SaveLoadControl : WindowControl
 			SaveGameEntry sge = go.GetComponent<SaveGameEntry>();
 
 			var currentGame = games[i];
-			string date = string.Format ("{0} - {1}", (object)currentGame.dt.ToString(LanveLio.cultureinfo.DateTimeFormat.ShortDatePattern), (object)currentGame.dt.ToString(LanveLio.cultureinfo.DateTimeFormat.ShortTimePattern));
+			string date = string.Format ("{0} - {1}", currentGame.dt.ToString(LanveLio.cultureinfo.DateTimeFormat.ShortDatePattern), currentGame.dt.ToString(LanveLio.cultureinfo.DateTimeFormat.ShortTimePattern));
 			// The list index i becomes the entry id that OnClick later uses to index games, so
 			// games must not be refilled or reordered between display and click.
 			sge.setEntry(currentGame.name, date, i);

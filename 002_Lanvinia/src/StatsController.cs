@@ -193,7 +193,7 @@ public class StatsController
     private void CommunicateProgress(string ach, int interval, int max, float floatVal) {
         // Flooring means a float total that jumps past a multiple, e.g. 9.5 to 11.2, skips the
         // popup for 10.
-        CommunicateProgress(ach, interval, max, (int)Mathf.FloorToInt(floatVal));
+        CommunicateProgress(ach, interval, max, Mathf.FloorToInt(floatVal));
     }
     
     public void IncrementProvisionsHunted(int amount)

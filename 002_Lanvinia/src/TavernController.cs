@@ -124,7 +124,7 @@ public class TavernController : InsideSceneController {
 	}
 
 	void continueLeave() {
-		(MCP.mInst.currentLocation as LocationView).scriptMessageDisplayClosed-=continueLeave;
+		MCP.mInst.currentLocation.scriptMessageDisplayClosed-=continueLeave;
 		base.Leave();
 	}
 
@@ -325,7 +325,7 @@ public class TavernController : InsideSceneController {
 				}
 			}
 			if(sr.isSuccess) {
-				((Character)pc).attribs["Geld"].val+=earned;
+				pc.attribs["Geld"].val+=earned;
 			}
 		});
 	}

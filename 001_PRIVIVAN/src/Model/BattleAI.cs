@@ -871,7 +871,7 @@ namespace PRIVIVAN.Model
             else
             {
                 who.chosenaction = ActionChoice.melee;
-                PlayerCharacter pc = who.pc as PlayerCharacter;
+                PlayerCharacter pc = who.pc;
                 if(pc!=null)
                 {                
                     if (UseMagic && pc.canDoMagic && pc.attr("cAE") > 5 && hasViableMagicalTarget(who, bc)) // He reads the Spell Target in the call

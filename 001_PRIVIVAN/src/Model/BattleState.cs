@@ -953,7 +953,7 @@ namespace PRIVIVAN.Model
 				return;
 			}
 			
-			NonPlayerCharacter pac = pa.npc as NonPlayerCharacter;
+			NonPlayerCharacter pac = pa.npc;
 			pa.grounded = true;
 			int awp = 1;
 			GlobalSettings.CharacterSettings cs =  GlobalSettings.charset;

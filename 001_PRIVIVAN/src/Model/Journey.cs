@@ -126,7 +126,7 @@ namespace PRIVIVAN.Model
                     float ptg = Mathf.FloorToInt(gt);
                     // Whole days go to seconds and the day fraction is rounded to seconds. For
                     // example, 2.5 becomes 2*86400 + 43200 = 216000.
-                    val = ((long)ptg) * 24 * 3600 + ((int)Mathf.RoundToInt ( (gt-ptg)*24*3600) );
+                    val = ((long)ptg) * 24 * 3600 + Mathf.RoundToInt ( (gt-ptg)*24*3600);
                 }
                 else
                 {
