@@ -463,7 +463,7 @@ public class BuildingData : MonoBehaviour
 	{
 	   // The 0.5 s cooldown stops a click and a trigger, or a double event, from opening the
 	   // building twice.
-	   if(Time.realtimeSinceStartup > (TimeLastEnterBuilding + 0.5f))//CD0.2-Fix for double opening shop
+	   if(Time.realtimeSinceStartup > (TimeLastEnterBuilding + enterBuildingRetriggerTime))//CD0.2-Fix for double opening shop
 	   {
          log.DebugJG("MCP.ctime = "+MCP.currentTime+" ("+MCP.cTime.time+"), BanTimeEnd = "+GetBuildingState().BanTimeEnd); 			
 	     if (IsBanInPlace)
@@ -583,7 +583,7 @@ public class BuildingData : MonoBehaviour
 		{
 			float alphaTarget = isOpenFlag ? 1 : 0;
 			FadeMaterialsForOpen.ForEach(item => 
-				item.colorTo(2, new Color(item.color.r, item.color.g, item.color.b, alphaTarget)));
+				item.colorTo(fadeTimeWhenOpening, new Color(item.color.r, item.color.g, item.color.b, alphaTarget)));
 			gameobjectsOnlyWhenOpen.ForEach(item => item.SetActive(isOpenFlag));
 			gameobjectsOnlyWhenClosed.ForEach(item => item.SetActive(!isOpenFlag));
 		}

@@ -585,7 +585,7 @@ public class SaveLoadControl : WindowControl
 				if (version < 135) {
 					// Old saves stored days as a float; times 86400 gives seconds, e.g. 1.5 days
 					// becomes 129600.
-					igtime = (long)(XmlTools.tryGetChildFloat(root, "currentTime", 0, true) * 86400);
+					igtime = (long)(XmlTools.tryGetChildFloat(root, "currentTime", 0, true) * DSATime.oneDay);
 				} else {
 					igtime = XmlTools.tryGetChildLong(root, "ctime/timestamplong", 0, true);
 				}

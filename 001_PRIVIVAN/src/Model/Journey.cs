@@ -126,7 +126,7 @@ namespace PRIVIVAN.Model
                     float ptg = Mathf.FloorToInt(gt);
                     // Whole days go to seconds and the day fraction is rounded to seconds. For
                     // example, 2.5 becomes 2*86400 + 43200 = 216000.
-                    val = ((long)ptg) * 24 * 3600 + Mathf.RoundToInt ( (gt-ptg)*24*3600);
+                    val = ((long)ptg) * 24 * DSATime.oneHourLong + Mathf.RoundToInt ( (gt-ptg)*24*DSATime.oneHourLong);
                 }
                 else
                 {
@@ -498,7 +498,7 @@ namespace PRIVIVAN.Model
                 // movement
                 float oldpos = percOnRoute;
 
-                float distancepx = travelDir * ( (float) passedTime / 3600 * travelSpeed);
+                float distancepx = travelDir * ( (float) passedTime / DSATime.oneHourLong * travelSpeed);
                 // percOnRoute is a fraction while distance is in route units. For example, 2 hours
                 // at speed 3 on a route of 60 moves 0.1.
                 percOnRoute = percOnRoute + distancepx / route.distance;
