@@ -639,8 +639,7 @@ public class BuildingData : MonoBehaviour
 
     public BuildingState GetBuildingState()
 	{
-		BuildingState apnState = MCP.cp.getBuildingState(MCP.mInst.currentLocation.intname, BuildingId);
-		return apnState;
+		return MCP.cp.getBuildingState(MCP.mInst.currentLocation.intname, BuildingId);
 	}
 	
 }

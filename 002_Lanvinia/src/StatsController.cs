@@ -63,8 +63,7 @@ public class StatsController
     private const string statPrefsKeyVisitedDungeon = "stats_visited_dng_";
 
 	private bool PlayerPrefsGetBool(string key) {
-		bool returnval = (PlayerPrefs.GetInt(key, 0) == 1) ? true : false;
-		return returnval;
+		return PlayerPrefs.GetInt(key, 0) == 1;
 	}
 	
 	private void PlayerPrefsSetBool(string key, bool value) {

@@ -181,8 +181,7 @@ namespace PRIVIVAN.Model
         }
         public static string CharImagePath {
             get {
-                string cip = cdp+folderDelimiter+datadircase+folderDelimiter+"charimg"+folderDelimiter;
-                return cip;
+                return cdp+folderDelimiter+datadircase+folderDelimiter+"charimg"+folderDelimiter;
             }
         }
 
