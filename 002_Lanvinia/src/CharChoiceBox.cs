@@ -70,29 +70,29 @@ public class CharChoiceBox : WindowControl {
         }
         
         if ((out_ == string.Empty) && (foData != null)) {
-            var locu = LanveLio.instance;
+            var loca = LanveLio.instance;
             foreach (string curD in foData) {
                 // Shown as current/max, e.g. "LE" reads attr "cLE" and attr "LE".
                 if (curD == "LE" || curD == "AE") {
-                    out_+=string.Format("{0}: {1}/{2}\n", locu.GetAttrib(curD), pc.attr("c" + curD),pc.attr(curD));
+                    out_+=string.Format("{0}: {1}/{2}\n", loca.GetAttrib(curD), pc.attr("c" + curD),pc.attr(curD));
                 } else if (curD == "state") {
                     if (pc.durableEffect.Count > 0) {
                         var sl = new List<string>();
                         foreach (var de in pc.durableEffect) {
-                            if (de.known) { sl.Add(locu.Get(de.langid)); }
+                            if (de.known) { sl.Add(loca.Get(de.langid)); }
                         }
                         if (sl.Count > 0) {
                             out_ = out_ + KGFUtility.JoinToString(sl, ", ") + "\n";
                         }
                     }
                 } else if (pc.attribs.ContainsKey(curD)) {
-                    out_+=string.Format("{0}: {1}\n", locu.GetAttrib(curD), pc.attr(curD));
+                    out_+=string.Format("{0}: {1}\n", loca.GetAttrib(curD), pc.attr(curD));
                 } else if (pc.skills.ContainsKey(curD)) {
-                    out_+=string.Format("{0}: {1}\n", locu.Get("text_" + pc.skills[curD].type.langid), pc.skillval(curD));
+                    out_+=string.Format("{0}: {1}\n", loca.Get("text_" + pc.skills[curD].type.langid), pc.skillval(curD));
                 } else if (pc.weaponskills.ContainsKey(curD)) {
-                    out_+=string.Format("{0}: {1}/{2}\n", locu.Get("text_" +pc.weaponskills[curD].type.langid), pc.weaponskills[curD].atbonus, pc.weaponskills[curD].pabonus);
+                    out_+=string.Format("{0}: {1}/{2}\n", loca.Get("text_" +pc.weaponskills[curD].type.langid), pc.weaponskills[curD].atbonus, pc.weaponskills[curD].pabonus);
                 } else if (pc.magicskills.ContainsKey(curD)) {
-                    out_+=string.Format("{0}: {1}\n", locu.Get("text_" + pc.magicskills[curD].type.langid), pc.spellval(curD));
+                    out_+=string.Format("{0}: {1}\n", loca.Get("text_" + pc.magicskills[curD].type.langid), pc.spellval(curD));
                 } else {
                     out_+=curD+"\n";
                 }

@@ -175,14 +175,14 @@ public class MusicControl : MonoBehaviour {
     /// </summary>
     public void PlayAmbientInst(string which, bool immediate = false, bool force = false) {
         if(which != currentAmbient || force) { // avoid double
-            AudioClip[] wnoob;
+            AudioClip[] clips;
             if (musicChoice.ContainsKey(which)) {
-                wnoob = musicChoice[which];
-                if (wnoob == null || wnoob.Length == 0) {
+                clips = musicChoice[which];
+                if (clips == null || clips.Length == 0) {
                     if (!playing) {
                         UnityEngine.Debug.Log("Ambient " + which + " is empty and no music is playing, defaulting to Town");
                         which = "town";
-                        wnoob = musicTown;
+                        clips = musicTown;
                     } else {
                         UnityEngine.Debug.Log("Ambient " + which + " is empty, leaving music untouched");
                         return;
@@ -192,9 +192,9 @@ public class MusicControl : MonoBehaviour {
             } else {
                 UnityEngine.Debug.Log("Ambient " + which + " is unknown, defaulting to Town");
                 which = "town";
-                wnoob = musicTown;
+                clips = musicTown;
             }
-            ambient = wnoob;
+            ambient = clips;
             
             currentAmbient = which;
             // While music is playing, the switch is left to Update through a zero countdown, which

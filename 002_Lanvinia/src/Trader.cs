@@ -581,10 +581,10 @@ public class Trader : InsideSceneController, ITrader
     public void startBarter()
     {
         tt.barterCount++;
-        LanveLio loia = LanveLio.instance;
+        LanveLio loca = LanveLio.instance;
         string val = tradewindowBuy ? "_buy" : "_sell";
         int curPrice = this.storedCartPrice;
-        string mas = string.Format(loia.Get("text_askbarter" + val), loia.GetPrice(curPrice));
+        string mas = string.Format(loca.Get("text_askbarter" + val), loca.GetPrice(curPrice));
         // Buying is refused up front only when wealth plus store credit is below half the cart
         // price, since a successful haggle of at most 50 percent can lower the price no further.
         if (tradewindowBuy && MCP.cp.active().totalWealth + bs.val2 < curPrice * 0.5f)

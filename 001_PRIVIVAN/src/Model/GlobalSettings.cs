@@ -946,14 +946,14 @@ namespace PRIVIVAN.Model
                 if (ua.Count > 0) {
                   // The built-in actions stay first, and configured actions are appended without
                   // empty strings or duplicates.
-                  List<string> uaaa = new List<string>(ua.Count+useactions.Length);
-                  uaaa.AddRange(useactions);
+                  List<string> actions = new List<string>(ua.Count+useactions.Length);
+                  actions.AddRange(useactions);
                   for (int i=0; i<ua.Count; i++) {
                     string uas = ua[i].InnerText;
-                    if (!string.IsNullOrEmpty(uas) && !uaaa.Contains(uas))
-                      uaaa.Add(uas);
+                    if (!string.IsNullOrEmpty(uas) && !actions.Contains(uas))
+                      actions.Add(uas);
                   }
-                  useactions = uaaa.ToArray();
+                  useactions = actions.ToArray();
                 }
             }
 
