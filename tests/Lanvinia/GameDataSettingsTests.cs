@@ -5,7 +5,7 @@ using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
 
-// The jobs that read the shipped globalsettings.xml and classdefinition.xml, on that data alone.
+// What reads the shipped globalsettings.xml and classdefinition.xml, tested on that data alone.
 public class GameDataSettingsTests {
 	static PlayerCharacter Game() {
 		TestGame.Start();
