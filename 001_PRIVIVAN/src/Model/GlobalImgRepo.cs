@@ -187,12 +187,13 @@ namespace PRIVIVAN.Model
             {
                 // The "user_" prefix marks custom portraits, which getClassTextures offers to
                 // every class.
-                string onlyname = "user_" + Path.GetFileName(file);
+                string filename = Path.GetFileName(file);
+                string onlyname = "user_" + filename;
 
                 bool neither = false;
                 // A name without "_m" or "_w" goes to both genders. The test checks the whole
-                // file name after the prefix, so "_m" anywhere in it counts.
-                if (!onlyname.Substring(5).Contains("_m") && !onlyname.Substring(5).Contains("_w"))
+                // file name, without the prefix, so "_m" anywhere in it counts.
+                if (!filename.Contains("_m") && !filename.Contains("_w"))
                 {
                     //images without gender tag are available for both genders
                     neither = true;
@@ -201,7 +202,7 @@ namespace PRIVIVAN.Model
                 Dictionary<string, byte[]> dic;
                 if (!neither)
                 {
-                    var g = onlyname.Substring(5).Contains("_m") ? Gender.m : Gender.w;
+                    var g = filename.Contains("_m") ? Gender.m : Gender.w;
                     dic = g == Gender.m ? loaderm : loaderw;
                 }
                 else
