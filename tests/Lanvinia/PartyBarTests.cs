@@ -66,13 +66,7 @@ public class PartyBarTests {
 		pa.SendMessage("OnPress", false);
 		Assert.Equal(new[] { b, a }, MCP.cp.ap.character);
 		// Loot dropped on the first hero's card, b's now, goes into b's pack.
-		ItemSet found = new ItemSet();
-		found.AddItem(new Item(6), 1);
-		LootController.show(found);
-		ItemLootView icon = loot.pages[0].GetComponentInChildren<ItemLootView>();
-		icon.SendMessage("OnDrag", new Vector2(1f, 0f));
-		UICamera.lastHit.collider = loot.chars[0].gameObject.AddComponent<BoxCollider>();
-		icon.SendMessage("OnPress", false);
+		DropOnFirstCard(loot, 6, 1);
 		Console.SetError(stderr);
 		Assert.Equal(1, b.getItemCount(6));
 		Assert.Empty(LootController.remainder.entry);
@@ -115,6 +109,17 @@ public class PartyBarTests {
 		UnityEngine.Object.DestroyImmediate(spells.gameObject);
 	}
 
+	// Shows the found pieces in the loot window and drags them onto the first hero's card.
+	static void DropOnFirstCard(LootController loot, int item, int count) {
+		ItemSet found = new ItemSet();
+		found.AddItem(new Item(item), count);
+		LootController.show(found);
+		ItemLootView icon = loot.pages[0].GetComponentInChildren<ItemLootView>();
+		icon.SendMessage("OnDrag", new Vector2(1f, 0f));
+		UICamera.lastHit.collider = loot.chars[0].gameObject.AddComponent<BoxCollider>();
+		icon.SendMessage("OnPress", false);
+	}
+
 	[Fact]
 	public void PartOfAFoundStackTooHeavyForTheHeroStaysInTheLoot() {
 		TestGame.Start();
@@ -126,13 +131,7 @@ public class PartyBarTests {
 		int kk = a.attribs["KK"].val, had = a.getItemCount(45);
 		// Less is left to carry than one strength point gives, and less than 8 pieces weigh (160).
 		while (a.maxCarryWeight - a.invweight >= GlobalSettings.sys.maxCarryWeightMultiplier) a.attribs["KK"].val--;
-		ItemSet found = new ItemSet();
-		found.AddItem(new Item(45), 10);
-		LootController.show(found);
-		ItemLootView icon = loot.pages[0].GetComponentInChildren<ItemLootView>();
-		icon.SendMessage("OnDrag", new Vector2(1f, 0f));
-		UICamera.lastHit.collider = loot.chars[0].gameObject.AddComponent<BoxCollider>();
-		icon.SendMessage("OnPress", false);
+		DropOnFirstCard(loot, 45, 10);
 		amount.OnSubmit("8");
 		a.attribs["KK"].val = kk;
 		UICamera.lastHit = new RaycastHit();
