@@ -455,12 +455,17 @@ public class CharScreenLevelup : MonoBehaviour
 			}
 		}
 
-		// Leftover points are only reported. They stay in levelupinfo until finalizeLevelup.
+		// Leftover points are only reported, and the level-up goes on once the report is closed. They
+		// stay in levelupinfo until finalizeLevelup.
 		if(!levelUpSuccessful) {
 			if(skillType == BaseType.magie) {
-				Inform("chartext_levelup_auto_spellup_error", null);
+				Inform("chartext_levelup_auto_spellup_error", delegate(int resid) {
+					StartCoroutine (EndLevelup (0));
+				});
 			} else {
-				Inform("chartext_levelup_auto_skillup_error", null);
+				Inform("chartext_levelup_auto_skillup_error", delegate(int resid) {
+					StartCoroutine (pc.canDoMagic ? SwitchToSpells (0) : EndLevelup (0));
+				});
 			}
 		}
 	}
@@ -468,6 +473,12 @@ public class CharScreenLevelup : MonoBehaviour
 	private IEnumerator SwitchToSpells (float delay)
 	{
 		yield return new WaitForSeconds (delay);
+		// A step with nothing left to spend, such as after grand meditation took every spell-up,
+		// ends at once, as no enhance will call checkStep3Done.
+		if (levelupinfo.spellUps <= 0) {
+			checkStep3Done ();
+			yield break;
+		}
 		cs.enableTab ("chartab_5", true);
 		cs.activateTab (5, null);
 		cs.spells.setTriesLeft (levelupinfo.spellUps);
@@ -517,8 +528,7 @@ public class CharScreenLevelup : MonoBehaviour
 	}
 
 	/// <summary>
-	/// An RPGException shows a warning and returns without calling CheckStep1Done, which stops the
-	/// level-up chain.
+	/// An RPGException shows a warning, and CheckStep1Done goes on once it is closed.
 	/// </summary>
 	private void ExecuteAttributeImprove (string attr, bool pos)
 	{
@@ -530,7 +540,7 @@ public class CharScreenLevelup : MonoBehaviour
 				success = pc.tryDecreaseAttribute (attr);
 			}
 		} catch (RPGException e) {
-			Messagebox.showWarn (e.Message, false);
+			Messagebox.showWarn (e.Message, CheckStep1Done, false);
 			return;
 		}
 		string msgid = "chartext_levelup_attrsuccess";
@@ -584,7 +594,8 @@ public class CharScreenLevelup : MonoBehaviour
 					bool userInteractNeeded = true;
 					if (AutoLevelUpEnabled) {
 						Dictionary<string, int> attrDictionary = new Dictionary<string, int> ();
-						foreach (string attrName in GlobalSettings.charset.levelup.positiveAttributes) {
+						// Only the attributes below maxAttr take part, so the pick can always be raised.
+						foreach (string attrName in posAvail) {
 							attrDictionary.Add (attrName, pc.attribs [attrName].val);
 						}
 						// improve positive attribs

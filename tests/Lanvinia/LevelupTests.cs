@@ -197,6 +197,55 @@ public class LevelupTests {
 		Object.Destroy(cs.transform.parent.gameObject);
 	}
 
+	// Each step of an automatic level-up ends, even with nothing left to spend or points that no list entry can take.
+	[Fact]
+	public void TheAutomaticLevelupEndsWithoutSpellUpsWithPointsNoSkillTakesAndWithItsFirstAttributeAtTheMaximum() {
+		TestGame.Start();
+		CharacterScreen cs = Screen();
+		CharScreenLevelup lu = cs.GetComponent<CharScreenLevelup>();
+		System.Action<PlayerCharacter> auto = pc => {
+			MCP.ShowCharacter(pc);
+			cs.startLevelup();
+			Answer(0);
+			Engine.Frame(2f);
+		};
+
+		// Grand meditation takes the mage's only spell-up.
+		PlayerCharacter mage = Hero();
+		mage.klasse = new CharacterClass(CharacterClass.repo["magier"]);
+		System.Xml.XmlDocument gm = new System.Xml.XmlDocument();
+		gm.LoadXml("<grandmeditation><cost>1</cost><gain>1W6</gain></grandmeditation>");
+		mage.klasse.grandmedi = new CharacterClass.GrandMeditation(gm.DocumentElement);
+		auto(mage);
+		Engine.Frame(2f);
+		Engine.Frame(2f);
+		Assert.False(cs.inLevelupMode);
+
+		// Every skill on the list is at the maximum: the points left are told, then the level-up ends.
+		PlayerCharacter full = Hero();
+		foreach (string id in full.klasse.AutoLevelUpSkills)
+			(full.skills.ContainsKey(id) ? (Skill)full.skills[id] : full.weaponskills[id]).val = GlobalSettings.charset.maxSkill;
+		auto(full);
+		Answer(-1); // the life gained
+		Answer(-1);
+		Engine.Frame();
+		Assert.False(cs.inLevelupMode);
+
+		// KK comes first on the list and has the lowest score, but it is at the maximum, so KL is raised.
+		PlayerCharacter strong = Hero();
+		foreach (string a in GlobalSettings.charset.levelup.positiveAttributes)
+			strong.attribs[a].val = GlobalSettings.charset.maxAttr - (a == "KL" ? 1 : 0);
+		auto(strong);
+		Answer(-1);
+		Engine.Frame(2f);
+		Assert.Equal(0, lu.levelupinfo.posUps);
+		Assert.False(cs.inLevelupMode);
+
+		WindowManager.CloseTopmostWindow();
+		Engine.Frame();
+		Object.Destroy(cs.transform.parent.gameObject);
+	}
+
 	[Fact]
 	public void AStackTakenFromAChestThatIsTooHeavyForTheHeroStaysInTheChest() {
 		TestGame.Start();
