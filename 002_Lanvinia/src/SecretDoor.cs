@@ -30,6 +30,7 @@ public class SecretDoor : Door {
 		
 		switch (which) {
 			case LockableState.open :
+				anim[toopen.name].speed = 1.0f;
 				anim.Play(toopen.name);
 				break;
 			// Every non-open state shows the closed pose.

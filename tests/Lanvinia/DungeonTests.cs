@@ -103,6 +103,23 @@ public class DungeonTests {
 		Leave(boxes);
 	}
 
+	// A secret door whose one clip closed it backwards runs that clip forward again when a script forces it open.
+	[Fact]
+	public void AScriptForcingAShutSecretDoorOpenPlaysItsOneClipForward() {
+		GameObject boxes = Enter();
+		SecretDoor wall = new GameObject("SecretDoor").AddComponent<SecretDoor>();
+		wall.transform.parent = door.transform.parent;
+		wall.doorid = 9;
+		wall.anim = wall.gameObject.AddComponent<Animation>();
+		wall.toopen = wall.toclose = new AnimationClip { name = "wall" };
+		wall.dds = door.dds;
+		wall.lockstate = LockableState.open;
+		MCP.mInst.currentLocation.engine.Execute("setDoorState('9', 1); forceDoorState('9', 2);");
+		Assert.Equal(LockableState.open, wall.lockstate);
+		Assert.Equal(1f, wall.anim["wall"].speed);
+		Leave(boxes);
+	}
+
 	[Fact]
 	public void AFightKnownNowhereIsRefusedAndTheFloorsTriggersStillFire() {
 		GameObject boxes = Enter();
