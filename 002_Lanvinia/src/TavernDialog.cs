@@ -5,12 +5,12 @@ using PRIVIVAN.Model;
 public class TavernDialog : GeneralDialog {
     public int priceclass;
     int curchar;
-    public int fillstate;
+    public int fillstate = -1;
     bool failedcarouse;
     int nextcost;
     /// <summary>
-    /// -1 until the first new fill, so byFillDelta treats the first change as coming from the
-    /// lowest level.
+    /// The fill before the last roll; -1 until a fill is rolled here, which byFillDelta treats
+    /// like the lowest level.
     /// </summary>
     private int prevFillstate = -1;
     private string currenttext = string.Empty;
@@ -231,11 +231,12 @@ public class TavernDialog : GeneralDialog {
     }
 
     /// <summary>
-    /// Maps the change in fill to a response: from level 1 or unset, 0 only if it is still 1; from
-    /// 2, the new level minus 1; from 3, 0 if it dropped.
+    /// Rolls a new fill and maps the change to a response: from level 1 or unset, 0 only if it is
+    /// still 1; from 2, the new level minus 1; from 3, 0 if it dropped.
     /// </summary>
     int byFillDelta() {
         TimeController.advanceTime(0.5f * DSATime.oneHour, null);
+        updateFillstate();
         if (prevFillstate <= 1)
             return (fillstate == 1) ? 0 : 1;
         else

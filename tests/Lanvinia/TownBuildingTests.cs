@@ -60,8 +60,19 @@ public class TownBuildingTests {
 		int purse = MCP.cp.ap.totalWealth;
 
 		TavernController tavern = Controller<TavernController>("tavern");
-		town.enteredTrigger(House<BuildingData>(TriggerType.taverne));
+		BuildingData pub = House<BuildingData>(TriggerType.taverne);
+		town.enteredTrigger(pub);
 		Assert.Same(tavern, MCP.mInst.currentControl);
+		// Each talk's new fill rolls the crowd again, and the tavern keeps it.
+		Dictionary<string, DialogPartner> dialogs = GeneralDialog.dialog;
+		TavernBillTests.Tavern("<text><id>1</id><adddata>newfill</adddata><empty>true</empty><response1 goto=\"stay\"/><response2 goto=\"stay\"/><response3 goto=\"stay\"/></text>");
+		HashSet<int> crowds = new HashSet<int>();
+		for (int i = 0; i < 20; i++) {
+			tavern.handleMenuClick("talk");
+			crowds.Add(pub.GetBuildingState().val1);
+		}
+		GeneralDialog.dialog = dialogs;
+		Assert.True(crowds.Count > 1);
 		tavern.handleMenuClick("leave");
 		Assert.Null(MCP.mInst.currentControl);
 
