@@ -11,10 +11,18 @@ public class FemaleControlScript : MonoBehaviour
     public int I_Switcher = 1;
     public float animSpeed = 1.0f;
     public float lookSmoother = 3.0f;
+    // A press is kept until the next fixed step, as a frame may pass without one.
+    private bool jumpPressed;
 
     void Start ()
     {
         anim = GetComponent<Animator>();
+    }
+
+    void Update ()
+    {
+        if (Input.GetButtonDown("Jump"))
+            jumpPressed = true;
     }
 
     void FixedUpdate ()
@@ -34,8 +42,9 @@ public class FemaleControlScript : MonoBehaviour
         {
             anim.SetFloat("Run", anim.GetFloat("Run") - 0.05f);
         }
-        if (Input.GetButtonDown("Jump"))
+        if (jumpPressed)
         {
+            jumpPressed = false;
             StartCoroutine(TriggerAnimatorBool("Jump")); //use this coroutine only for bool isn't used in AnyState state
         }
     }
